@@ -234,7 +234,7 @@ namespace Bravatec.Xamarin.Shell.Menu
             var sessions = new List<UserSessionStorage>();
             if (DependencyService.Get<ISettingsManager>().InternetConnectionStatus() != "no connection")
             {
-                sessions = DataManager.LoadStoredSessionsForUser();
+                sessions = dm.LoadStoredSessionsForUser();
 
                 var param = new List<Param>
                 {
@@ -245,7 +245,7 @@ namespace Bravatec.Xamarin.Shell.Menu
 
                 foreach (var stored in sessions)
                 {
-                    DataManager.RemoveSessionForUser(stored);
+                    dm.RemoveSessionForUser(stored);
                 }
             }
         }
@@ -412,7 +412,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                     page = new IncidentsSites(layout.DataManager);
                                     break;
                                 case "Certificates":
-                                    page = new StatsCertificates(layout.DataManager);
+                                    page = new StatsCertificates(layout.DataManager, null);
                                     break;
                                 case "Coffee Chats":
                                     if (!b_TileClicked)
@@ -421,7 +421,7 @@ namespace Bravatec.Xamarin.Shell.Menu
 
                                         if (CheckIsApiEnabled(layout.DataManager))
                                         {
-                                            page = new CoffeeChat(layout.DataManager);
+                                            page = new Screens.Public.CoffeeChat(layout.DataManager);
                                             b_TileClicked = false;
                                         }
                                         else

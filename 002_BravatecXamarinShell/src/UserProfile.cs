@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace Bravatec.Xamarin.Shell
+{
+    /// <summary>
+    /// The profile of a user.
+    /// </summary>
+    public class UserProfile : ContentPage
+    {
+        public UserProfile(DataManager dm, int i_MultiUserId)
+        {
+            Title = "User Profile";
+        }
+    }
+}

@@ -1,0 +1,93 @@
+// Stands in for the maker's data service (login, stored procedures, web methods and the /v1 API); it is not the real back end.
+using Newtonsoft.Json.Linq;
+using static QuaviVik.Server.Store;
+using Handlers = System.Collections.Generic.Dictionary<string, System.Func<QuaviVik.Server.Call, Newtonsoft.Json.Linq.JToken>>;
+
+namespace QuaviVik.Server;
+
+/// <summary>The handlers: stored procedures, web methods and /v1 routes, by name.</summary>
+public static class Procedures
+{
+    /// <summary>Stored procedures (POST /procedure/{name}).</summary>
+    public static readonly Handlers All = new Handlers(StringComparer.OrdinalIgnoreCase)
+    {
+        ["Unauthenticate_UserSession"] = c =>
+        {
+            foreach (var id in c.Ids("IdList").Where(id => c.Store.UserOf(id) == c.User))
+            {
+                c.Store.Sessions.Remove(id);
+            }
+            return Table(null);
+        },
+        ["Get_MultiUser_Notification_Bubble_Counts"] = c => Table(c.Where("NotificationBubbles", "MultiUserId", "Application_Id")),
+        ["GetDirectDescendants"] = c => Table(c.Store.Multis.Where(m => Eq(m["ParentMultiUserId"], c.P("MultiUserId")) && Eq(m["MultiId"], c.P("MultiId")))
+            .Select(m => Pick(m, "MultiUserId", "Firstname", "Surname", "SiteId", "PositionId"))),
+        ["Get_MultiUsers_Notification_Email_Address"] = c => Table(c.Store.Multis.Where(m => Eq(m["MultiUserId"], c.P("MultiUserId"))).Select(m => Pick(m, "Email"))),
+        ["Get_Pathway"] = c => Table(c.Where("Pathways", "MultiId").Where(r => (c.Int("Id") ?? 0) == 0 || Eq(r["Id"], c.P("Id")))),
+        ["Get_Pathway_Group"] = c => Table(OfPathway(c, "PathwayGroups").Select(r =>
+        {
+            var g = (JObject)r.DeepClone();
+            g.Remove("Members");
+            g["Is_Member"] = c.Int("MultiUserId") != null && r["Members"] is JArray a && a.Any(m => (int?)m == c.Int("MultiUserId"));
+            return g;
+        })),
+        ["Get_Pathway_Folder"] = c => Table(OfPathway(c, "PathwayFolders")),
+        ["Get_Pathway_Icon"] = c => Table(OfPathway(c, "PathwayIcons")),
+        ["Get_Pathway_Category"] = c => Table(OfPathway(c, "PathwayCategories")),
+        ["Get_Pathway_Item"] = c => Table(OfPathway(c, "PathwayItems").Select(r =>
+        {
+            var i = (JObject)r.DeepClone();
+            var d = (string)r["Action_Data"];
+            i["ItemComplete"] = (string)r["Action"] switch
+            {
+                "Resource" => Done(c, "ResourcesViewed", "ResourceId", d, v => true),
+                "Elearning" => Done(c, "ValidProducts", "ProductId", d, v => (double?)v["PercentageComplete"] >= 100),
+                "Authorisations" => Done(c, "AuthorisationAssigns", "AuthorisationId", d, v => (string)v["AuthorisedDate"] != null),
+                _ => r["ItemComplete"] ?? false
+            };
+            return i;
+        })),
+        ["GetMultiUserResourcesViewed"] = c => Table(c.Where("ResourcesViewed", "MultiUserId")),
+        ["GetMultiUserValidProducts"] = c => Table(c.Where("ValidProducts", "MultiUserId")),
+        ["GetMultiUsersValidCustomCourses"] = c => Table(c.Where("ValidCustomCourses", "MultiUserId")),
+        ["GetEventConfig"] = c => Table(c.Where("EventConfig", "MultiUserId")),
+        ["GetMultiUserEventsPassed"] = c => Table(c.Where("EventsPassed", "MultiUserId")),
+        ["GetAuthorisationAssignViews"] = c => Table(c.Where("AuthorisationAssigns", "MultiUserId")),
+        ["Get_Generic_Link"] = c => Table(c.T("GenericLinks").Where(r => c.Match(r) && ((int?)r["Link_Generic_Configuration_Table_Id"] != 2 || c.Below((int?)r["Link_Id"])))),
+    };
+
+    /// <summary>Web methods (POST /method/{name}); the session is the Session param.</summary>
+    public static readonly Handlers Methods = new Handlers(StringComparer.OrdinalIgnoreCase)
+    {
+        ["SsoSet"] = c =>
+        {
+            var sso = Guid.NewGuid().ToString();
+            c.Store.Sso[sso] = (c.User, c.Str("Key"), c.Str("Guid"));
+            return Value(sso);
+        },
+    };
+
+    /// <summary>/v1 routes by "METHOD path" (path without /v1/, as sent).</summary>
+    public static readonly Handlers Routes = new Handlers(StringComparer.OrdinalIgnoreCase)
+    {
+        ["GET account/apienabled"] = c => true,
+    };
+
+    /// <summary>A result set of one table.</summary>
+    public static JArray Table(IEnumerable<JObject> rows) => new JArray { new JArray(rows ?? Enumerable.Empty<JObject>()) };
+
+    /// <summary>A scalar result: one table, one row {"Value": ...}.</summary>
+    public static JArray Value(JToken value) => Table(new[] { new JObject { ["Value"] = value } });
+
+    /// <summary>A new row with only the named columns.</summary>
+    private static JObject Pick(JObject row, params string[] keys) => new JObject(keys.Select(k => new JProperty(k, row[k])));
+
+    /// <summary>Rows of a table with the Pathway_Id param, if that pathway is the session user's MultiId's.</summary>
+    private static IEnumerable<JObject> OfPathway(Call c, string table) =>
+        c.T("Pathways").Any(p => Eq(p["Id"], c.P("Pathway_Id")) && (int?)p["MultiId"] == (int?)c.Multi?["MultiId"])
+            ? c.Where(table, "Pathway_Id") : Enumerable.Empty<JObject>();
+
+    /// <summary>Whether the session user has a row in a table with this column value that passes a test.</summary>
+    private static bool Done(Call c, string table, string column, string data, Func<JObject, bool> ok) =>
+        c.T(table).Any(v => (int?)v["MultiUserId"] == c.Me && (string)v[column] == data && ok(v));
+}
