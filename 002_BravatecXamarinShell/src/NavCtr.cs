@@ -4,7 +4,8 @@ namespace Bravatec.Xamarin.Shell
 {
     /// <summary>
     /// The container shown after login: the menu of the session's options at the root of a navigation page that
-    /// becomes the application's main page, so that the pages the menu opens are pushed onto it.
+    /// becomes the application's main page once it has been pushed, so that the pages the menu opens are pushed onto
+    /// it.
     /// </summary>
     public class NavCtr : NavigationPage
     {
@@ -15,7 +16,7 @@ namespace Bravatec.Xamarin.Shell
             m_Menu = (Forms.Menu.Menu)RootPage;
             BarBackgroundColor = dataManager.Options.NavBarBackground;
             BarTextColor = dataManager.Options.NavBarText;
-            Application.Current.MainPage = this;
+            Device.BeginInvokeOnMainThread(() => Application.Current.MainPage = this);
         }
     }
 }

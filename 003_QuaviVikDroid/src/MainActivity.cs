@@ -38,7 +38,7 @@ namespace QuaviVik.Droid
     {
         internal static readonly string CHANNEL_ID = "All";
         public const string TAG = "MainActivity";
-        public static Options opt = HelperMethods.ClassOptions();
+        public static Bravatec.Xamarin.Shell.Options opt = HelperMethods.ClassOptions();
 
         // Push settings are written to shared static constants here, so they are set before
         // OnCreate and before anything that reads them.

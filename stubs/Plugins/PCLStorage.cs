@@ -15,7 +15,6 @@ namespace PCLStorage
 
     public interface IFolder
     {
-        string Name { get; }
         string Path { get; }
         Task<IFile> GetFileAsync(string name);
     }
@@ -54,7 +53,6 @@ namespace PCLStorage
                 Path = path;
             }
 
-            public string Name => System.IO.Path.GetFileName(Path.TrimEnd('/', '\\'));
             public string Path { get; }
 
             public Task<IFile> GetFileAsync(string name)

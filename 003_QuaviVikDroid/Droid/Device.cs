@@ -1,0 +1,24 @@
+using Bravatec.Xamarin.Forms;
+
+[assembly: Xamarin.Forms.Dependency(typeof(Bravatec.Xamarin.Droid.Device))]
+
+namespace Bravatec.Xamarin.Droid
+{
+    /// <summary>
+    /// The device calls of the shell: the count on the launcher's badge.
+    /// </summary>
+    public class Device : IDevice
+    {
+        public static int? BadgeCount { get; private set; }
+
+        public int? GetNotificationBadgeCount()
+        {
+            return BadgeCount;
+        }
+
+        public void SetNotificationBadgeCount(int? count)
+        {
+            BadgeCount = count;
+        }
+    }
+}
