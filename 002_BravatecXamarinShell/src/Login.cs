@@ -6,7 +6,8 @@ namespace Bravatec.Xamarin.Shell
 {
     /// <summary>
     /// The login page: a user name and password, or a single sign-on value handed in, are sent to the service; a
-    /// refusal or an empty field is shown as an alert. On success the account is saved and LoginSuccessful is raised.
+    /// refusal or an empty field is shown as an alert. On success the account is saved, the session is kept as the
+    /// API's token (encrypted with the device's id) and LoginSuccessful is raised.
     /// </summary>
     public class Login : ContentPage
     {
@@ -116,6 +117,8 @@ namespace Bravatec.Xamarin.Shell
                         settings.SavePassword(userName, e_Password.Text);
                         DataManager.StoreSession(userName, login.SessionId);
                     }
+                    var store = DependencyService.Get<ISettingsManager>();
+                    store.Save("ApiAuthToken", store.EncryptToken(login.SessionId, Plugin.DeviceInfo.CrossDeviceInfo.Current.Id));
                     LoginSuccessful?.Invoke(this, new LoginSuccessfulEventArgs { SessionId = login.SessionId, MultiUserInfo = login.MultiUserInfo, SingleUserInfo = login.SingleUserInfo, options = _options });
                 });
             }

@@ -77,6 +77,10 @@ namespace QuaviVik
                 }
 
             }
+            else if (MainPage is NavCtr)
+            {
+                menu = ((NavCtr)MainPage).m_Menu;
+            }
 		    
                 // Pending push-notification info is handled only when a logged-in shell was found.
                 if (menu != null)

@@ -50,7 +50,7 @@ namespace Bravatec.Xamarin.Shell.Menu
         {
             Title = folder.Description;
             var items = dm.l_PathwayItems.Where(i => i.Parent_Id == folder.Id && (i_CategoryId == null || i.Category_Id == i_CategoryId));
-            Content = new ListView { ItemsSource = items.Select(i => (i.ItemComplete ? "✓ " : "") + i.Description + " (" + i.AlternativeAction + ")").ToList() };
+            Content = new ListView { ItemsSource = items.Select(i => (i.ItemComplete ? "✓ " : "") + i.Description + " (" + (i.AlternativeAction ?? i.Action) + ")").ToList() };
         }
     }
 }
