@@ -15,6 +15,7 @@ namespace Bravatec.Xamarin.Shell
 
         private const string SavedUserNameKey = "SavedUserName";
         private readonly Options _options;
+        private readonly string _sso;
         private readonly DataAccess _dataAccess = new DataAccess();
         private readonly Entry e_UserName;
         private readonly Entry e_Password;
@@ -27,6 +28,7 @@ namespace Bravatec.Xamarin.Shell
         public Login(Options options, string sso = null, string userName = null)
         {
             _options = options;
+            _sso = sso;
             Title = "Login";
             BackgroundColor = options.LoginPageBackground;
 
@@ -106,7 +108,7 @@ namespace Bravatec.Xamarin.Shell
             try
             {
                 var login = _dataAccess.GetObject<LoginResult>(result);
-                string userName = login.MultiUserInfo != null || login.SingleUserInfo != null ? e_UserName.Text?.Trim() : null;
+                string userName = _sso == null ? e_UserName.Text?.Trim() : null;
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     btn_Login.IsEnabled = true;

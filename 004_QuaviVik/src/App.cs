@@ -90,7 +90,7 @@ namespace QuaviVik
 		    
 		}
 
-        public void OnAppLinkRequestReceived(Uri uri)
+        protected override void OnAppLinkRequestReceived(Uri uri)
         {
             base.OnAppLinkRequestReceived(uri);
             var applink = uri.PathAndQuery;

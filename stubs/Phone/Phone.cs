@@ -23,7 +23,7 @@ namespace QuaviVik.Phone
     /// </summary>
     public sealed partial class Phone : IDisposable
     {
-        public const string Commands = "show, tap N, type N TEXT, pick N ITEM, back, answer TEXT, sleep, resume, away MINUTES, link URL, push KEY VALUE, quit";
+        public const string Commands = "show, tap N, type N TEXT, pick N ITEM, back, answer TEXT, sleep, resume, away MINUTES, link URL, push KEY VALUE, network on|off, location PROVIDER LAT LON|off, call METHOD [ARG ...], quit";
 
         readonly List<object> _targets = new List<object>();
         readonly List<object> _dialogs = new List<object>();
@@ -186,6 +186,9 @@ namespace QuaviVik.Phone
                     case "away": Away(TimeSpan.FromMinutes(double.Parse(rest, CultureInfo.InvariantCulture))); break;
                     case "link": Link(rest); break;
                     case "push": Do(() => Push(first, second)); break;
+                    case "network": Network(rest); break;
+                    case "location": Location(rest); break;
+                    case "call": Call(rest); break;
                     case "quit": Dispose(); return "bye";
                     default: throw new UsageException("unknown command; commands: " + Commands);
                 }

@@ -27,6 +27,7 @@ namespace QuaviVik.Phone
                 foreach (var uri in _opened.Skip(_openedShown))
                     Line(0, "-> opened " + uri);
             _openedShown = _opened.Count;
+            RenderSaid();
             var main = Xamarin.Forms.Application.Current?.MainPage;
             if (Activity == null)
                 Line(0, "(no activity is running)");
