@@ -58,6 +58,7 @@ namespace QuaviVik.Tests
                 string screen = phone.Screen();
                 Assert.Contains("button \"Inbox\"\n3\n", screen);
                 Assert.Contains("button \"News\"\n99+\n", screen);
+                Assert.Contains("button \"Checklists\"\n2\n", screen);
             }
             using (var phone = LoggedIn("staff2", "staff2"))
             {
