@@ -19,7 +19,7 @@ namespace Bravatec.Xamarin.Forms
     {
         #region Private Variables
 
-        private static readonly HttpClient _client = new HttpClient();
+        internal static readonly HttpClient Client = new HttpClient();
 
         #endregion Private Variables
 
@@ -94,7 +94,7 @@ namespace Bravatec.Xamarin.Forms
             {
                 try
                 {
-                    var response = await _client.PostAsync(new Uri(Options.BravatecApiBaseUrl, path), new StringContent(body.ToString(Formatting.None), Encoding.UTF8, "application/json"));
+                    var response = await Client.PostAsync(new Uri(Options.BravatecApiBaseUrl, path), new StringContent(body.ToString(Formatting.None), Encoding.UTF8, "application/json"));
                     string text = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {

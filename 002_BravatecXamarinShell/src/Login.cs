@@ -112,15 +112,14 @@ namespace Bravatec.Xamarin.Shell
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     btn_Login.IsEnabled = true;
+                    var settings = DependencyService.Get<ISettingsManager>();
                     if (!string.IsNullOrEmpty(userName))
                     {
-                        var settings = DependencyService.Get<ISettingsManager>();
                         settings.Save(SavedUserNameKey, userName);
                         settings.SavePassword(userName, e_Password.Text);
                         DataManager.StoreSession(userName, login.SessionId);
                     }
-                    var store = DependencyService.Get<ISettingsManager>();
-                    store.Save("ApiAuthToken", store.EncryptToken(login.SessionId, Plugin.DeviceInfo.CrossDeviceInfo.Current.Id));
+                    settings.Save("ApiAuthToken", settings.EncryptToken(login.SessionId, Plugin.DeviceInfo.CrossDeviceInfo.Current.Id));
                     LoginSuccessful?.Invoke(this, new LoginSuccessfulEventArgs { SessionId = login.SessionId, MultiUserInfo = login.MultiUserInfo, SingleUserInfo = login.SingleUserInfo, options = _options });
                 });
             }

@@ -17,7 +17,6 @@ namespace Bravatec.Xamarin.Shell.Classes
     {
         #region Private Variables
 
-        private static readonly HttpClient _client = new HttpClient();
         private readonly DataManager _dataManager;
         private readonly string _token;
 
@@ -53,7 +52,7 @@ namespace Bravatec.Xamarin.Shell.Classes
                 {
                     request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
                 }
-                var response = await _client.SendAsync(request);
+                var response = await DataAccess.Client.SendAsync(request);
                 string text = await response.Content.ReadAsStringAsync();
                 if (!response.IsSuccessStatusCode)
                 {
