@@ -18,23 +18,6 @@ namespace QuaviVik.Tests
             _server = server;
         }
 
-        private Phone.Phone LoggedIn(string user, string password, string files = null)
-        {
-            var phone = new Phone.Phone(_server.Url.ToString(), files ?? StartTests.NewFilesFolder());
-            phone.Start(typeof(MainActivity));
-            phone.Run("tap 1");
-            phone.Run("type 1 " + user);
-            phone.Run("type 2 " + password);
-            Assert.Contains("== Menu", phone.Run("tap 3"));
-            return phone;
-        }
-
-        private static string Tap(Phone.Phone phone, string button)
-        {
-            string line = phone.Screen().Split('\n').First(l => l.EndsWith("button \"" + button + "\""));
-            return phone.Run("tap " + line.Substring(1, line.IndexOf(']') - 1));
-        }
-
         [Fact]
         public void AWrongPasswordShowsTheRefusalAndAnEmptyFieldTheLoginAlert()
         {
@@ -53,14 +36,14 @@ namespace QuaviVik.Tests
         [Fact]
         public void TheBubblesShowEachTilesCountCappedAt99AndNoneForAUserWithout()
         {
-            using (var phone = LoggedIn("manager", "manager1"))
+            using (var phone = _server.LoggedIn("manager", "manager1"))
             {
                 string screen = phone.Screen();
                 Assert.Contains("button \"Inbox\"\n3\n", screen);
                 Assert.Contains("button \"News\"\n99+\n", screen);
                 Assert.Contains("button \"Checklists\"\n2\n", screen);
             }
-            using (var phone = LoggedIn("staff2", "staff2"))
+            using (var phone = _server.LoggedIn("staff2", "staff2"))
             {
                 Assert.DoesNotMatch(@"button ""[^""]+""\n\d", phone.Screen());
             }
@@ -78,17 +61,17 @@ namespace QuaviVik.Tests
         [Fact]
         public void TilesOpenTheirPagesAndTheGuardHoldsUntilTheMenuAppearsAgain()
         {
-            using (var phone = LoggedIn("manager", "manager1"))
+            using (var phone = _server.LoggedIn("manager", "manager1"))
             {
-                Assert.Contains("== < Events (Events) ==", Tap(phone, "Events"));
+                Assert.Contains("== < Events (Events) ==", ServerFixture.Tap(phone, "Events"));
                 phone.Run("back");
 
-                Assert.Contains("button \"Induction\"", Tap(phone, "Career Pathway"));
+                Assert.Contains("button \"Induction\"", ServerFixture.Tap(phone, "Career Pathway"));
                 Assert.True(BaseMenuData.b_TileClicked);
                 phone.Run("back");
                 Assert.False(BaseMenuData.b_TileClicked);
 
-                Tap(phone, "Prepped");
+                ServerFixture.Tap(phone, "Prepped");
                 string opened = phone.OpenedUris.Last();
                 Assert.StartsWith("https://training.example/Login.aspx?ReturnUrl=cplapps10://uk.co.quavivik&SSO=", opened);
                 var dataAccess = new DataAccess();
@@ -100,11 +83,11 @@ namespace QuaviVik.Tests
         [Fact]
         public void LogoutEndsTheSessionAndReturnsToLandingToLogInAgain()
         {
-            using (var phone = LoggedIn("staff1", "staff1"))
+            using (var phone = _server.LoggedIn("staff1", "staff1"))
             {
                 string session = ((Bravatec.Xamarin.Shell.DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager).SessionId;
 
-                Assert.Contains("Welcome to QuaviVik", Tap(phone, "Log Out"));
+                Assert.Contains("Welcome to QuaviVik", ServerFixture.Tap(phone, "Log Out"));
                 var dataAccess = new DataAccess();
                 Assert.ThrowsAny<Exception>(() => dataAccess.GetList<NotificationBubble>(ServerFixture.Call(cb => dataAccess.CallProcedure(session, "Get_MultiUser_Notification_Bubble_Counts",
                     new List<Param> { new Param("MultiUserId", 1002), new Param("Application_Id", 10) }, cb)), true));
@@ -117,7 +100,7 @@ namespace QuaviVik.Tests
         [Fact]
         public void ComingBackWithin55MinutesOpensThePushAndLaterStartsAgain()
         {
-            using (var phone = LoggedIn("manager", "manager1"))
+            using (var phone = _server.LoggedIn("manager", "manager1"))
             {
                 phone.Run("sleep");
                 phone.Run("push QuaviVikPushMessageIdToLaunch 5");

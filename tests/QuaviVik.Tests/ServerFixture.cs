@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -28,6 +29,29 @@ namespace QuaviVik.Tests
         }
 
         public Uri Url { get; }
+
+        /// <summary>
+        /// Starts a phone with MainActivity and logs in through the Login page; the menu is shown.
+        /// </summary>
+        public Phone.Phone LoggedIn(string user, string password, string files = null)
+        {
+            var phone = new Phone.Phone(Url.ToString(), files ?? StartTests.NewFilesFolder());
+            phone.Start(typeof(QuaviVik.Droid.MainActivity));
+            phone.Run("tap 1");
+            phone.Run("type 1 " + user);
+            phone.Run("type 2 " + password);
+            Assert.Contains("== Menu", phone.Run("tap 3"));
+            return phone;
+        }
+
+        /// <summary>
+        /// Taps the button with this text on the shown page.
+        /// </summary>
+        public static string Tap(Phone.Phone phone, string button)
+        {
+            string line = phone.Screen().Split('\n').First(l => l.EndsWith("button \"" + button + "\""));
+            return phone.Run("tap " + line.Substring(1, line.IndexOf(']') - 1));
+        }
 
         /// <summary>
         /// Runs an APM call of DataAccess and waits for its result.
