@@ -91,4 +91,14 @@ namespace Bravatec.Xamarin.Forms
         public MultiUserExtended MultiUserInfo { get; set; }
         public Single SingleUserInfo { get; set; }
     }
+
+    /// <summary>
+    /// A site of the account, with the multi user that holds its records.
+    /// </summary>
+    public class Site_View
+    {
+        public int SiteId { get; set; }
+        public string SiteName { get; set; }
+        public int SiteMultiUserId { get; set; }
+    }
 }
