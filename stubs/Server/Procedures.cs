@@ -54,6 +54,9 @@ public static class Procedures
         ["GetMultiUserEventsPassed"] = c => Table(c.Where("EventsPassed", "MultiUserId")),
         ["GetAuthorisationAssignViews"] = c => Table(c.Where("AuthorisationAssigns", "MultiUserId")),
         ["Get_Generic_Link"] = c => Table(c.T("GenericLinks").Where(r => c.Match(r) && ((int?)r["Link_Generic_Configuration_Table_Id"] != 2 || c.Below((int?)r["Link_Id"])))),
+        ["Get_Generic_Configuration"] = c => Table(c.T("GenericConfigurations").Where(c.Match)),
+        ["Get_Generic_Lookup"] = c => Table(c.T("GenericLookups").Where(c.Match)),
+        ["GetSites"] = c => Table(c.Where("Sites", "MultiId")),
     };
 
     /// <summary>Web methods (POST /method/{name}); the session is the Session param.</summary>
