@@ -17,5 +17,13 @@ namespace Bravatec.Xamarin.Forms
         public MultiUserExtended MultiUser { get; set; }
         public Single SingleUser { get; set; }
         public DataAccess DataAccess { get; set; }
+
+        /// <summary>
+        /// The kinds of activity that RecordActivity notes, by id.
+        /// </summary>
+        public enum ActivityRecorded
+        {
+            Applications_Courses_View = 34
+        }
     }
 }

@@ -49,6 +49,7 @@ namespace Bravatec.Xamarin.Shell
         public List<AuthorisationsAssign_View> l_UserAssigns { get; set; } = new List<AuthorisationsAssign_View>();
         public List<ProductsUsed> l_ProductsUsed { get; set; } = new List<ProductsUsed>();
         public List<Site_View> l_Sites { get; set; } = new List<Site_View>();
+        public int CurrentCourseId { get; set; }
 
         #endregion Public Properties
 

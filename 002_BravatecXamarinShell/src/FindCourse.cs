@@ -424,7 +424,7 @@ namespace Bravatec.Xamarin.Shell
 
                                 // Custom course id 0 and Scorm false, so the launch takes the
                                 // standard product path.
-                                LaunchCourse(prod.ProductId, 0, prod.Title, false);
+                                LaunchCourse(DataManager, prod.ProductId, 0, prod.Title, false);
                             }
                             else
                             {
@@ -564,7 +564,7 @@ namespace Bravatec.Xamarin.Shell
         /// method for launching course
         /// </summary>
 
-        public void LaunchCourse(int ProductId, int CustomCourseId, string Title, bool Scorm)
+        public static void LaunchCourse(DataManager DataManager, int ProductId, int CustomCourseId, string Title, bool Scorm)
         {
             DataManager.RecordActivity((int)Bravatec.Xamarin.Forms.DataManager.ActivityRecorded.Applications_Courses_View, "Courses - Launch ProductId:" + ProductId.ToString());
 

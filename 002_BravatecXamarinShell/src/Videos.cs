@@ -30,9 +30,16 @@ namespace Bravatec.Xamarin.Shell
     }
 
     /// <summary>
-    /// Shows a course.
+    /// Shows a course at its address.
     /// </summary>
     public class CourseViewer : ContentPage
     {
+        public WebView wv_WebView;
+
+        public CourseViewer(DataManager dm, string url)
+        {
+            wv_WebView = new WebView { Source = url };
+            Content = wv_WebView;
+        }
     }
 }

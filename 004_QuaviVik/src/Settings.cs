@@ -49,6 +49,8 @@ namespace QuaviVik
             VersionLabelText = "Version 2.2.10";
             LoginPageType = typeof(Settings);
             ApplicationKey = "YOUR-APPLICATION-KEY";
+            ContactEmail = "support@quavivik.example";
+            ContactNumber = "01632960000";
 
             LandingHeaderBanner = ImageSource.FromResource("QuaviVik.Images.image_header@3x.png");
             LandingHeaderLogo = FFImageLoading.Svg.Forms.SvgImageSource.FromResource("QuaviVik.Images.LandingHeaderLogo.svg", null, 0,0,true);

@@ -109,7 +109,7 @@ namespace Xamarin.Forms
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => s_http.GetStreamAsync(uri, cancellationToken);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage on the phone stand-in");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new PhoneStorage();
 
         public void OpenUriAction(Uri uri) => DeviceBridge.OpenUri?.Invoke(uri.ToString());
 
@@ -131,6 +131,24 @@ namespace Xamarin.Forms
             }
             return new SizeRequest(new Size(width, lines * em * 1.3), new Size(Math.Min(width, em), em * 1.3));
         }
+    }
+
+    /// <summary>The app's isolated storage: a folder in the phone's stored-files folder (UriImageSource keeps its cache there).</summary>
+    sealed class PhoneStorage : IIsolatedStorageFile
+    {
+        static string Full(string path) => Path.Combine(AndroidDevice.FilesFolder, "isolated", path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(Full(path), mode, access));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(Full(path), mode, access, share));
     }
 
     /// <summary>Animations are off on this phone: they end at once.</summary>

@@ -57,6 +57,23 @@ public static class Procedures
         ["Get_Generic_Configuration"] = c => Table(c.T("GenericConfigurations").Where(c.Match)),
         ["Get_Generic_Lookup"] = c => Table(c.T("GenericLookups").Where(c.Match)),
         ["GetSites"] = c => Table(c.Where("Sites", "MultiId")),
+        // Courses and Search Courses: the user's valid courses, the courses the app's multi uses, the search, a course's tile, registration
+        ["GetMultiUserValidCombined"] = c => Table(c.Where("ValidProducts", "MultiUserId").Select(v =>
+        {
+            var row = (JObject)v.DeepClone();
+            row.Merge(c.T("Courses").FirstOrDefault(r => Eq(r["ProductId"], v["ProductId"])));
+            return row;
+        })),
+        ["GetProductTilesUsedByMultiId"] = c => Table(c.Where("ProductTiles", "MultiId")),
+        ["GetProducts"] = c => Table(c.T("Courses").Where(r => c.Match(r)
+            && (c.Str("Search") == null || ((string)r["Title"] + " " + (string)r["Description"]).Contains(c.Str("Search"), StringComparison.OrdinalIgnoreCase)))),
+        ["GetProductTile"] = c => Table(c.T("Courses").Where(c.Match)),
+        ["InsertRegistration"] = c =>
+        {
+            var rows = c.T("Registrations");
+            rows.Add(new JObject { ["Id"] = rows.Count + 1, ["Firstname"] = c.P("Firstname"), ["Surname"] = c.P("Surname"), ["Email"] = c.P("Email"), ["ApplicationId"] = c.P("ApplicationId"), ["Create_Id"] = c.Me });
+            return Table(new[] { new JObject { ["NewId"] = rows.Count } });
+        },
     };
 
     /// <summary>Web methods (POST /method/{name}); the session is the Session param.</summary>
