@@ -5,3 +5,31 @@ namespace Bravatec.Xamarin.Forms.ViewModels
     {
     }
 }
+
+namespace CustomControls
+{
+    internal class NamespacePlaceholder
+    {
+    }
+}
+
+namespace Bravatec.Xamarin.Shell.Controls
+{
+    internal class NamespacePlaceholder
+    {
+    }
+}
+
+namespace Bravatec.Xamarin.Forms.Serivce
+{
+    internal class NamespacePlaceholder
+    {
+    }
+}
+
+namespace Bravatec.Xamarin.Shell.LegacyModels
+{
+    internal class NamespacePlaceholder
+    {
+    }
+}

@@ -464,6 +464,14 @@ namespace Bravatec.Xamarin.Shell
                         Witnesses = p.Witnesses,
                         EnteredBy = p.EnteredBy,
                         EnteredByPosition = p.EnteredByPosition,
+                        OnsiteTime = p.OnsiteTime,
+                        Duration = p.Duration,
+                        Samples = p.Samples,
+                        SamplesDetails = p.SamplesDetails,
+                        SamplesAnalysis = p.SamplesAnalysis,
+                        Results = p.Results,
+                        ResultsDetails = p.ResultsDetails,
+                        NSFVisit = p.NSFVisit,
                         DividerColour = DataManager.Options.PageBackground,
                     };
                     l.TitleText = "";

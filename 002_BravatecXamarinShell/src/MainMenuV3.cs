@@ -64,6 +64,7 @@ namespace Bravatec.Xamarin.Shell
                 AddTile("Library", Options.MenuBookshelf, "Bookshelf");
                 AddTile("Checklists", Options.MenuAuthorisations, "Authorisations", 1596);
                 AddTile("Appraisals", Options.MenuAppraisals, "Appraisals");
+                AddTile("Incidents", null, "");
                 AddTile("Certificates", Options.MenuCerts, "");
                 AddTile("Events", Options.MenuEvents, "Events");
                 AddTile("Inbox", Options.MenuMessages, "Messages");

@@ -459,6 +459,8 @@ namespace QuaviVik.Phone
 
         string Pick(object target, string item)
         {
+            if (target is DatePicker || target is TimePicker)
+                return PickWhen((VisualElement)target, item);
             if (!(target is Picker picker))
                 return "that is not a picker";
             var index = picker.Items.ToList().FindIndex(i => string.Equals(i, item, StringComparison.OrdinalIgnoreCase));
@@ -466,6 +468,23 @@ namespace QuaviVik.Phone
                 return "no item '" + item + "'";
             Focus(picker);
             picker.SelectedIndex = index;
+            Focus(null);
+            return null;
+        }
+
+        /// <summary>Sets a date picker (yyyy-MM-dd) or a time picker (HH:mm) as its chooser would.</summary>
+        string PickWhen(VisualElement picker, string text)
+        {
+            var day = default(DateTime);
+            var time = default(TimeSpan);
+            if (picker is DatePicker ? !DateTime.TryParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out day)
+                : !TimeSpan.TryParseExact(text, @"hh\:mm", CultureInfo.InvariantCulture, out time))
+                return picker is DatePicker ? "not a date (yyyy-MM-dd)" : "not a time (HH:mm)";
+            Focus(picker);
+            if (picker is DatePicker date)
+                date.Date = day;
+            else
+                ((TimePicker)picker).Time = time;
             Focus(null);
             return null;
         }

@@ -108,6 +108,10 @@ namespace QuaviVik.Phone
                 case Picker picker:
                     var chosen = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "-";
                     return Number(picker) + "picker " + Quote(picker.Title) + ": " + chosen + " {" + string.Join(" | ", picker.Items) + "}" + style;
+                case DatePicker date:
+                    return Number(date) + "date " + date.Date.ToString("yyyy-MM-dd") + style;
+                case TimePicker time:
+                    return Number(time) + "time " + time.Time.ToString(@"hh\:mm") + style;
                 case WebView web:
                     return "web " + (web.Source is UrlWebViewSource url ? url.Url : "(html)");
                 case ActivityIndicator busy:

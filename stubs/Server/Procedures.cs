@@ -74,6 +74,27 @@ public static class Procedures
             rows.Add(new JObject { ["Id"] = rows.Count + 1, ["Firstname"] = c.P("Firstname"), ["Surname"] = c.P("Surname"), ["Email"] = c.P("Email"), ["ApplicationId"] = c.P("ApplicationId"), ["Create_Id"] = c.Me });
             return Table(new[] { new JObject { ["NewId"] = rows.Count } });
         },
+        // Incidents (IncidentsList, IncidentAddEdit)
+        ["GetIncidents"] = c => Table(Incidents(c).Where(r => Eq(r["MultiUserId"], c.P("MultiUserId")))),
+        ["SaveIncident"] = c =>
+        {
+            var row = (c.Int("IncidentId") ?? 0) == 0
+                ? new JObject { ["IncidentId"] = Incidents(c).Select(r => (int)r["IncidentId"]).DefaultIfEmpty(0).Max() + 1, ["CreateDate"] = DateTime.Now.ToString("s"), ["CreateId"] = c.Me }
+                : Incidents(c).FirstOrDefault(r => Eq(r["IncidentId"], c.P("IncidentId")) && c.Below((int?)r["MultiUserId"]));
+            if (row == null)
+            {
+                return Table(null);
+            }
+            foreach (var p in c.Params.Where(p => !new[] { "IncidentId", "CreateDate", "CreateId" }.Contains(p.Key, StringComparer.OrdinalIgnoreCase)))
+            {
+                row[p.Key] = p.Value?.DeepClone();
+            }
+            if (!Incidents(c).Contains(row))
+            {
+                Incidents(c).Add(row);
+            }
+            return Table(new[] { row });
+        },
     };
 
     /// <summary>Web methods (POST /method/{name}); the session is the Session param.</summary>
@@ -106,6 +127,17 @@ public static class Procedures
     private static IEnumerable<JObject> OfPathway(Call c, string table) =>
         c.T("Pathways").Any(p => Eq(p["Id"], c.P("Pathway_Id")) && (int?)p["MultiId"] == (int?)c.Multi?["MultiId"])
             ? c.Where(table, "Pathway_Id") : Enumerable.Empty<JObject>();
+
+    /// <summary>The Incidents table; a seed row's DaysAgo becomes its incident and create dates, that many days before today.</summary>
+    private static List<JObject> Incidents(Call c)
+    {
+        foreach (var r in c.T("Incidents").Where(r => r["DaysAgo"] != null))
+        {
+            r["IncidentDate"] = r["CreateDate"] = DateTime.Today.AddDays(-(int)r["DaysAgo"]).ToString("s");
+            r.Remove("DaysAgo");
+        }
+        return c.T("Incidents");
+    }
 
     /// <summary>Whether the session user has a row in a table with this column value that passes a test.</summary>
     private static bool Done(Call c, string table, string column, string data, Func<JObject, bool> ok) =>
