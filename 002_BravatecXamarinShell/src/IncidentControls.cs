@@ -28,6 +28,9 @@ namespace Bravatec.Xamarin.Forms
 
 namespace Bravatec.Xamarin.Controls
 {
+    /// <summary>
+    /// A date picker of the report forms.
+    /// </summary>
     public class DatePickerExtended : DatePicker
     {
     }
