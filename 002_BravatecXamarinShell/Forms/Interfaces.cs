@@ -27,6 +27,7 @@ namespace Bravatec.Xamarin.Forms
     {
         int? GetNotificationBadgeCount();
         void SetNotificationBadgeCount(int? count);
+        byte[] GetAssetsLibrary(string path);
     }
 
     /// <summary>

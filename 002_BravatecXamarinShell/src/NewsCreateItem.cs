@@ -1211,6 +1211,7 @@ namespace Bravatec.Xamarin.Shell
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         this.l_BytesToUpload = bytesToUpload.ToList();
+                        s_UploadFileExtension = "gif";
                         DataManager.RecordActivity(34, "News Add - Image Selected");
 
                         // All good? Change page details

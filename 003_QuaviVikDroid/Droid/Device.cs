@@ -20,5 +20,13 @@ namespace Bravatec.Xamarin.Droid
         {
             BadgeCount = count;
         }
+
+        /// <summary>
+        /// The bytes of a file of the device's media library, by its path.
+        /// </summary>
+        public byte[] GetAssetsLibrary(string path)
+        {
+            return System.IO.File.ReadAllBytes(path);
+        }
     }
 }

@@ -93,22 +93,22 @@ namespace Plugin.Media
 
             public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null)
             {
-                return Task.FromResult(Pick("pick photo"));
+                return Task.Run(() => Pick("pick photo"));
             }
 
             public Task<MediaFile> PickVideoAsync()
             {
-                return Task.FromResult(Pick("pick video"));
+                return Task.Run(() => Pick("pick video"));
             }
 
             public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
             {
-                return Task.FromResult(Take("take photo", options, "IMG_", ".jpg"));
+                return Task.Run(() => Take("take photo", options, "IMG_", ".jpg"));
             }
 
             public Task<MediaFile> TakeVideoAsync(StoreVideoOptions options)
             {
-                return Task.FromResult(Take("take video", options, "VID_", ".mp4"));
+                return Task.Run(() => Take("take video", options, "VID_", ".mp4"));
             }
 
             private static MediaFile Pick(string request)

@@ -45,17 +45,20 @@ namespace Plugin.Permissions
 
             public Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions)
             {
-                var results = new Dictionary<Permission, PermissionStatus>();
-                foreach (Permission permission in permissions)
+                return Task.Run(() =>
                 {
-                    if (Status(permission) != PermissionStatus.Granted)
+                    var results = new Dictionary<Permission, PermissionStatus>();
+                    foreach (Permission permission in permissions)
                     {
-                        string answer = DeviceBridge.Ask("permission " + permission);
-                        DeviceBridge.Permissions[permission.ToString()] = answer?.Trim() == "Granted" ? "Granted" : "Denied";
+                        if (Status(permission) != PermissionStatus.Granted)
+                        {
+                            string answer = DeviceBridge.Ask("permission " + permission);
+                            DeviceBridge.Permissions[permission.ToString()] = answer?.Trim() == "Granted" ? "Granted" : "Denied";
+                        }
+                        results[permission] = Status(permission);
                     }
-                    results[permission] = Status(permission);
-                }
-                return Task.FromResult(results);
+                    return results;
+                });
             }
 
             /// <summary>As on Android: true once the user has denied the permission.</summary>

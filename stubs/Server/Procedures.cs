@@ -106,12 +106,75 @@ public static class Procedures
             c.Store.Sso[sso] = (c.User, c.Str("Key"), c.Str("Guid"));
             return Value(sso);
         },
+        // Uploads in chunks (checklists, news)
+        ["UploadFilePart"] = c =>
+        {
+            var upload = c.Where("Uploads", "Container", "Id").FirstOrDefault();
+            if (c.Int("ChunkNo") == 1)
+            {
+                c.T("Uploads").Remove(upload);
+                c.T("Uploads").Add(upload = new JObject { ["Container"] = c.P("Container"), ["Id"] = c.P("Id"), ["Extension"] = c.P("Extension"), ["Data"] = "" });
+            }
+            if (upload == null)
+            {
+                return Value("The upload was not started");
+            }
+            upload["Data"] = Convert.ToBase64String(Convert.FromBase64String((string)upload["Data"]).Concat(Convert.FromBase64String(c.Str("BytesBase64String"))).ToArray());
+            return Value("Success");
+        },
+        // News
+        ["EndNewsUpload"] = c =>
+        {
+            var news = c.T("News").FirstOrDefault(n => Eq(n["NewsId"], c.P("Id")) && Eq(n["CreateId"], c.Me));
+            var upload = c.T("Uploads").FirstOrDefault(u => Eq(u["Container"], "newsmedia") && Eq(u["Id"], c.P("Id")));
+            if (news == null || upload == null)
+            {
+                return Value(false);
+            }
+            news["NewsMediaUrl"] = "media/newsmedia/" + news["NewsId"] + "." + upload["Extension"];
+            news["Active"] = 1;
+            return Value(true);
+        },
     };
 
     /// <summary>/v1 routes by "METHOD path" (path without /v1/, as sent).</summary>
     public static readonly Handlers Routes = new Handlers(StringComparer.OrdinalIgnoreCase)
     {
         ["GET account/apienabled"] = c => true,
+        // News
+        ["GET news"] = c => new JArray(c.T("News")
+            .Where(n => (int?)n["Active"] == 1 && Eq(n["MultiId"], c.Multi?["MultiId"]) && ((int?)n["GlobalNews"] == 1 || Eq(n["CreateId"], c.Me) || n["Recipients"].Any(r => (int?)r == c.Me)))
+            .OrderByDescending(n => (string)n["CreateDate"]).ThenByDescending(n => (int)n["NewsId"])
+            .Select(n =>
+            {
+                var v = (JObject)n.DeepClone();
+                v.Remove("Recipients");
+                return v;
+            })),
+        ["GET news/recipients"] = c => new JArray(c.Store.Multis.Where(m => Eq(m["MultiId"], c.Multi?["MultiId"]) && (int?)m["MultiUserId"] != c.Me && c.Below((int?)m["MultiUserId"]))
+                .Select(m => Recipient("User", m["MultiUserId"], m["Firstname"] + " " + m["Surname"]))
+            .Concat(c.T("Positions").Where(p => Eq(p["MultiId"], c.Multi?["MultiId"])).Select(p => Recipient("Position", p["PositionId"], p["Description"])))
+            .Concat(c.T("Sites").Where(s => Eq(s["MultiId"], c.Multi?["MultiId"])).Select(s => Recipient("Site", s["SiteId"], s["SiteName"])))
+            .Concat(c.T("Divisions").Where(d => Eq(d["MultiId"], c.Multi?["MultiId"])).Select(d => Recipient("Division", d["DivisionId"], d["Description"])))
+            .Concat(c.Store.Multis.Any(m => Eq(m["ParentMultiUserId"], c.Me)) ? new[] { Recipient("MyStaff", 0, "All my staff") } : new JObject[0])),
+        ["POST news/New"] = c =>
+        {
+            var multi = c.Multi ?? throw new InvalidOperationException("Only a multi user can post news.");
+            List<string> To(string name) => (c.Str(name) ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
+            var sites = To("ToSiteIds").Concat(c.T("Divisions").Where(d => To("ToDivisionIds").Contains((string)d["DivisionId"])).SelectMany(d => d["SiteIds"].Select(i => (string)i))).ToList();
+            // Positions, sites and divisions reach only the poster's staff unless NotJustDescendants is 1.
+            var to = c.Store.Multis.Where(m => Eq(m["MultiId"], multi["MultiId"]) && (int?)m["MultiUserId"] != c.Me && (To("ToMultiUserIds").Contains((string)m["MultiUserId"])
+                || ((c.Int("NotJustDescendants") == 1 || c.Below((int?)m["MultiUserId"])) && (To("ToPositionIds").Contains((string)m["PositionId"]) || sites.Contains((string)m["SiteId"])))
+                || (c.Int("SendToAllDescendants") > 0 && c.Below((int?)m["MultiUserId"])))).Select(m => m["MultiUserId"]).ToList();
+            var news = (JObject)c.Body.DeepClone();
+            news["NewsId"] = c.T("News").Select(n => (int)n["NewsId"]).DefaultIfEmpty(0).Max() + 1;
+            news["MultiId"] = multi["MultiId"];
+            news["CreateId"] = c.Me;
+            news["CreateDate"] = DateTime.Now.ToString("s");
+            news["Recipients"] = new JArray(to);
+            c.T("News").Add(news);
+            return new JObject { ["NewsId"] = news["NewsId"], ["TotalRecipients"] = (int?)news["GlobalNews"] == 1 ? 0 : to.Count };
+        },
     };
 
     /// <summary>A result set of one table.</summary>
@@ -119,6 +182,9 @@ public static class Procedures
 
     /// <summary>A scalar result: one table, one row {"Value": ...}.</summary>
     public static JArray Value(JToken value) => Table(new[] { new JObject { ["Value"] = value } });
+
+    /// <summary>A recipient a news item can be sent to.</summary>
+    private static JObject Recipient(string type, JToken id, JToken name) => new JObject { ["Type"] = type, ["Id"] = id, ["Name"] = name };
 
     /// <summary>A new row with only the named columns.</summary>
     private static JObject Pick(JObject row, params string[] keys) => new JObject(keys.Select(k => new JProperty(k, row[k])));

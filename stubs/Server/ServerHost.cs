@@ -1,11 +1,12 @@
 // Stands in for the maker's data service (login, stored procedures, web methods and the /v1 API); it is not the real back end.
+using Microsoft.AspNetCore.StaticFiles;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using static QuaviVik.Server.Store;
 
 namespace QuaviVik.Server;
 
-/// <summary>Builds and runs the stand-in: /login, /procedure/{name}, /method/{name}, /v1/...</summary>
+/// <summary>Builds and runs the stand-in: /login, /procedure/{name}, /method/{name}, /v1/..., /media/{container}/{name}</summary>
 public static class ServerHost
 {
     /// <summary>Runs the server until stopped.</summary>
@@ -26,6 +27,7 @@ public static class ServerHost
         app.MapPost("/procedure/{name}", h => Dispatch(h, store, false));
         app.MapPost("/method/{name}", h => Dispatch(h, store, true));
         app.Map("/v1/{**path}", h => Api(h, store));
+        app.MapGet("/media/{container}/{name}", (string container, string name) => Media(store, container, name));
         return app;
     }
 
@@ -95,6 +97,18 @@ public static class ServerHost
             }
         }
         return Write(h, code, result);
+    }
+
+    /// <summary>A finished upload's file, by its container and its id with the file's extension.</summary>
+    private static IResult Media(Store store, string container, string name)
+    {
+        JObject upload;
+        lock (store)
+        {
+            upload = store.Table("Uploads").FirstOrDefault(u => Eq(u["Container"], container) && Eq(u["Id"], Path.GetFileNameWithoutExtension(name)));
+        }
+        return upload == null ? Results.NotFound()
+            : Results.File(Convert.FromBase64String((string)upload["Data"]), new FileExtensionContentTypeProvider().TryGetContentType(name, out var type) ? type : "application/octet-stream");
     }
 
     /// <summary>The request body as JSON; null when empty or bad.</summary>
