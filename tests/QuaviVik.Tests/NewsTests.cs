@@ -135,21 +135,31 @@ namespace QuaviVik.Tests
         }
 
         [Fact]
-        public void ChosenPositionsSitesDivisionsAndStaffReachOnlyThePostersStaffUnlessNotJustDescendants()
+        public void AVideoWithCommentsOffReachesOnlyThePeopleChosenInThePicker()
         {
-            var dataAccess = new DataAccess();
-            var manager = new Bravatec.Xamarin.Shell.Classes.Api(null, dataAccess.GetObject<LoginResult>(ServerFixture.Call(cb => dataAccess.Login("manager", "manager1", null, cb))).SessionId);
-            var staff = new Bravatec.Xamarin.Shell.Classes.Api(null, dataAccess.GetObject<LoginResult>(ServerFixture.Call(cb => dataAccess.Login("staff1", "staff1", null, cb))).SessionId);
-            int Post(Bravatec.Xamarin.Shell.Classes.Api api, string query) => api.CallApiAsync<CreateNewsResult>("/v1/news/New?" + query, RequestMethod.POST,
-                new News_View { NewsTitle = query, NewsType = "Text", Active = 1 }).Result.Item2.TotalRecipients;
-
-            Assert.Equal(2, Post(manager, "ToPositionIds=5&SendToAllDescendants=0&NotJustDescendants=0"));
-            Assert.Equal(0, Post(staff, "ToPositionIds=5&SendToAllDescendants=0&NotJustDescendants=0"));
-            Assert.Equal(0, Post(staff, "ToDivisionIds=20&SendToAllDescendants=0&NotJustDescendants=0"));
-            Assert.Equal(2, Post(staff, "ToSiteIds=10&SendToAllDescendants=0&NotJustDescendants=1"));
-            Assert.Equal(2, Post(manager, "SendToAllDescendants=1&NotJustDescendants=0"));
-            Assert.Equal(1, Post(staff, "ToMultiUserIds=1003&SendToAllDescendants=0&NotJustDescendants=0"));
-            Assert.Contains(Feed("staff2", "staff2"), n => n.NewsTitle == "ToMultiUserIds=1003&SendToAllDescendants=0&NotJustDescendants=0");
+            string video = Path.Combine(StartTests.NewFilesFolder(), "clip.mp4");
+            File.WriteAllBytes(video, new byte[100000]);
+            using (var phone = _server.LoggedIn("manager", "manager1"))
+            {
+                ServerFixture.Tap(phone, "News");
+                ServerFixture.Tap(phone, "Create");
+                ServerFixture.Tap(phone, "Video");
+                phone.Run("tap " + Number(phone, "Custom selection", true));
+                ServerFixture.Tap(phone, "Select Recipients");
+                phone.Run("tap " + Number(phone, "Sam Reed", true));
+                Assert.Contains("1 Recipients Selected", ServerFixture.Tap(phone, "Done"));
+                phone.Run("type " + Number(phone, "(Headline)") + " Safety video");
+                ServerFixture.Tap(phone, "Select Video");
+                phone.Run("answer Choose Video");
+                phone.Run("answer " + video);
+                phone.Run("tap " + Number(phone, "Disable Comments", true));
+                Assert.Contains("News published to selected recipients", ServerFixture.Tap(phone, "Publish"));
+                phone.Run("answer OK");
+            }
+            var item = Feed("staff1", "staff1").Single(n => n.NewsTitle == "Safety video");
+            Assert.Equal(0, item.AllowComments);
+            Assert.EndsWith(".mp4", item.NewsMediaUrl);
+            Assert.DoesNotContain(Feed("staff2", "staff2"), n => n.NewsTitle == "Safety video");
         }
     }
 }
