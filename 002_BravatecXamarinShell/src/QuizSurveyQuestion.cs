@@ -287,7 +287,7 @@ namespace Bravatec.Xamarin.Shell
                             QuestionAnswers = getOtherAnswers.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                             //draw image
-                            g_main.Children.Add(new ImageCircle
+                            g_main.Children.Add(new ImageCircle.Forms.Plugin.Abstractions.CircleImage
                             {
                                 Margin = new Thickness(0, 10, 0, 0),
                                 Source = ImageURL,

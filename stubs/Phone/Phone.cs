@@ -23,7 +23,7 @@ namespace QuaviVik.Phone
     /// </summary>
     public sealed partial class Phone : IDisposable
     {
-        public const string Commands = "show, tap N, type N TEXT, pick N ITEM, back, answer TEXT, sleep, resume, away MINUTES, link URL, push KEY VALUE, network on|off, location PROVIDER LAT LON|off, call METHOD [ARG ...], quit";
+        public const string Commands = "show, tap N, type N TEXT, pick N ITEM, back, answer TEXT, sleep, resume, away MINUTES, wait SECONDS, link URL, push KEY VALUE, network on|off, location PROVIDER LAT LON|off, call METHOD [ARG ...], quit";
 
         readonly List<object> _targets = new List<object>();
         readonly List<object> _dialogs = new List<object>();
@@ -63,6 +63,7 @@ namespace QuaviVik.Phone
                 SetServer(new Uri(server));
             }
             Push = SaveSetting;
+            DeviceBridge.PlaySound = sound => Say("played " + sound);
         }
 
         /// <summary>--server URL, --files DIR, --api-level N, --play-services CODE.</summary>
@@ -184,6 +185,7 @@ namespace QuaviVik.Phone
                     case "sleep": Sleep(); break;
                     case "resume": Resume(); break;
                     case "away": Away(TimeSpan.FromMinutes(double.Parse(rest, CultureInfo.InvariantCulture))); break;
+                    case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture))); break;
                     case "link": Link(rest); break;
                     case "push": Do(() => Push(first, second)); break;
                     case "network": Network(rest); break;

@@ -26,5 +26,9 @@ namespace ImageCircle.Forms.Plugin.Abstractions
             get => (Color)GetValue(FillColorProperty);
             set => SetValue(FillColorProperty, value);
         }
+
+        public double BorderWidth { get; set; }
+
+        public bool DownsampleToViewSize { get; set; }
     }
 }

@@ -95,6 +95,21 @@ public static class Procedures
             }
             return Table(new[] { row });
         },
+        // Quiz: rounds, answers and league points
+        ["Get_Generic_SurveySections"] = c => Table(c.Where("SurveyAssigns", "MultiUserId").SelectMany(a => c.T("SurveySections").Where(s => Eq(s["SurveyId"], a["SurveyId"])).Select(s =>
+        {
+            var r = (JObject)s.DeepClone();
+            r["SurveyAssign"] = Pick(a, "Id");
+            r["Questions"] = new JArray(c.T("SurveyQuestions").Where(q => Eq(q["SurveySectionId"], s["Id"])));
+            return r;
+        }))),
+        ["Get_Generic_SurveyAnswers"] = c => Table(c.T("SurveyAnswers").Where(a => c.T("SurveyAssigns").Any(s => Eq(s["Id"], a["SurveyAssignId"]) && (int?)s["MultiUserId"] == c.Me)
+            && (c.Ids("IdList").Count == 0 || c.Ids("IdList").Contains((string)a["Id"])) && c.Ids("QuestionIdList").Contains((string)a["SurveyQuestionId"]))),
+        ["Insert_Generic_SurveyAnswer"] = c => NewRow(c, "SurveyAnswers", "SurveyAssignId", "SurveyQuestionId", "Answer", "Active", "AmendId"),
+        ["Create_Generic_League_Point"] = c => NewRow(c, "LeaguePoints", "MultiId", "Value", "Create_Id", "Parent_Id", "Generic_Configuration_Table_Id", "Notes"),
+        ["Create_Generic_League_Point_Earner"] = c => NewRow(c, "LeaguePointEarners", "Point_Id", "Create_Id", "Parent_Id", "Generic_Configuration_Table_Id"),
+        ["Get_Generic_League_Point"] = c => Table(c.T("LeaguePoints").Where(p => c.Match(p) && (c.P("Earner") as JArray ?? new JArray()).Any(e => c.T("LeaguePointEarners")
+            .Any(r => Eq(r["Point_Id"], p["Id"]) && Eq(r["Parent_Id"], e["Object_Id"]) && Eq(r["Generic_Configuration_Table_Id"], e["Type_Id"]))))),
     };
 
     /// <summary>Web methods (POST /method/{name}); the session is the Session param.</summary>
@@ -203,6 +218,15 @@ public static class Procedures
             r.Remove("DaysAgo");
         }
         return c.T("Incidents");
+    }
+
+    /// <summary>Adds a row of the named params to a table with the next Id; answers that Id.</summary>
+    private static JArray NewRow(Call c, string table, params string[] keys)
+    {
+        var row = new JObject(keys.Select(k => new JProperty(k, c.P(k))));
+        row["Id"] = c.T(table).Select(r => (int?)r["Id"] ?? 0).DefaultIfEmpty(0).Max() + 1;
+        c.T(table).Add(row);
+        return Table(new[] { Pick(row, "Id") });
     }
 
     /// <summary>Whether the session user has a row in a table with this column value that passes a test.</summary>
