@@ -8,11 +8,19 @@ namespace Bravatec.Xamarin.Forms
     internal static class HelperMethods
     {
         /// <summary>
-        /// An image from an address, or none for an empty one.
+        /// The address of an image or file, or none for an empty one.
         /// </summary>
-        public static ImageSource GetUrl(string url)
+        public static string GetUrl(string url)
         {
-            return string.IsNullOrWhiteSpace(url) ? null : ImageSource.FromUri(new System.Uri(url));
+            return string.IsNullOrWhiteSpace(url) ? null : url;
+        }
+
+        /// <summary>
+        /// Opens the address outside the app.
+        /// </summary>
+        public static void OpenLinkInNewPage(string url)
+        {
+            Device.OpenUri(new System.Uri(url));
         }
 
         /// <summary>

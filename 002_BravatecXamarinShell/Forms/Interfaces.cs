@@ -28,6 +28,7 @@ namespace Bravatec.Xamarin.Forms
         int? GetNotificationBadgeCount();
         void SetNotificationBadgeCount(int? count);
         byte[] GetAssetsLibrary(string path);
+        bool OldAPILevel();
     }
 
     /// <summary>

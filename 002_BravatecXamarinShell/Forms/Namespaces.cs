@@ -13,6 +13,13 @@ namespace CustomControls
     }
 }
 
+namespace Bravatec.Xamarin.Forms.Controls
+{
+    internal class NamespacePlaceholder
+    {
+    }
+}
+
 namespace Bravatec.Xamarin.Shell.Controls
 {
     internal class NamespacePlaceholder
@@ -28,6 +35,13 @@ namespace Bravatec.Xamarin.Forms.Serivce
 }
 
 namespace Bravatec.Xamarin.Shell.LegacyModels
+{
+    internal class NamespacePlaceholder
+    {
+    }
+}
+
+namespace Bravatec.Xamarin.Shell.Controls.Legacy
 {
     internal class NamespacePlaceholder
     {

@@ -46,14 +46,12 @@ namespace Bravatec.Xamarin.Forms
     }
 
     /// <summary>
-    /// The HTTP method of an API call; Get and Post are the same members under their other spelling.
+    /// The HTTP method of an API call.
     /// </summary>
     public enum RequestMethod
     {
         GET,
         POST,
-        DELETE,
-        Get = GET,
-        Post = POST
+        DELETE
     }
 }

@@ -422,7 +422,7 @@ namespace Bravatec.Xamarin.Shell
         /// </summary>
         private async void AddProgressBar(double ProgressBarWidth, Tile tile, Bravatec.Core.Models.Api.Campus.List.Content progressbar, Grid g_Tile)
         {
-            Status apiresult = null;
+            Bravatec.Core.Models.Api.Campus.Status apiresult = null;
             string s_Additional = "";
             // The value has the form "$$Id[Property]". Example: "$$Key1[items]" gives data source
             // id "Key1" and the extra property name "items".
@@ -449,7 +449,7 @@ namespace Bravatec.Xamarin.Shell
                         {
                             try
                             {
-                                (bool, Status) tp_api = await api.CallApiAsync<Status>("/v1/" + datasource.Properties[0].Value.ToString(), Bravatec.Xamarin.Forms.RequestMethod.Post);
+                                (bool, Bravatec.Core.Models.Api.Campus.Status) tp_api = await api.CallApiAsync<Bravatec.Core.Models.Api.Campus.Status>("/v1/" + datasource.Properties[0].Value.ToString(), Bravatec.Xamarin.Forms.RequestMethod.POST);
                                 apiresult = tp_api.Item2;
                             }
                             catch (Exception E)
@@ -467,7 +467,7 @@ namespace Bravatec.Xamarin.Shell
                 return;
             }
 
-            var li_StatusItems = new List<Status>();
+            var li_StatusItems = new List<Bravatec.Core.Models.Api.Campus.Status>();
 
             // This value is overwritten for each item in the loop below.
             var i_Percentage = (int)apiresult.Percentage;
@@ -476,13 +476,13 @@ namespace Bravatec.Xamarin.Shell
                 // Reads the named property by reflection. If the property is missing, GetProperty
                 // returns null and this throws inside async void. If the value is not a
                 // List<Status>, the list stays empty and no bars are drawn.
-                li_StatusItems = apiresult.GetType().GetProperty(s_Additional).GetValue(apiresult) as List<Status> ?? li_StatusItems;
+                li_StatusItems = apiresult.GetType().GetProperty(s_Additional).GetValue(apiresult) as List<Bravatec.Core.Models.Api.Campus.Status> ?? li_StatusItems;
             }
             else
             {
                 // Without a property name, the top-level percentage is shown as one bar with no
                 // label.
-                li_StatusItems.Add(new Status() { Percentage = (int)apiresult.Percentage, Ref = "" });
+                li_StatusItems.Add(new Bravatec.Core.Models.Api.Campus.Status() { Percentage = (int)apiresult.Percentage, Ref = "" });
             }
 
             StackLayout sl_ProgressBars = new StackLayout();
@@ -590,7 +590,7 @@ namespace Bravatec.Xamarin.Shell
                 // handlers, so the screen freezes for the duration of the request.
                 Feed feedResults = Task.Run(async () =>
                 {
-                    return await api.CallApiAsync<Feed>(string.Format("/v1/{0}", widget.DataSource[0].Properties[0].Value), Bravatec.Xamarin.Forms.RequestMethod.Post, payload);
+                    return await api.CallApiAsync<Feed>(string.Format("/v1/{0}", widget.DataSource[0].Properties[0].Value), Bravatec.Xamarin.Forms.RequestMethod.POST, payload);
                 }).Result.Item2;
 
                 // A page shorter than 12 ends paging. A page of exactly 12 permits one more
@@ -1364,7 +1364,7 @@ namespace Bravatec.Xamarin.Shell
                             // with no catch here.
                             Response res = Task.Run(async () =>
                             {
-                                return await api.CallApiAsync<Response>(string.Format("/v1/campus/discover/item/{0}/action?Ref={1}", item.Id, item.Action[0].Ref), Bravatec.Xamarin.Forms.RequestMethod.Get);
+                                return await api.CallApiAsync<Response>(string.Format("/v1/campus/discover/item/{0}/action?Ref={1}", item.Id, item.Action[0].Ref), Bravatec.Xamarin.Forms.RequestMethod.GET);
                             }).Result.Item2;
 
                             if (res.Items.Count > 0 && res.Items[0].Action.Count > 0)

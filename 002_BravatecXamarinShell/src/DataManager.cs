@@ -51,6 +51,11 @@ namespace Bravatec.Xamarin.Shell
         public List<Site_View> l_Sites { get; set; } = new List<Site_View>();
         public int CurrentCourseId { get; set; }
 
+        /// <summary>
+        /// The end of MarkResourceViewed: the view is recorded on the service, nothing more to do.
+        /// </summary>
+        public AsyncCallback MarkResourceViewedCompleted => result => DataAccess.GetObject<StringResult>(result);
+
         #endregion Public Properties
 
         #region Public Methods

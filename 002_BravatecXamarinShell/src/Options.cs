@@ -165,11 +165,11 @@ namespace Bravatec.Xamarin.Shell
         #region Public Methods
 
         /// <summary>
-        /// The brand's main menu.
+        /// The brand's main menu; with b_Campus, the campus home with its channels and footer.
         /// </summary>
         public object SelectMainMenu(Page currentPage, Options options, bool b_Campus)
         {
-            return new MainMenuV3(options);
+            return new MainMenuV3(options) { Campus = b_Campus };
         }
 
         #endregion Public Methods

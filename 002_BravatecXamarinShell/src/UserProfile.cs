@@ -7,7 +7,7 @@ namespace Bravatec.Xamarin.Shell
     /// </summary>
     public class UserProfile : ContentPage
     {
-        public UserProfile(DataManager dm, int i_MultiUserId)
+        public UserProfile(DataManager dm, int i_MultiUserId, object o_Parent = null)
         {
             Title = "User Profile";
         }

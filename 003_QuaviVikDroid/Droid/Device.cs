@@ -28,5 +28,13 @@ namespace Bravatec.Xamarin.Droid
         {
             return System.IO.File.ReadAllBytes(path);
         }
+
+        /// <summary>
+        /// Before Android 10 a download needs the storage permission.
+        /// </summary>
+        public bool OldAPILevel()
+        {
+            return Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.Q;
+        }
     }
 }

@@ -253,7 +253,8 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        O = 26
+        O = 26,
+        Q = 29
     }
 
     public static class Build

@@ -177,6 +177,7 @@ namespace QuaviVik.Phone
                 case FileImageSource file: return file.File;
                 case UriImageSource uri: return uri.Uri?.ToString();
                 case StreamImageSource stream: return Captured(stream.Stream?.Target, 0) ?? "(stream)";
+                case FFImageLoading.Svg.Forms.SvgImageSource svg: return Name(svg.ImageSource);
                 default: return source.GetType().Name;
             }
         }

@@ -110,6 +110,18 @@ public static class Procedures
         ["Create_Generic_League_Point_Earner"] = c => NewRow(c, "LeaguePointEarners", "Point_Id", "Create_Id", "Parent_Id", "Generic_Configuration_Table_Id"),
         ["Get_Generic_League_Point"] = c => Table(c.T("LeaguePoints").Where(p => c.Match(p) && (c.P("Earner") as JArray ?? new JArray()).Any(e => c.T("LeaguePointEarners")
             .Any(r => Eq(r["Point_Id"], p["Id"]) && Eq(r["Parent_Id"], e["Object_Id"]) && Eq(r["Generic_Configuration_Table_Id"], e["Type_Id"]))))),
+        // Campus: the library and the resources a search result, a Discover file or the library opens
+        ["GetResourceCategoriesByMultiId"] = c => Table(c.Where("ResourceCategories", "MultiId")),
+        ["GetResourcesByCategoryId"] = c => Table(OfMulti(c, "Resources").Where(r => Eq(r["ResourceCategoryId"], c.P("ResourceCategoryId")))),
+        ["GetResourceById"] = c => Table(OfMulti(c, "Resources").Where(r => Eq(r["ResourceId"], c.P("ResourceId")))),
+        ["MarkResourceViewed"] = c =>
+        {
+            if (!c.Where("ResourcesViewed", "MultiUserId", "ResourceId").Any())
+            {
+                c.T("ResourcesViewed").Add(new JObject { ["MultiUserId"] = c.Int("MultiUserId"), ["ResourceId"] = c.Int("ResourceId") });
+            }
+            return Value(c.Int("ResourceId"));
+        },
     };
 
     /// <summary>Web methods (POST /method/{name}); the session is the Session param.</summary>
@@ -146,10 +158,12 @@ public static class Procedures
             {
                 return Value(false);
             }
-            news["NewsMediaUrl"] = "media/newsmedia/" + news["NewsId"] + "." + upload["Extension"];
+            news["NewsMediaUrl"] = "files/newsmedia/" + news["NewsId"] + "." + upload["Extension"];
             news["Active"] = 1;
             return Value(true);
         },
+        // Campus: the address of a stored file
+        ["GetAzureStorageUrl"] = c => Value(FileUrl(c, c.Str("ContainerName"), c.Str("FileName"))),
     };
 
     /// <summary>/v1 routes by "METHOD path" (path without /v1/, as sent).</summary>
@@ -190,6 +204,72 @@ public static class Procedures
             c.T("News").Add(news);
             return new JObject { ["NewsId"] = news["NewsId"], ["TotalRecipients"] = (int?)news["GlobalNews"] == 1 ? 0 : to.Count };
         },
+        // Campus: the channels, their widgets' data, single sign-on to the portals and the search
+        ["GET campus/channels"] = c => new JArray(OfMulti(c, "CampusChannels").Select(r => Without(r, "MultiId"))),
+        ["POST campus/widget/progress"] = c =>
+        {
+            var parts = new[]
+            {
+                ("Courses", c.T("ValidProducts").Where(v => (int?)v["MultiUserId"] == c.Me).Select(v => (decimal?)v["PercentageComplete"] ?? 0)),
+                ("Checklists", c.T("AuthorisationAssigns").Where(a => (int?)a["MultiUserId"] == c.Me).Select(a => (string)a["AuthorisedDate"] != null ? 100m : 0m))
+            }.Select(p => new JObject { ["Ref"] = p.Item1, ["Percentage"] = p.Item2.DefaultIfEmpty().Average() }).ToList();
+            return new JObject { ["Ref"] = "Progress", ["Percentage"] = parts.Average(p => (decimal)p["Percentage"]), ["Items"] = new JArray(parts) };
+        },
+        ["POST campus/discover/feed"] = c =>
+        {
+            var vars = (c.Body?["Variables"] as JArray ?? new JArray()).OfType<JObject>().ToList();
+            var parent = (string)vars.FirstOrDefault(v => (string)v["Ref"] == "filter")?["Value"];
+            var text = (string)vars.FirstOrDefault(v => (string)v["Ref"] == "text")?["Value"];
+            var items = OfMulti(c, "CampusFeedItems").Where(r => (text != null && parent == null) || Eq(r["ParentId"], parent ?? "0"))
+                .Where(r => text == null || ((string)r["Name"]).Contains(text, StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(r => (bool?)r["Pinned"] == true).ThenBy(r => (int)r["Id"]).ToList();
+            int page = (int?)c.Body?["Page"] ?? 1, size = (int?)c.Body?["PageSize"] ?? 12;
+            return new JObject
+            {
+                ["Items"] = new JArray(items.Skip((page - 1) * size).Take(size).Select(r => FeedItem(c, r))),
+                ["Tags"] = new JArray(items.Select(r => (string)r["Tag"]).Where(t => t != null).Distinct())
+            };
+        },
+        ["GET campus/discover/item/{id}/action"] = c =>
+        {
+            var item = OfMulti(c, "CampusFeedItems").First(r => Eq(r["Id"], c.P("id")));
+            var resource = OfMulti(c, "Resources").First(r => Eq(r["ResourceId"], item["ResourceId"]));
+            return new JObject { ["Items"] = new JArray(new JObject { ["Id"] = item["Id"], ["Action"] = new JArray(Prop("absoluteurl", ResourceUrl(c, resource))) }) };
+        },
+        ["GET account/user/sso"] = c =>
+        {
+            var url = c.Str("url") ?? "";
+            if (!c.T("SsoUrls").Any(s => url.StartsWith((string)s["url"], StringComparison.OrdinalIgnoreCase)))
+            {
+                throw new InvalidOperationException("Single sign-on is not set up for " + url);
+            }
+            var sso = Guid.NewGuid().ToString();
+            c.Store.Sso[sso] = (c.User, url, "Campus");
+            return new JObject { ["Description"] = sso };
+        },
+        ["GET campus/search"] = c =>
+        {
+            var term = c.Str("term") ?? "";
+            c.T("CampusSearchHistory").Add(new JObject { ["MultiUserId"] = c.Me, ["Term"] = term, ["Archived"] = false });
+            var courses = OfMulti(c, "CampusCourses").Where(r => ((string)r["Name"]).Contains(term, StringComparison.OrdinalIgnoreCase))
+                .Select(r => r["CustomCourseId"] != null ? Result((string)r["Name"], "eLearning", "CustomCourse", r["CustomCourseId"]) : Result((string)r["Name"], "eLearning", "Product", r["ProductId"]));
+            var resources = OfMulti(c, "Resources").Where(r => ((string)r["Description"]).Contains(term, StringComparison.OrdinalIgnoreCase))
+                .Select(r => Result((string)r["Description"], "Bookshelf", "Resource", r["ResourceId"]));
+            return new JArray(Group("Search", courses.Concat(resources)));
+        },
+        ["GET campus/search/autocomplete"] = c =>
+        {
+            var rows = c.T("CampusSearchHistory");
+            var history = rows.Where(r => (int?)r["MultiUserId"] == c.Me && (bool?)r["Archived"] != true).Select(r => (string)r["Term"]).Reverse().Distinct(StringComparer.OrdinalIgnoreCase);
+            var popular = rows.GroupBy(r => ((string)r["Term"]).ToLowerInvariant()).OrderByDescending(g => g.Count()).Take(5).Select(g => g.Key);
+            return new JArray(Group("History", history.Select(t => new JObject { ["Name"] = t })), Group("Popular", popular.Select(t => new JObject { ["Name"] = t })));
+        },
+        ["DELETE campus/search/history"] = c =>
+        {
+            var rows = c.T("CampusSearchHistory").Where(r => (int?)r["MultiUserId"] == c.Me && string.Equals((string)r["Term"], c.Str("term"), StringComparison.OrdinalIgnoreCase)).ToList();
+            rows.ForEach(r => r["Archived"] = true);
+            return rows.Count;
+        },
     };
 
     /// <summary>A result set of one table.</summary>
@@ -228,6 +308,69 @@ public static class Procedures
         c.T(table).Add(row);
         return Table(new[] { Pick(row, "Id") });
     }
+
+    /// <summary>Rows of a table that belong to the session user's MultiId.</summary>
+    private static IEnumerable<JObject> OfMulti(Call c, string table) => c.T(table).Where(r => Eq(r["MultiId"], c.Multi?["MultiId"]));
+
+    /// <summary>A copy of a row without the named columns.</summary>
+    private static JObject Without(JObject row, params string[] keys)
+    {
+        var copy = (JObject)row.DeepClone();
+        foreach (var k in keys)
+        {
+            copy.Remove(k);
+        }
+        return copy;
+    }
+
+    /// <summary>The address GET /files/{container}/{name} serves a stored file at.</summary>
+    private static string FileUrl(Call c, string container, string name) => c.Store.BaseUrl + "/files/" + container + "/" + Uri.EscapeDataString(name ?? "");
+
+    /// <summary>A resource's own web address, or its stored file's.</summary>
+    private static string ResourceUrl(Call c, JObject r) => ((string)r["FileName"]).StartsWith("http", StringComparison.OrdinalIgnoreCase)
+        ? (string)r["FileName"] : FileUrl(c, "resources", r["ResourceId"] + "_" + r["FileName"]);
+
+    /// <summary>A campus {Ref, Value} pair.</summary>
+    private static JObject Prop(string reference, JToken value) => new JObject { ["Ref"] = reference, ["Value"] = value };
+
+    /// <summary>A Discover item: a folder (container), a stored file (resourcedownload) or a link (absoluteurl).</summary>
+    private static JObject FeedItem(Call c, JObject r)
+    {
+        var kind = (string)r["Kind"];
+        var properties = new JArray();
+        if (r["Tag"] != null)
+        {
+            properties.Add(Prop("tag", r["Tag"]));
+        }
+        if ((bool?)r["Pinned"] == true)
+        {
+            properties.Add(Prop("pinned", true));
+        }
+        if (kind == "resourcedownload")
+        {
+            properties.Add(Prop("filename", OfMulti(c, "Resources").First(x => Eq(x["ResourceId"], r["ResourceId"]))["FileName"]));
+        }
+        return new JObject
+        {
+            ["Id"] = r["Id"],
+            ["Media"] = new JArray(),
+            ["Content"] = new JArray(Prop("text", r["Name"])),
+            ["Properties"] = properties,
+            ["Action"] = new JArray(Prop(kind, r["Url"] ?? ""))
+        };
+    }
+
+    /// <summary>A search result whose action names the kind of object and its id.</summary>
+    private static JObject Result(string name, string category, string kind, JToken id) => new JObject
+    {
+        ["Name"] = name,
+        ["Icon"] = null,
+        ["Category"] = category,
+        ["Action"] = new JArray(new JObject { ["Ref"] = "open", ["Value"] = kind, ["Properties"] = new JArray(Prop("id", id)) })
+    };
+
+    /// <summary>A channel of search results.</summary>
+    private static JObject Group(string category, IEnumerable<JObject> results) => new JObject { ["Name"] = category, ["Category"] = category, ["Children"] = new JArray(results) };
 
     /// <summary>Whether the session user has a row in a table with this column value that passes a test.</summary>
     private static bool Done(Call c, string table, string column, string data, Func<JObject, bool> ok) =>

@@ -6,7 +6,7 @@ using static QuaviVik.Server.Store;
 
 namespace QuaviVik.Server;
 
-/// <summary>Builds and runs the stand-in: /login, /procedure/{name}, /method/{name}, /v1/..., /media/{container}/{name}</summary>
+/// <summary>Builds and runs the stand-in: /login, /procedure/{name}, /method/{name}, /v1/..., /files/{container}/{name}</summary>
 public static class ServerHost
 {
     /// <summary>Runs the server until stopped.</summary>
@@ -19,15 +19,16 @@ public static class ServerHost
     public static WebApplication Create(string[] args)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
-        builder.WebHost.UseUrls(new ConfigurationBuilder().AddCommandLine(args).Build()["urls"] ?? "http://127.0.0.1:5080");
+        var urls = new ConfigurationBuilder().AddCommandLine(args).Build()["urls"] ?? "http://127.0.0.1:5080";
+        builder.WebHost.UseUrls(urls);
         builder.Logging.SetMinimumLevel(LogLevel.Warning).AddFilter("Microsoft.Hosting.Lifetime", LogLevel.Information);
         var app = builder.Build();
-        var store = new Store(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+        var store = new Store(Path.Combine(AppContext.BaseDirectory, "seed.json")) { BaseUrl = urls.Split(';')[0].TrimEnd('/') };
         app.MapPost("/login", h => Login(h, store));
         app.MapPost("/procedure/{name}", h => Dispatch(h, store, false));
         app.MapPost("/method/{name}", h => Dispatch(h, store, true));
         app.Map("/v1/{**path}", h => Api(h, store));
-        app.MapGet("/media/{container}/{name}", (string container, string name) => Media(store, container, name));
+        app.MapGet("/files/{container}/{name}", (string container, string name) => StoredFile(store, container, name));
         return app;
     }
 
@@ -74,7 +75,14 @@ public static class ServerHost
         var route = h.Request.Method.ToUpperInvariant() + " " + h.Request.RouteValues["path"];
         var ps = h.Request.Query.ToDictionary(q => q.Key, q => (JToken)q.Value.ToString(), StringComparer.OrdinalIgnoreCase);
         var body = HttpMethods.IsGet(h.Request.Method) ? null : await Read(h);
-        await Run(h, store, sid, Procedures.Routes.GetValueOrDefault(route), "Unknown route " + route, ps, body, new JArray());
+        var handler = Procedures.Routes.GetValueOrDefault(route);
+        var id = System.Text.RegularExpressions.Regex.Match(route, @"(?<=/)\d+(?=/|$)");
+        if (handler == null && id.Success)
+        {
+            ps["id"] = id.Value;
+            handler = Procedures.Routes.GetValueOrDefault(route.Remove(id.Index, id.Length).Insert(id.Index, "{id}"));
+        }
+        await Run(h, store, sid, handler, "Unknown route " + route, ps, body, new JArray());
     }
 
     /// <summary>Checks the session, runs the handler (or answers empty if the user rule fails) and writes the answer.</summary>
@@ -99,16 +107,17 @@ public static class ServerHost
         return Write(h, code, result);
     }
 
-    /// <summary>A finished upload's file, by its container and its id with the file's extension.</summary>
-    private static IResult Media(Store store, string container, string name)
+    /// <summary>A stored file: an upload finished in the store (by container and id), else a seed file in files/{container}/.</summary>
+    private static IResult StoredFile(Store store, string container, string name)
     {
         JObject upload;
         lock (store)
         {
             upload = store.Table("Uploads").FirstOrDefault(u => Eq(u["Container"], container) && Eq(u["Id"], Path.GetFileNameWithoutExtension(name)));
         }
-        return upload == null ? Results.NotFound()
-            : Results.File(Convert.FromBase64String((string)upload["Data"]), new FileExtensionContentTypeProvider().TryGetContentType(name, out var type) ? type : "application/octet-stream");
+        string type = new FileExtensionContentTypeProvider().TryGetContentType(name, out var t) ? t : "application/octet-stream";
+        return upload != null ? Results.File(Convert.FromBase64String((string)upload["Data"]), type)
+            : Results.File(Path.Combine(AppContext.BaseDirectory, "files", Path.GetFileName(container), Path.GetFileName(name)), type);
     }
 
     /// <summary>The request body as JSON; null when empty or bad.</summary>

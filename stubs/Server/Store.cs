@@ -17,6 +17,9 @@ public sealed class Store
     /// <summary>Unused SSO value to the user, Key and Guid it was issued with.</summary>
     public readonly Dictionary<string, (JObject User, string Key, string Guid)> Sso = new Dictionary<string, (JObject, string, string)>();
 
+    /// <summary>The address the server is reached at, without a trailing slash.</summary>
+    public string BaseUrl { get; set; }
+
     /// <summary>Loads the tables from the seed file.</summary>
     public Store(string seedPath)
     {

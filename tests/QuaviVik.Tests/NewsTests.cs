@@ -66,7 +66,7 @@ namespace QuaviVik.Tests
                 Assert.Contains("Image Selected", phone.Run("answer " + photo));
 
                 Assert.Contains("News published to selected recipients", ServerFixture.Tap(phone, "Publish"));
-                Assert.Matches("== < News \\(NewsPage\\) ==\n\\[1\\] button \"Create\"\nHarbour menu\nimage http://127.0.0.1:\\d+/media/newsmedia/\\d+\\.jpg\n", phone.Run("answer OK"));
+                Assert.Matches("== < News \\(NewsPage\\) ==\n\\[1\\] button \"Create\"\nHarbour menu\nimage http://127.0.0.1:\\d+/files/newsmedia/\\d+\\.jpg\n", phone.Run("answer OK"));
             }
             using (var phone = _server.LoggedIn("staff1", "staff1"))
             {
