@@ -29,6 +29,7 @@ namespace Bravatec.Xamarin.Forms
         void SetNotificationBadgeCount(int? count);
         byte[] GetAssetsLibrary(string path);
         bool OldAPILevel();
+        void IntentDocument(int resourceId, string url, Action<DownloadEventArgs> handler, string resourceType = null);
     }
 
     /// <summary>

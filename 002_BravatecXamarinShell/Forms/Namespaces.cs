@@ -47,3 +47,10 @@ namespace Bravatec.Xamarin.Shell.Controls.Legacy
     {
     }
 }
+
+namespace Bravatec.Xamarin.Forms.Serialization
+{
+    internal class NamespacePlaceholder
+    {
+    }
+}

@@ -112,5 +112,7 @@ namespace Bravatec.Xamarin.Forms
         public string Link_Additional { get; set; }
         public int Create_Id { get; set; }
         public System.DateTime Create_Date { get; set; }
+        public int Assign_Id { get; set; }
+        public int Assigned_Id { get; set; }
     }
 }

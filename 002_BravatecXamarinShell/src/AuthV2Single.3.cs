@@ -240,8 +240,6 @@ namespace Bravatec.Xamarin.Shell
 
         private async Task AttachFileIOS()
         {
-            CrossFilePicker crossFilePicker = new CrossFilePicker();
-           
             var resultio = await CrossFilePicker.Current.PickFile();
             // A null result means the picker was cancelled, so nothing is uploaded.
             if (resultio == null) 
@@ -252,8 +250,8 @@ namespace Bravatec.Xamarin.Shell
                 FileName = resultio.FileName.GetFilenameFromPath(),
                 FileExtention = resultio.FileName.FileExtention(),
             };        
-            // UploadFile is not awaited here, so errors from it do not reach this method.
-            UploadFile(null, fu);
+            // The upload is not awaited here, so errors from it do not reach this method.
+            FileUpload_FileAddedEvent(fu);
         }
         private async Task AttachFileAndroid()
         {       
@@ -300,7 +298,7 @@ namespace Bravatec.Xamarin.Shell
                         CurrentChunk = 0,
                         FileName = str_withoutExt
                     };
-                    await UploadFile(null, fu);
+                    await FileUpload_FileAddedEvent(fu);
                 }
                 catch (Exception ex)
                 {
@@ -426,7 +424,7 @@ namespace Bravatec.Xamarin.Shell
                 // on each upload.
                 i_CurrentChunkNo = 0;
 
-                _currentFileUpload.UploadId = documentId.First().NewId;
+                _currentFileUpload.UploadId = documentId.First().NewId.ToString();
 
                 // The evidence link is created before any bytes are sent. Chunk upload starts only
                 // after the server returns a link id. Otherwise the user is shown a failure alert.
@@ -525,6 +523,8 @@ namespace Bravatec.Xamarin.Shell
                         Create_Date = DateTime.Now,
                         Link_Additional = "EvidenceUpload",
                         Link_Description = _currentFileUpload.FileName + "." + _currentFileUpload.FileExtention,
+                        Assign_Id = currentAuthAssign.MultiUserAuthorisationAssignId,
+                        Assigned_Id = (int)currentAuthAssign.MultiUserId,
                     };
 
 
@@ -736,6 +736,8 @@ namespace Bravatec.Xamarin.Shell
                         Create_Date = DateTime.Now,
                         Link_Additional = "EvidenceUpload",
                         Link_Description = fileUpload.FileName + "." + fileUpload.FileExtention,
+                        Assign_Id = currentAuthAssign.MultiUserAuthorisationAssignId,
+                        Assigned_Id = (int)currentAuthAssign.MultiUserId,
 
                     };
 

@@ -75,11 +75,11 @@ namespace Bravatec.Xamarin.Shell
             // change nothing here.
             if (aav != null)
             {
-                if (ParentPage.l_MultiUserAuthSummaries != null)
+                if (ParentPage.l_Descendants != null)
                 {
                     // The summary's user id is cast to decimal so it can be compared with the
                     // assignment's MultiUserId.
-                    MultiUserAuthsSummary auth = ParentPage.l_MultiUserAuthSummaries.FirstOrDefault(t => (decimal)t.MultiUserId == aav.MultiUserId);
+                    MultiUserAuthsSummary auth = ParentPage.l_Descendants.FirstOrDefault(t => (decimal)t.MultiUserId == aav.MultiUserId);
                     if (auth != null)
                     {
                         aav.authorisationAssign.Auth = ParentPage.l_Auths.FirstOrDefault(c => (decimal)c.Parent_Id == aav.AuthorisationId);
@@ -255,7 +255,7 @@ namespace Bravatec.Xamarin.Shell
                         l_AllComments.Remove(aac);
                     }
 
-                    Device.BeginInvokeOnMainThread(OnCommentDeleted);
+                    Device.BeginInvokeOnMainThread(nup);
                 });
             }
         }
@@ -340,7 +340,7 @@ namespace Bravatec.Xamarin.Shell
                 btn_SaveChanges.Clicked += async (object sender, EventArgs e2) =>
                 {
 
-                    bool confirm = await DisplayAlert("Delete comment?", "Once you delete your comment, it cannot be undone", "Delete", "Cancel");
+                    bool confirm = await DisplayAlert("Save Changes?", "Are you sure?", "Yes", "Cancel");
                     if (confirm)
                     {
                         ai_CommentSaving.IsVisible = true;
@@ -350,13 +350,15 @@ namespace Bravatec.Xamarin.Shell
                         {
                             this.dataManager.DataAccess.GetList<CreateCommentResult>(res, true, null);
 
-                            // After saving, only the cached comment text is updated; the activity
-                            // entry and its label keep the text they had before.
+                            // After saving, the cached comment and the activity entry take the new
+                            // text, and the activity is drawn again without the editor.
                             AuthorisationAssignComment aac = l_AllComments.FirstOrDefault(f => f.Id == Entry.EntryId);
                             if (aac != null)
                             {
                                 aac.Comment = e_Edit.Text;
                             }
+                            Entry.EntryContent = e_Edit.Text;
+                            Device.BeginInvokeOnMainThread(nup);
                         });
                     }
                 };

@@ -13,7 +13,7 @@ namespace Bravatec.Xamarin.Shell
         /// The edit controls are torn down before the prompt, so the layout is restored whether the
         /// user picks Yes or Cancel.
         /// </summary>
-        private async void E_Edit_Unfocused(object sender, global::Xamarin.Forms.FocusEventArgs e)
+        private async void E_Edit_Unfocused(Grid g_Parent, Button btn_Cancel, Button btn_SaveChanges, EditorAutoHeight e_Edit, CachedImageExtended editComment, CachedImageExtended img_Delete, Label lbl_Child, AuthActivity Entry)
         {//Save changes
             g_Parent.Children.Remove(btn_Cancel);
             g_Parent.Children.Remove(btn_SaveChanges);
@@ -50,7 +50,7 @@ namespace Bravatec.Xamarin.Shell
             }
         }
 
-        private async Task FileUpload_FileAddedEvent(FileUpload fileUpload, Style.ImageCollection imageCollection)
+        private async Task FileUpload_FileAddedEvent(FileUpload fileUpload)
         {
             try
             {

@@ -150,7 +150,7 @@ namespace Bravatec.Xamarin.Shell
 
                             CachedImageExtended editComment = new CachedImageExtended()
                             {
-                                Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.EditIconBlack.png", null),
+                                Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.EditIconBlack.png"),
                                 DownsampleToViewSize = true,
                                 HeightRequest = 30,
                                 WidthRequest = 30,
@@ -184,43 +184,13 @@ namespace Bravatec.Xamarin.Shell
                                                         break;
                                                     case "DELETE COMMENT":
                                                     {
-                                                        DataManager.GetInstance().DataAccess.CallProcedure(DataManager.GetInstance().SessionId, "DeleteAuthComment",
-                                                            new List<Param>
-                                                            {
-                                                                new Param("Id", Entry.Id),
-                                                                new Param("MultiUserId",
-                                                                    ((MultiUser) dataManager.MultiUser).MultiUserId),
-                                                                new Param("AssignId", currentAuthAssign.id),
-                                                                new Param("HistoryId", currentAuthAssign.HistoryId)
-
-                                                            },
-                                                            DataManager.GetInstance().DeleteAuthCommentCompleted);
+                                                        Device.BeginInvokeOnMainThread(() => DeleteComment(Entry));
                                                         break;
                                                     }
                                                     case "EDIT COMMENT":
                                                     {
-                                                        // The edit panel carries the Id of the comment being
-                                                        // edited in its ClassId.
-                                                        grd_EditComment.ClassId = Entry.Id.ToString();
-                                                        grd_EditComment.IsVisible = true;
-                                                        bv_EditBackground.HeightRequest = 350;
-
-                                                        // This finds the comment text by the ClassId
-                                                        // "EntryContent" set on the content label in this
-                                                        // entry's grid, so that ClassId and this lookup must
-                                                        // stay in step. If no such label is found, the edit
-                                                        // box keeps its previous text.
-                                                        var parentEntryContent = ((Grid) editComment.Parent).Children.FirstOrDefault(s =>
-                                                            ((View) s).ClassId == "EntryContent");
-
-                                                        if (parentEntryContent != null)
-                                                        {
-                                                            var label2 = ((Label) parentEntryContent);
-                                                            string text = label2.Text;
-                                                            txt_EditComment.Text = text;
-
-                                                        }
-
+                                                        // The comment is edited in place, in this entry's grid.
+                                                        Device.BeginInvokeOnMainThread(() => EditComment(Entry, editComment));
                                                         break;
                                                     }
                                                 }
@@ -238,7 +208,7 @@ namespace Bravatec.Xamarin.Shell
 
                             CachedImageExtended deleteComment = new CachedImageExtended()
                             {
-                                Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.delete_dark.png", null),
+                                Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.delete_dark.png"),
                                 DownsampleToViewSize = true,
                                 HeightRequest = 30,
                                 WidthRequest = 30,
@@ -250,24 +220,13 @@ namespace Bravatec.Xamarin.Shell
                                 AutomationId = "ath_DeleteCommentBtn"
                             };
                             td.Children.Add(deleteComment, 2, 1);
-                            // Tapping this icon deletes straight away, with no action sheet. It
-                            // sends the same procedure and parameters as the action sheet's delete
-                            // option.
+                            // Tapping this icon deletes the comment, as the action sheet's delete
+                            // option does.
                             deleteComment.GestureRecognizers.Add(new TapGestureRecognizer
                             {
                                 Command = new Command(() =>
                                 {
-                                    DataManager.GetInstance().DataAccess.CallProcedure(DataManager.GetInstance().SessionId, "DeleteAuthComment",
-                                        new List<Param>
-                                        {
-                                            new Param("Id", Entry.Id),
-                                            new Param("MultiUserId",
-                                                ((MultiUser) dataManager.MultiUser).MultiUserId),
-                                            new Param("AssignId", currentAuthAssign.id),
-                                            new Param("HistoryId", currentAuthAssign.HistoryId)
-
-                                        },
-                                        DataManager.GetInstance().DeleteAuthCommentCompleted);
+                                    DeleteComment(Entry);
                                 })
 
                             });
@@ -330,7 +289,7 @@ namespace Bravatec.Xamarin.Shell
                             EvidenceType = true;
                             gl_Clicked = new GenericLink()
                             {
-                                Link_Id = Entry.Id,
+                                Link_Id = (int)Entry.EntryId,
                                 Link_Description = Entry.EntryContent.Substring(
                                     Entry.EntryContent.LastIndexOf('.'))
                             };
@@ -341,7 +300,7 @@ namespace Bravatec.Xamarin.Shell
                                 "GetAzureActivityLogStorageURL",
                                 new List<Param>
                                 {
-                                    new Param("activityId", Entry.Id),
+                                    new Param("activityId", Entry.EntryId),
                                     new Param("sessionId", dataManager.SessionId),
                                     new Param("iden", dataManager.Iden),
                                     new Param("emulate", dataManager.BestFitEmulation)
@@ -632,7 +591,7 @@ namespace Bravatec.Xamarin.Shell
                 resourceGrid.BackgroundColor = Color.White;
                 resourceGrid.Children.Add(new CachedImageExtended
                 {
-                    Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.Tick.png", null),
+                    Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.Tick.png"),
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
                     Margin = new Thickness(5, 5),

@@ -102,7 +102,7 @@ namespace Bravatec.Xamarin.Shell
             // The lookup key is "1" for an admin and "2" otherwise. The configuration value that
             // comes back picks who may upload: "1" means the employee only, "2" means the manager
             // only, and "3" means both.
-            Generic_Configuration c = ParentPage.l_ResourceNeedUpload.FirstOrDefault(rcrnu => rcrnu.AltKey == (dm.MultiUser.Admin ? "1" : "2"));
+            Generic_Configuration c = ParentPage.l_ResourceNeedUpload.FirstOrDefault(rcrnu => rcrnu.Parent_Id == aav.AuthorisationId && rcrnu.AltKey == (dm.MultiUser.Admin ? "1" : "2"));
             // If multi-upload is off or no configuration row matches, b_UploadEvidence stays at
             // its default, and the upload panel further down is never built.
             if (ParentPage.b_MultiUploadEvidence && c != null)
@@ -498,10 +498,10 @@ namespace Bravatec.Xamarin.Shell
                 };
                 colInnerSelfAuthComment.Children.Add(sl_Resources, 0, 4);
 
-                // The resource ids come from configuration keyed the same way as the upload
-                // setting: "1" for an admin and "2" otherwise. Int32.Parse throws if a configured
-                // value is not an integer.
-                l_ResourceIds = dataManager.l_MultiAuthResourceConfig.Where(ac => ac.Key == (dm.MultiUser.Admin ? "1" : "2")).Select(s => Int32.Parse(s.Value)).ToList();
+                // The resource ids come from this item's configuration, keyed the same way as the
+                // upload setting: "1" for an admin and "2" otherwise. Int32.Parse throws if a
+                // configured value is not an integer.
+                l_ResourceIds = dataManager.l_MultiAuthResourceConfig.Where(ac => ac.Parent_Id == aav.AuthorisationId && ac.Key == (dm.MultiUser.Admin ? "1" : "2")).Select(s => Int32.Parse(s.Value)).ToList();
                 i_ResourceCount = l_ResourceIds.Count;
 
                 if (i_ResourceCount > 0)
@@ -663,6 +663,7 @@ namespace Bravatec.Xamarin.Shell
                     AutomationId = "ath_PostCommentBtn"
                 };
                 btn_PostComment.Clicked += btn_PostCommentViewed;
+                SetupCommentSaving(e_PostComment);
 
                 col_CommentPanel.Children.Add(btn_PostComment, 1, 0);
 

@@ -11,5 +11,14 @@ namespace Bravatec.Xamarin.Shell
         {
             Title = "Checklists";
         }
+
+        /// <summary>
+        /// The tabs of the checklists page, in their order.
+        /// </summary>
+        public enum AuthorisationsPages
+        {
+            UserAuthorisations,
+            StaffAuthorisations
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading.Tasks;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Shell.Menu;
 using Newtonsoft.Json;
@@ -55,6 +56,13 @@ namespace Bravatec.Xamarin.Shell
         /// The end of MarkResourceViewed: the view is recorded on the service, nothing more to do.
         /// </summary>
         public AsyncCallback MarkResourceViewedCompleted => result => DataAccess.GetObject<StringResult>(result);
+
+        public List<Authorisations> l_MultiAuths { get; set; } = new List<Authorisations>();
+        public List<AuthorisationGroups> l_MultiAuthGroups { get; set; } = new List<AuthorisationGroups>();
+        public List<Generic_Configuration> l_MultiAuthResourceConfig { get; set; } = new List<Generic_Configuration>();
+        public bool b_AuthResourcesCalled { get; set; }
+        public string Iden { get; set; }
+        public bool BestFitEmulation { get; set; }
 
         #endregion Public Properties
 
@@ -142,6 +150,38 @@ namespace Bravatec.Xamarin.Shell
                 settings.Save(prefix + "UserUploadIdApproved", "");
                 ((BaseMenuData)Options.MenuData).NavigatePage(new AuthsV2Main(this));
             }
+        }
+
+        /// <summary>
+        /// The folder, under the app's files, where photos and videos taken for an upload are kept.
+        /// </summary>
+        public string GetFileUploadRelativePath()
+        {
+            return "Uploads";
+        }
+
+        /// <summary>
+        /// Reads the reply of MarkResourceViewed, so that a fault reaches the user.
+        /// </summary>
+        public void MarkResourceViewedCompleted(IAsyncResult result)
+        {
+            try
+            {
+                DataAccess.GetObject<StringResult>(result);
+            }
+            catch (Exception ex)
+            {
+                GenericFaultHandling(ex);
+            }
+        }
+
+        /// <summary>
+        /// Keeps an exception the user need not see in the debug log.
+        /// </summary>
+        public static Task LogExceptionToAppCenter(Exception ex)
+        {
+            Debug.WriteLine(ex);
+            return Task.CompletedTask;
         }
 
         #endregion Public Methods

@@ -1,6 +1,11 @@
+using System;
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Forms.Enums;
+using Plugin.FilePicker;
+using Plugin.FilePicker.Abstractions;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Xamarin.Forms;
@@ -8,7 +13,7 @@ using Xamarin.Forms;
 namespace Bravatec.Xamarin.Shell.Controllers
 {
     /// <summary>
-    /// Gets a photo or video from the user: the camera or the gallery, as the user chooses.
+    /// Photos, videos and files the user picks, and their upload to the service as documents.
     /// </summary>
     public static class MediaController
     {
@@ -58,6 +63,53 @@ namespace Bravatec.Xamarin.Shell.Controllers
             }
 
             return (video == null ? ContentType.None : ContentType.Video, video);
+        }
+
+        /// <summary>
+        /// Asks which of the three the user gives (a photo, a video or a file, in that order) and reads what he picks;
+        /// null when he cancels.
+        /// </summary>
+        public static async Task<FileUpload> GetFileUserActionAsync(DataManager dataManager, string option1, string option2, string option3)
+        {
+            string action = await Application.Current.MainPage.DisplayActionSheet(null, "Cancel", null, option1, option2, option3);
+            string path;
+            if (action == option1 || action == option2)
+            {
+                (ContentType type, MediaFile media) = action == option1 ? await GetPhotoFromUserAction(dataManager) : await GetVideoFromUserAction(dataManager);
+                path = media?.Path;
+            }
+            else if (action == option3)
+            {
+                FileData file = await CrossFilePicker.Current.PickFile();
+                path = file?.FilePath;
+            }
+            else
+            {
+                return null;
+            }
+            return path == null ? null : new FileUpload
+            {
+                FileName = path.GetFilenameFromPath(),
+                FileExtention = path.FileExtention(),
+                BytesToUpload = File.ReadAllBytes(path).ToList()
+            };
+        }
+
+        /// <summary>
+        /// Stores the file on the service as a document of the type given, in the container given, for the item
+        /// (such as an appraisal) given; the new document's Id, or null when the service refused it.
+        /// </summary>
+        public static async Task<IdObj> UploadFileDocApi(DataManager dataManager, FileUpload file, string documentType, string container, object itemId = null)
+        {
+            (bool success, IdObj document) = await dataManager.api.CallApiAsync<IdObj>("/v1/misc/Document", RequestMethod.POST, new
+            {
+                DocumentType = documentType,
+                Container = container,
+                ItemId = itemId,
+                FileName = file.FileName + "." + file.FileExtention,
+                BytesBase64String = Convert.ToBase64String(file.BytesToUpload.ToArray())
+            });
+            return success ? document : null;
         }
     }
 }
