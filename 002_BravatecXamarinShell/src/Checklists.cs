@@ -30,12 +30,16 @@ namespace Bravatec.Xamarin.Shell
         }
 
         /// <summary>
-        /// Shows the sheet over the page and does what the user picks; Cancel does nothing.
+        /// Shows the sheet over the page and, once it has closed, does what the user picked; Cancel does nothing.
         /// </summary>
         public async void Show(Page page)
         {
             string chosen = await page.DisplayActionSheet(null, "Cancel", null, _items.Select(i => i.Key).ToArray());
-            _items.FirstOrDefault(i => i.Key == chosen).Value?.Invoke();
+            Action action = _items.FirstOrDefault(i => i.Key == chosen).Value;
+            if (action != null)
+            {
+                Device.BeginInvokeOnMainThread(action);
+            }
         }
     }
 

@@ -114,14 +114,56 @@ public static class Procedures
         ["GetResourceCategoriesByMultiId"] = c => Table(c.Where("ResourceCategories", "MultiId")),
         ["GetResourcesByCategoryId"] = c => Table(OfMulti(c, "Resources").Where(r => Eq(r["ResourceCategoryId"], c.P("ResourceCategoryId")))),
         ["GetResourceById"] = c => Table(OfMulti(c, "Resources").Where(r => Eq(r["ResourceId"], c.P("ResourceId")))),
+        // Checklists, and the resources and documents that campus, benefits, appraisals and news share
+        ["GetAuthorisationsByMultiId"] = c => Table(c.Where("Authorisations", "MultiId")),
+        ["GetAuthorisationGroupsByMultiId"] = c => Table(c.Where("AuthorisationGroups", "MultiId")),
+        ["Get_Authorisations"] = c => Table(c.T("Authorisations").Where(r => Eq(r["MultiId"], c.Multi?["MultiId"])
+            && new[] { "AuthorisationId", "AuthorisationGroupId" }.All(k => c.Ids(k).Count == 0 || c.Ids(k).Contains((string)r[k])))),
+        ["Get_AuthorisationAssign"] = c => Table(c.T("AuthorisationAssigns").Where(r => (Eq(r["MultiUserId"], c.P("MultiuserId")) || c.Ids("MultiuserId_List").Contains((string)r["MultiUserId"]))
+            && c.Below((int?)r["MultiUserId"]) && c.Ids("AuthorisationGroupId_List").Contains((string)r["AuthorisationGroupID"])).Select(r =>
+        {
+            var a = (JObject)r.DeepClone();
+            a["MultiUserAuthorisationAssignId"] = r["AuthorisationAssignId"];
+            return a;
+        })),
+        ["GetAuthorisationsResourceConfigByMultiId"] = c => Table(c.Where("AuthorisationResourceConfigs", "MultiId")),
+        ["Get_Evidence_Required_Auths"] = c => Table(c.Where("EvidenceRequiredAuths", "MultiId")),
+        ["Get_HIT_Criteria_Links"] = c => Table(c.T("GenericLinks").Where(l => (int?)l["Object_Generic_Configuration_Table_Id"] == 76 && (int?)l["Generic_Configuration_Key_Id"] == 454)
+            .Select(l => (Link: l, Assign: c.Where("AuthorisationAssigns", "MultiUserId").FirstOrDefault(a => Eq(a["AuthorisationAssignId"], l["Object_Id"])))).Where(x => x.Assign != null).Select(x =>
+        {
+            var l = (JObject)x.Link.DeepClone();
+            l["Assign_Id"] = x.Assign["AuthorisationAssignId"];
+            l["Assigned_Id"] = x.Assign["MultiUserId"];
+            return l;
+        })),
+        ["SelfAuthorisation"] = c => SignOff(c, a =>
+        {
+            a["SelfAuthDate"] = Now();
+            a["NA"] = null;
+        }),
+        ["CancelSelfAuthorisation"] = c => SignOff(c, a => a["SelfAuthDate"] = null),
+        ["MarkAuthorisationAsNA"] = c => SignOff(c, a =>
+        {
+            a["NA"] = 1;
+            a["NADate"] = Now();
+            a["SelfAuthDate"] = null;
+        }),
+        ["UnMarkAuthorisationAsNA"] = c => SignOff(c, a =>
+        {
+            a["NA"] = 0;
+            a["NADate"] = null;
+        }),
+        ["Create_AuthorisationAssign_Comment"] = c => Table(new[] { new JObject { ["Id"] = Comment(c, c.Int("AuthorisationAssignId"), c.Str("Comment"), c.Int("Id")) } }),
         ["MarkResourceViewed"] = c =>
         {
             if (!c.Where("ResourcesViewed", "MultiUserId", "ResourceId").Any())
             {
-                c.T("ResourcesViewed").Add(new JObject { ["MultiUserId"] = c.Int("MultiUserId"), ["ResourceId"] = c.Int("ResourceId") });
+                c.T("ResourcesViewed").Add(new JObject { ["MultiUserId"] = c.P("MultiUserId"), ["ResourceId"] = c.P("ResourceId") });
             }
-            return Value(c.Int("ResourceId"));
+            return Value("Success");
         },
+        ["InsertDocument"] = c => Table(new[] { new JObject { ["NewId"] = Document(c, c.Str("DocumentType"), c.Str("FileName"), c.P("ItemId")) } }),
+        ["Create_Generic_Link"] = c => Table(new[] { new JObject { ["Id"] = Link(c, new JObject(c.Params.Where(p => !new[] { "Id", "Amend_Id" }.Contains(p.Key)).Select(p => new JProperty(p.Key, p.Value)))) } }),
     };
 
     /// <summary>Web methods (POST /method/{name}); the session is the Session param.</summary>
@@ -133,22 +175,6 @@ public static class Procedures
             c.Store.Sso[sso] = (c.User, c.Str("Key"), c.Str("Guid"));
             return Value(sso);
         },
-        // Uploads in chunks (checklists, news)
-        ["UploadFilePart"] = c =>
-        {
-            var upload = c.Where("Uploads", "Container", "Id").FirstOrDefault();
-            if (c.Int("ChunkNo") == 1)
-            {
-                c.T("Uploads").Remove(upload);
-                c.T("Uploads").Add(upload = new JObject { ["Container"] = c.P("Container"), ["Id"] = c.P("Id"), ["Extension"] = c.P("Extension"), ["Data"] = "" });
-            }
-            if (upload == null)
-            {
-                return Value("The upload was not started");
-            }
-            upload["Data"] = Convert.ToBase64String(Convert.FromBase64String((string)upload["Data"]).Concat(Convert.FromBase64String(c.Str("BytesBase64String"))).ToArray());
-            return Value("Success");
-        },
         // News
         ["EndNewsUpload"] = c =>
         {
@@ -158,12 +184,44 @@ public static class Procedures
             {
                 return Value(false);
             }
+            c.T("Uploads").Remove(upload);
+            StoreFile(c, "newsmedia", news["NewsId"] + "." + upload["Extension"], (string)upload["Data"]);
             news["NewsMediaUrl"] = "files/newsmedia/" + news["NewsId"] + "." + upload["Extension"];
             news["Active"] = 1;
             return Value(true);
         },
-        // Campus: the address of a stored file
+        // Checklists, and the resources, documents and uploads that campus, benefits, appraisals and news share
         ["GetAzureStorageUrl"] = c => Value(FileUrl(c, c.Str("ContainerName"), c.Str("FileName"))),
+        ["GetAzureActivityLogStorageURL"] = c => Value(c.T("Documents").Where(d => Eq(d["DocumentId"], c.P("activityId")) && c.Below((int?)d["MultiUserId"]))
+            .Select(d => FileUrl(c, "documents", d["DocumentId"] + "_" + d["FileName"])).FirstOrDefault()),
+        ["UploadFilePart"] = c =>
+        {
+            var upload = c.Where("Uploads", "Container", "Id").FirstOrDefault();
+            byte[] chunk = Convert.FromBase64String(c.Str("BytesBase64String"));
+            if (c.Int("ChunkNo") == 1)
+            {
+                c.T("Uploads").Remove(upload);
+                c.T("Uploads").Add(new JObject { ["Container"] = c.P("Container"), ["Id"] = c.P("Id"), ["Extension"] = c.P("Extension"), ["Data"] = Convert.ToBase64String(chunk) });
+                return Value("Success");
+            }
+            if (upload == null)
+            {
+                return Value("The upload was not started.");
+            }
+            upload["Data"] = Convert.ToBase64String(Convert.FromBase64String((string)upload["Data"]).Concat(chunk).ToArray());
+            return Value("Success");
+        },
+        ["EndDocumentUpload"] = c =>
+        {
+            var upload = c.T("Uploads").FirstOrDefault(u => Eq(u["Container"], "documents") && Eq(u["Id"], c.P("Id")));
+            var document = c.T("Documents").FirstOrDefault(d => Eq(d["DocumentId"], c.P("Id")) && c.Below((int?)d["MultiUserId"]));
+            if (upload == null || document == null)
+            {
+                return Value("");
+            }
+            c.T("Uploads").Remove(upload);
+            return Value(StoreFile(c, "documents", document["DocumentId"] + "_" + document["FileName"], (string)upload["Data"]));
+        },
     };
 
     /// <summary>/v1 routes by "METHOD path" (path without /v1/, as sent).</summary>
@@ -270,6 +328,21 @@ public static class Procedures
             rows.ForEach(r => r["Archived"] = true);
             return rows.Count;
         },
+        // Checklists, and the documents that appraisals share
+        ["GET authorisations/AuthCommentList"] = c =>
+        {
+            var assigns = c.T("AuthorisationAssigns").Where(a => (int?)a["MultiUserId"] == (c.Int("MultiUserId") ?? c.Me)).Select(a => (string)a["AuthorisationAssignId"]).ToList();
+            return new JArray(c.T("AuthorisationAssignComments").Where(m => assigns.Contains((string)m["AuthorisationAssignId"])));
+        },
+        ["POST authorisations/CreateAuthAssignComment"] = c => new JObject { ["Id"] = Comment(c, c.Int("AssignId"), c.Str("Comment"), null) },
+        ["POST misc/GenericLink"] = c => new JObject { ["Id"] = Link(c, (JObject)c.Body.DeepClone()) },
+        ["POST misc/Document"] = c =>
+        {
+            var body = (JObject)c.Body;
+            int id = Document(c, (string)body["DocumentType"], (string)body["FileName"], body["ItemId"]);
+            StoreFile(c, (string)body["Container"], id + "_" + body["FileName"], (string)body["BytesBase64String"]);
+            return new JObject { ["Id"] = id };
+        },
     };
 
     /// <summary>A result set of one table.</summary>
@@ -371,6 +444,71 @@ public static class Procedures
 
     /// <summary>A channel of search results.</summary>
     private static JObject Group(string category, IEnumerable<JObject> results) => new JObject { ["Name"] = category, ["Category"] = category, ["Children"] = new JArray(results) };
+    /// <summary>The time now as the tables keep it.</summary>
+    private static string Now() => DateTime.Now.ToString("s");
+
+    /// <summary>One more than the table's highest value in the column.</summary>
+    private static int NewId(Call c, string table, string column) => c.T(table).Select(r => (int?)r[column] ?? 0).DefaultIfEmpty(0).Max() + 1;
+
+    /// <summary>Changes the checklist item AuthorisationAssignId of the user or someone below him.</summary>
+    private static JArray SignOff(Call c, Action<JObject> change)
+    {
+        change(c.T("AuthorisationAssigns").FirstOrDefault(a => Eq(a["AuthorisationAssignId"], c.P("AuthorisationAssignId")) && c.Below((int?)a["MultiUserId"]))
+            ?? throw new InvalidOperationException("There is no such checklist item."));
+        return Value("Success");
+    }
+
+    /// <summary>
+    /// Adds a comment by the user to a checklist item of his or someone's below him, or with an Id changes his own;
+    /// Archived (1 or true) deletes it. Its Id.
+    /// </summary>
+    private static int Comment(Call c, int? assignId, string text, int? id)
+    {
+        if (!c.T("AuthorisationAssigns").Any(a => (int?)a["AuthorisationAssignId"] == assignId && c.Below((int?)a["MultiUserId"])))
+        {
+            throw new InvalidOperationException("There is no such checklist item.");
+        }
+        var comment = id == null ? new JObject { ["Id"] = NewId(c, "AuthorisationAssignComments", "Id"), ["AuthorisationAssignId"] = assignId, ["Create_Id"] = c.Me, ["Create_Date"] = Now(), ["Firstname"] = c.Multi["Firstname"], ["Surname"] = c.Multi["Surname"] }
+            : c.T("AuthorisationAssignComments").FirstOrDefault(m => (int?)m["Id"] == id && (int?)m["Create_Id"] == c.Me) ?? throw new InvalidOperationException("There is no such comment of yours.");
+        comment["Comment"] = text;
+        comment["Archived"] = c.Str("Archived") == "1" || string.Equals(c.Str("Archived"), "true", StringComparison.OrdinalIgnoreCase);
+        if (id == null)
+        {
+            c.T("AuthorisationAssignComments").Add(comment);
+        }
+        return (int)comment["Id"];
+    }
+
+    /// <summary>Adds a document row of the user; its DocumentId.</summary>
+    private static int Document(Call c, string type, string fileName, JToken itemId)
+    {
+        int id = NewId(c, "Documents", "DocumentId");
+        c.T("Documents").Add(new JObject { ["DocumentId"] = id, ["MultiUserId"] = c.Me, ["DocumentType"] = type, ["FileName"] = fileName, ["ItemId"] = itemId, ["Create_Date"] = Now() });
+        return id;
+    }
+
+    /// <summary>Adds a generic link made by the user (a document's link takes its file name); its Id.</summary>
+    private static int Link(Call c, JObject link)
+    {
+        link["Id"] = NewId(c, "GenericLinks", "Id");
+        link["Create_Id"] = c.Me;
+        link["Create_Date"] = Now();
+        if ((int?)link["Link_Generic_Configuration_Table_Id"] == 74)
+        {
+            link["Link_Description"] = c.T("Documents").FirstOrDefault(d => Eq(d["DocumentId"], link["Link_Id"]))?["FileName"];
+        }
+        c.T("GenericLinks").Add(link);
+        return (int)link["Id"];
+    }
+
+    /// <summary>Keeps a file (its bytes in base64) in a container, in place of one of the same name; its address.</summary>
+    private static string StoreFile(Call c, string container, string name, string data)
+    {
+        c.T("Files").RemoveAll(f => Eq(f["Container"], container) && Eq(f["Name"], name));
+        c.T("Files").Add(new JObject { ["Container"] = container, ["Name"] = name, ["Data"] = data });
+        return FileUrl(c, container, name);
+    }
+
 
     /// <summary>Whether the session user has a row in a table with this column value that passes a test.</summary>
     private static bool Done(Call c, string table, string column, string data, Func<JObject, bool> ok) =>
