@@ -329,7 +329,7 @@ namespace Bravatec.Xamarin.Shell
                     // only if NA is null or 0.
                     if (((MultiUser)this.DataManager.MultiUser).Generic_Configuration("1188", true) == "False")
                     {
-                        l_AuthorisationsList = l_AuthorisationsList.Where(t => t.ShowNAOption == false || (t.ShowNAOption == true && t.NA == null || (t.NA != null && t.NA == 0))).ToList();
+                        l_AuthorisationsList = l_AuthorisationsList.Where(t => t.ShowNAOption != 1 || (t.ShowNAOption == 1 && t.NA == null || (t.NA != null && t.NA == 0))).ToList();
                     }
 
                     DrawOutstandingChecklists();
