@@ -59,6 +59,8 @@ namespace QuaviVik.Tests
         {
             string file = Path.Combine(StartTests.NewFilesFolder(), "float.txt");
             File.WriteAllText(file, "float counted");
+            string photo = Path.Combine(StartTests.NewFilesFolder(), "till.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 1, 2 });
             using (var server = new ServerFixture())
             using (var phone = Opened(server, "Till Training", "Read the till guide"))
             {
@@ -75,6 +77,11 @@ namespace QuaviVik.Tests
                 phone.Run("answer OK");
                 phone.Run("tap " + Number(phone, "float.txt"));
                 Assert.Equal("float counted", Http.GetStringAsync(phone.OpenedUris.Last()).Result);
+                phone.Run("tap " + Number(phone, "Upload Evidence"));
+                phone.Run("answer Take photo from camera");
+                Assert.Contains("Evidence has been uploaded", phone.Run("answer " + photo));
+                Assert.Contains("photo.jpg", phone.Run("answer OK"));
+                Assert.Equal(File.ReadAllBytes(photo), Http.GetByteArrayAsync(server.Url + "files/documents/2_photo.jpg").Result);
                 Assert.Contains("Awaiting Manager", phone.Run("tap " + Number(phone, "Authorise")));
                 phone.Run("back");
 
