@@ -52,11 +52,6 @@ namespace Bravatec.Xamarin.Shell
         public List<Site_View> l_Sites { get; set; } = new List<Site_View>();
         public int CurrentCourseId { get; set; }
 
-        /// <summary>
-        /// The end of MarkResourceViewed: the view is recorded on the service, nothing more to do.
-        /// </summary>
-        public AsyncCallback MarkResourceViewedCompleted => result => DataAccess.GetObject<StringResult>(result);
-
         public List<Authorisations> l_MultiAuths { get; set; } = new List<Authorisations>();
         public List<AuthorisationGroups> l_MultiAuthGroups { get; set; } = new List<AuthorisationGroups>();
         public List<Generic_Configuration> l_MultiAuthResourceConfig { get; set; } = new List<Generic_Configuration>();

@@ -107,16 +107,16 @@ public static class ServerHost
         return Write(h, code, result);
     }
 
-    /// <summary>A stored file: an upload finished in the store (by container and id), else a seed file in files/{container}/.</summary>
+    /// <summary>A stored file: one kept in the store (table Files, by container and name), else a seed file in files/{container}/.</summary>
     private static IResult StoredFile(Store store, string container, string name)
     {
-        JObject upload;
+        JObject file;
         lock (store)
         {
-            upload = store.Table("Uploads").FirstOrDefault(u => Eq(u["Container"], container) && Eq(u["Id"], Path.GetFileNameWithoutExtension(name)));
+            file = store.Table("Files").FirstOrDefault(f => Eq(f["Container"], container) && Eq(f["Name"], name));
         }
         string type = new FileExtensionContentTypeProvider().TryGetContentType(name, out var t) ? t : "application/octet-stream";
-        return upload != null ? Results.File(Convert.FromBase64String((string)upload["Data"]), type)
+        return file != null ? Results.File(Convert.FromBase64String((string)file["Data"]), type)
             : Results.File(Path.Combine(AppContext.BaseDirectory, "files", Path.GetFileName(container), Path.GetFileName(name)), type);
     }
 
