@@ -28,6 +28,10 @@ namespace Bravatec.Xamarin.Shell
         public DataManager(string sessionId, Options options, MultiUserExtended multiUser, Forms.Single singleUser, DataAccess dataAccess) : base(sessionId, multiUser, singleUser, dataAccess)
         {
             Options = options;
+            if (multiUser != null)
+            {
+                Options.MultiId = multiUser.MultiId;
+            }
             api = new Classes.Api(this);
             _instance = this;
         }
@@ -58,6 +62,7 @@ namespace Bravatec.Xamarin.Shell
         public bool b_AuthResourcesCalled { get; set; }
         public string Iden { get; set; }
         public bool BestFitEmulation { get; set; }
+        public List<Position> l_Positions { get; set; } = new List<Position>();
 
         #endregion Public Properties
 

@@ -432,10 +432,10 @@ namespace Bravatec.Xamarin.Shell
         {
             ((ListView)sender).SelectedItem = null;
             // Rows in this list come from descendantsUsersSource, so only items of type
-            // MultiUserSummary run the lookup.
-            if (e.Item is MultiUserSummary)
+            // ListViewItemUser run the lookup.
+            if (e.Item is ListViewItemUser)
             {
-                MultiUserSummary mus = e.Item as MultiUserSummary;
+                ListViewItemUser mus = e.Item as ListViewItemUser;
                 try
                 {
                     (bool Success, List<GetMultiUserPassDatesResult> Result) response = Task.Run(async () => await DataManager.api.CallApiAsync<List<GetMultiUserPassDatesResult>>(string.Format("v1/stats/MultiUserCertificates?MultiUserId={0}", mus.MultiUserId), RequestMethod.GET)).Result;
@@ -620,7 +620,7 @@ namespace Bravatec.Xamarin.Shell
                     // The team views share grid row 3 with the certificate list, so lv_List is
                     // taken out of the grid before the descendants list goes in.
                     lv_DescendantsList.IsVisible = true;
-                    sl_DescendantFilter.IsVisible = false;
+                    sl_DescendantFilter.IsVisible = true;
                     lbl_NoRecordsMsg.IsVisible = false;
                     g_Main.Children.Remove(lv_List);
                     if (filter.StartsWith("team_desc"))
@@ -1117,7 +1117,7 @@ namespace Bravatec.Xamarin.Shell
         {
             // Called when the user clicks on a course that they are interested in.
 
-            if (!DataManager.MultiUser.ManagerOnlyCerts || (DataManager.MultiUser.HasDescendants.HasValue && DataManager.MultiUser.HasDescendants.Value))
+            if (DataManager.MultiUser == null || !DataManager.MultiUser.ManagerOnlyCerts || (DataManager.MultiUser.HasDescendants.HasValue && DataManager.MultiUser.HasDescendants.Value))
             {
                 // A FakedPass of 1 marks a pass recorded from outside this platform, so no
                 // certificate is requested.

@@ -134,7 +134,7 @@ namespace Bravatec.Xamarin.Shell
                 HeightRequest = 40,
                 PlaceholderColor = DataManager.Options.PlaceholderTextColour,
                 IsEnabled = false,
-                Placeholder = HelperMethods.GetTranslationText("Search (by name or position)", DataManager),
+                Placeholder = Forms.HelperMethods.GetTranslationText("Search (by name or position)", DataManager),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Keyboard = Keyboard.Create(KeyboardFlags.None),
                 FontSize = DataManager.Options.PrimaryTextSize,
@@ -481,7 +481,7 @@ namespace Bravatec.Xamarin.Shell
             DescStatsListItem rd = e.Item as DescStatsListItem;
             // Opens the individual stats for the tapped person. The selection is cleared first so
             // the same row can be tapped again.
-            Navigation.PushAsync(new StatsIndividual(DataManager, this, rd.MultiUserId, rd.Name, rd.Position, false));
+            Navigation.PushAsync(new StatsIndividual(DataManager, this, rd.MultiUserId, rd.NameText, rd.Position, false));
         }
 
         private void CourseResetCompleted(IAsyncResult result)
@@ -635,6 +635,8 @@ namespace Bravatec.Xamarin.Shell
                                         }
 
                                         g_MostLeast.Children.Add(lpml, 1, 0);
+                                        ceip.ClassId = s + ": " + lpml.Text;
+                                        ceip.GestureRecognizers.Add(tap_Course);
                                         g.Children.Add(g_MostLeast, 0, 1);
                                         break;
                                 }

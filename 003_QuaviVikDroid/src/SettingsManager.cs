@@ -10,6 +10,7 @@ using QuaviVik;
 using QuaviVik.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
+using Position = Xamarin.Forms.Maps.Position;
 
 [assembly: Xamarin.Forms.Dependency(typeof(SettingsManager))]
 namespace QuaviVik.Droid

@@ -23,7 +23,7 @@ namespace QuaviVik.Phone
     /// </summary>
     public sealed partial class Phone : IDisposable
     {
-        public const string Commands = "show, tap N, type N TEXT, pick N ITEM, back, answer TEXT, sleep, resume, away MINUTES, wait SECONDS, link URL, push KEY VALUE, network on|off, location PROVIDER LAT LON|off, call METHOD [ARG ...], quit";
+        public const string Commands = "show, tap N, type N TEXT, pick N ITEM, scroll N, back, answer TEXT, sleep, resume, away MINUTES, wait SECONDS, link URL, push KEY VALUE, network on|off, location PROVIDER LAT LON|off, call METHOD [ARG ...], quit";
 
         readonly List<object> _targets = new List<object>();
         readonly List<object> _dialogs = new List<object>();
@@ -180,6 +180,7 @@ namespace QuaviVik.Phone
                     case "tap": var tapped = Target(rest); note = Act(() => Tap(tapped)); break;
                     case "type": var typed = Target(first); note = Act(() => TypeInto(typed, second)); break;
                     case "pick": var picked = Target(first); note = Act(() => Pick(picked, second)); break;
+                    case "scroll": var scrolled = Target(rest); note = Act(() => Scroll(scrolled)); break;
                     case "back": Back(); break;
                     case "answer": Answer(rest); break;
                     case "sleep": Sleep(); break;
@@ -488,6 +489,18 @@ namespace QuaviVik.Phone
             else
                 ((TimePicker)picker).Time = time;
             Focus(null);
+            return null;
+        }
+
+        /// <summary>Scrolls the list that holds row N to its end: the list reports the scroll, then its rows appear, the last one last.</summary>
+        string Scroll(object target)
+        {
+            if (!(target is Row row))
+                return "that is not a row of a list";
+            var rows = Xamarin.Forms.Platform.Android.Platform.Rows(row.List).Where(r => !r.Header).ToList();
+            row.List.SendScrolled(new ScrolledEventArgs(0, Math.Max(row.List.RowHeight, 1) * rows.Count));
+            foreach (var r in rows)
+                row.List.SendCellAppearing(r.Cell);
             return null;
         }
 

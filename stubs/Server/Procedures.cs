@@ -164,6 +164,18 @@ public static class Procedures
         },
         ["InsertDocument"] = c => Table(new[] { new JObject { ["NewId"] = Document(c, c.Str("DocumentType"), c.Str("FileName"), c.P("ItemId")) } }),
         ["Create_Generic_Link"] = c => Table(new[] { new JObject { ["Id"] = Link(c, new JObject(c.Params.Where(p => !new[] { "Id", "Amend_Id" }.Contains(p.Key)).Select(p => new JProperty(p.Key, p.Value)))) } }),
+        // Certificates and stats
+        ["GetSingleUserPassDates"] = c => Table(c.Where("SingleUserPassDates", "SingleId")),
+        ["Get_MultiUser_Certificates"] = c =>
+        {
+            var products = (c.P("Object_Table_Ids") as JArray)?.Select(o => (string)o["Object_Id"]).ToList();
+            return Table(c.T("MultiUserPassDates").Where(r => c.Ids("MultiUserId_Idlist").Contains((string)r["MultiUserId"]) && c.Below((int?)r["MultiUserId"])
+                && (products == null || products.Contains((string)r["ProductId"]))));
+        },
+        ["GetOnlineCertificatesConfig"] = c => Table(c.T("OnlineCertificatesConfig").Where(c.Match)),
+        ["CheckCourseHasOnlineCertificate"] = c => Table(new[] { new JObject { ["HasOnlineCertificate"] = c.T("OnlineCertificatesConfig").Any(c.Match) ? 1 : 0 } }),
+        ["Get_MultiUsersHierarchyInfoLite"] = c => Table(Team(c, c.Int("MultiUserId")).Select(m => Pick(m, "MultiUserId", "MultiId", "Firstname", "Surname", "SiteId", "PositionId"))),
+        ["GetPositionsUsedAtMulti"] = c => Table(c.T("Positions").Where(c.Match)),
     };
 
     /// <summary>Web methods (POST /method/{name}); the session is the Session param.</summary>
@@ -222,6 +234,8 @@ public static class Procedures
             c.T("Uploads").Remove(upload);
             return Value(StoreFile(c, "documents", document["DocumentId"] + "_" + document["FileName"], (string)upload["Data"]));
         },
+        // Certificates and stats
+        ["GetProductsUsed"] = c => Table(c.T("ProductsUsed")),
     };
 
     /// <summary>/v1 routes by "METHOD path" (path without /v1/, as sent).</summary>
@@ -342,6 +356,42 @@ public static class Procedures
             int id = Document(c, (string)body["DocumentType"], (string)body["FileName"], body["ItemId"]);
             StoreFile(c, (string)body["Container"], id + "_" + body["FileName"], (string)body["BytesBase64String"]);
             return new JObject { ["Id"] = id };
+        },
+        // Certificates and stats
+        ["GET misc/Descendants"] = c => new JArray(Team(c, c.Me).Where(m => (int?)m["MultiUserId"] != c.Me).Select(m =>
+        {
+            var d = Pick(m, "MultiUserId", "MultiId", "Firstname", "Surname", "VirtualUser");
+            d["FullName"] = m["Firstname"] + " " + m["Surname"];
+            return d;
+        })),
+        ["GET stats/MultiUserCertificates"] = c => new JArray(c.Where("MultiUserPassDates", "MultiUserId")),
+        ["GET stats/StatsSummary"] = c =>
+        {
+            var team = Courses(c).Where(p => p.Key != c.Me).ToList();
+            var rows = team.SelectMany(p => p).ToList();
+            var accessed = c.T("ProductsUsed").OrderByDescending(p => rows.Count(v => Eq(v["ProductId"], p["ProductId"]) && (string)v["CurrentStatus"] != "-3")).ToList();
+            int Percent(string status) => team.Count == 0 ? 0 : team.Count(p => p.All(v => (string)v["CurrentStatus"] == status)) * 100 / team.Count;
+            return new JArray(new JObject
+            {
+                ["PercentCompliant"] = Percent("-1"),
+                ["PercentNotStarted"] = Percent("-3"),
+                ["NotStarted"] = rows.Count(v => (string)v["CurrentStatus"] == "-3"),
+                ["MostAccessed"] = accessed.FirstOrDefault()?["Title"],
+                ["MostAccessedProductId"] = accessed.FirstOrDefault()?["ProductId"],
+                ["LeastAccessed"] = accessed.LastOrDefault()?["Title"],
+                ["LeastAccessedProductId"] = accessed.LastOrDefault()?["ProductId"],
+            });
+        },
+        ["GET stats/CombinedStatsProductsQuery"] = c =>
+        {
+            var term = c.Str("SearchTerm") ?? "";
+            int size = c.Int("PageSize") ?? 50;
+            return new JArray(Courses(c)
+                .Where(p => !Eq(c.P("FailedCourses"), "true") || p.Any(v => (string)v["CurrentStatus"] == "-2"))
+                .Where(p => c.Store.Multis.Any(m => (int?)m["MultiUserId"] == p.Key && (m["Firstname"] + " " + m["Surname"] + " "
+                    + c.T("Positions").FirstOrDefault(o => Eq(o["PositionId"], m["PositionId"]))?["Description"]).Contains(term, StringComparison.OrdinalIgnoreCase)))
+                .Skip((c.Int("CurrentPageIndex") ?? 0) * size).Take(size)
+                .SelectMany(p => p.Select(v => Pick(v, "MultiUserId", "ProductId", "CurrentStatus"))));
         },
     };
 
@@ -509,6 +559,24 @@ public static class Procedures
         return FileUrl(c, container, name);
     }
 
+    /// <summary>A multi user and everyone below him (ParentMultiUserId chain).</summary>
+    private static IEnumerable<JObject> Team(Call c, int? root) => c.Store.Multis.Where(m =>
+    {
+        for (var u = m; u != null; u = c.Store.Multis.FirstOrDefault(p => Eq(p["MultiUserId"], u["ParentMultiUserId"])))
+        {
+            if ((int?)u["MultiUserId"] == root)
+            {
+                return true;
+            }
+        }
+        return false;
+    });
+
+    /// <summary>The course statuses (ValidProducts) of the session user's team, one group a person: the user first, then by surname.</summary>
+    private static IEnumerable<IGrouping<int?, JObject>> Courses(Call c) => Team(c, c.Me)
+        .OrderBy(m => (int?)m["MultiUserId"] != c.Me).ThenBy(m => (string)m["Surname"]).ThenBy(m => (string)m["Firstname"])
+        .SelectMany(m => c.T("ValidProducts").Where(v => Eq(v["MultiUserId"], m["MultiUserId"]) && (int?)v["ProductId"] > 0))
+        .GroupBy(v => (int?)v["MultiUserId"]);
 
     /// <summary>Whether the session user has a row in a table with this column value that passes a test.</summary>
     private static bool Done(Call c, string table, string column, string data, Func<JObject, bool> ok) =>

@@ -39,7 +39,7 @@ namespace QuaviVik.Tests
 
             var descendants = _dataAccess.GetList<MultiUser>(ServerFixture.Call(cb => _dataAccess.CallProcedure(manager.SessionId, "GetDirectDescendants",
                 new List<Param> { new Param("MultiId", manager.MultiUserInfo.MultiId), new Param("MultiUserId", 1001) }, cb)), true);
-            Assert.Equal(new[] { 1002, 1003 }, descendants.Select(d => d.MultiUserId).OrderBy(i => i));
+            Assert.Equal(new[] { 1002, 1003, 1004 }, descendants.Select(d => d.MultiUserId).OrderBy(i => i));
         }
 
         [Fact]

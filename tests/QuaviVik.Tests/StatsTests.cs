@@ -1,0 +1,140 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace QuaviVik.Tests
+{
+    [Collection("server")]
+    public class StatsTests
+    {
+        private readonly ServerFixture _server;
+
+        public StatsTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        /// <summary>
+        /// Taps the first numbered thing that shows this text: the line itself, or the row it stands in.
+        /// </summary>
+        private static string Tap(Phone.Phone phone, string text)
+        {
+            var lines = phone.Screen().Split('\n').ToList();
+            int i = lines.FindIndex(l => l.Trim() == text || l.EndsWith("] " + text));
+            while (!Regex.IsMatch(lines[i], @"^\s*\[\d+\]"))
+            {
+                i--;
+            }
+            return phone.Run("tap " + Regex.Match(lines[i], @"\[(\d+)\]").Groups[1].Value);
+        }
+
+        /// <summary>
+        /// The team stats' numbered taps without text: clear, search and (last) filter.
+        /// </summary>
+        private static string TapIcon(Phone.Phone phone, int index)
+        {
+            var line = phone.Screen().Split('\n').Where(l => l.EndsWith("] tap:")).ElementAt(index);
+            return phone.Run("tap " + Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+        }
+
+        private static int Rows(string screen)
+        {
+            return Regex.Matches(screen, @"\] row\n").Count;
+        }
+
+        [Fact]
+        public void StaffOpenTheCertificateOfAPassedCourse()
+        {
+            using (var phone = _server.LoggedIn("staff1", "staff1"))
+            {
+                Assert.Contains("Food Hygiene Level 2", ServerFixture.Tap(phone, "Certificates"));
+
+                Assert.Matches(@"\(ViewCertificate\) ==\nweb https://certificates\.example/xconsole/Certificate\.ashx\?SessionId=[0-9a-f-]{36}$", Tap(phone, "Food Hygiene Level 2"));
+            }
+        }
+
+        [Fact]
+        public void AManagerSeesWhoInTheTeamHoldsACourse()
+        {
+            using (var phone = _server.LoggedIn("manager", "manager1"))
+            {
+                ServerFixture.Tap(phone, "Certificates");
+                Tap(phone, "Descendants");
+                Tap(phone, "Courses");
+
+                string screen = Tap(phone, "Food Hygiene Level 2");
+                Assert.Matches(@"Sam Reed\n\s*Apr 02\n2024", screen);
+                Assert.Matches(@"Jordan Pike\n\s*Mar 01\n2024", screen);
+                Assert.DoesNotMatch(@"(Alex Boyd|Morgan Hale)\n\s*\w{3} \d\d\n", screen);
+            }
+        }
+
+        [Fact]
+        public void AManagerPagesAndFiltersTheTeamStatsToFailuresAndOpensAPerson()
+        {
+            using (var phone = _server.LoggedIn("manager", "manager1"))
+            {
+                Assert.Contains("Allergen Awareness\nIn progress 40%", ServerFixture.Tap(phone, "Stats"));
+                string team = ServerFixture.Tap(phone, "TEAM STATS");
+                Assert.Equal(50, Rows(team));
+                Assert.Matches(@"\[9\] row\n\s*Morgan Hale\n", team);
+                Assert.Equal(55, Rows(phone.Run("scroll 9")));
+
+                TapIcon(phone, 2);
+                string failed = phone.Run("answer Failed");
+                Assert.Contains("Sam Reed", failed);
+                Assert.Contains("Alex Boyd", failed);
+                Assert.DoesNotContain("Morgan Hale", failed);
+                Assert.DoesNotContain("Ava Ashby", failed);
+                Assert.Equal(9, Rows(failed));
+
+                string person = Tap(phone, "Sam Reed");
+                Assert.Contains("== < Sam Reed (StatsIndividual) ==", person);
+                Assert.Contains("Fire Safety Awareness\nFailed", person);
+            }
+        }
+
+        [Fact]
+        public void ACertificateIsRefusedWhenFakedNotOnlineOrForManagersOnly()
+        {
+            using (var phone = _server.LoggedIn("staff1", "staff1"))
+            {
+                ServerFixture.Tap(phone, "Certificates");
+                Assert.Contains("This course was not completed on this platform.", Tap(phone, "COSHH Basics"));
+                phone.Run("answer OK");
+                Assert.Contains("Certificate not available online for this course.", Tap(phone, "Manual Handling"));
+            }
+            using (var phone = _server.LoggedIn("staff2", "staff2"))
+            {
+                ServerFixture.Tap(phone, "Certificates");
+                Assert.Contains("Only Managers are allowed to save your certificate", Tap(phone, "Fire Safety Awareness"));
+            }
+            using (var phone = _server.LoggedIn("manager", "manager1"))
+            {
+                ServerFixture.Tap(phone, "Certificates");
+                Assert.Contains("(ViewCertificate) ==", Tap(phone, "Certificate"));
+            }
+        }
+
+        [Fact]
+        public void TheTeamStatsSearchByNameAndAFailedSearchWithoutFailuresShowsNoStats()
+        {
+            using (var phone = _server.LoggedIn("manager", "manager1"))
+            {
+                ServerFixture.Tap(phone, "Stats");
+                ServerFixture.Tap(phone, "TEAM STATS");
+                phone.Run("type 5 reed");
+                string found = TapIcon(phone, 1);
+                Assert.Equal(1, Rows(found));
+                Assert.Contains("Sam Reed", found);
+
+                TapIcon(phone, 2);
+                phone.Run("answer Failed");
+                phone.Run("type 5 Hale");
+                string none = TapIcon(phone, 1);
+                Assert.Equal(0, Rows(none));
+                Assert.Contains("No Stats", none);
+            }
+        }
+    }
+}
