@@ -15,26 +15,17 @@ namespace QuaviVik.Tests
         }
 
         /// <summary>
-        /// Taps the first numbered thing that shows this text: the line itself, or the row it stands in.
+        /// Taps the first numbered thing that shows this text (or image): the line itself, or the row or tap it stands in.
         /// </summary>
         private static string Tap(Phone.Phone phone, string text)
         {
             var lines = phone.Screen().Split('\n').ToList();
-            int i = lines.FindIndex(l => l.Trim() == text || l.EndsWith("] " + text));
+            int i = lines.FindIndex(l => l.Trim() == text || l.EndsWith(" " + text));
             while (!Regex.IsMatch(lines[i], @"^\s*\[\d+\]"))
             {
                 i--;
             }
             return phone.Run("tap " + Regex.Match(lines[i], @"\[(\d+)\]").Groups[1].Value);
-        }
-
-        /// <summary>
-        /// The team stats' numbered taps without text: clear, search and (last) filter.
-        /// </summary>
-        private static string TapIcon(Phone.Phone phone, int index)
-        {
-            var line = phone.Screen().Split('\n').Where(l => l.EndsWith("] tap:")).ElementAt(index);
-            return phone.Run("tap " + Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
         }
 
         private static int Rows(string screen)
@@ -79,8 +70,10 @@ namespace QuaviVik.Tests
                 Assert.Equal(50, Rows(team));
                 Assert.Matches(@"\[9\] row\n\s*Morgan Hale\n", team);
                 Assert.Equal(55, Rows(phone.Run("scroll 9")));
+                Assert.Contains("| Most accessed course: Food Hygiene Level 2", Tap(phone, "https://cdn.quavivik.example/icons/401.png"));
+                phone.Run("answer OK");
 
-                TapIcon(phone, 2);
+                Tap(phone, "Bravatec.Xamarin.Shell.Images.filter.svg");
                 string failed = phone.Run("answer Failed");
                 Assert.Contains("Sam Reed", failed);
                 Assert.Contains("Alex Boyd", failed);
@@ -124,14 +117,14 @@ namespace QuaviVik.Tests
                 ServerFixture.Tap(phone, "Stats");
                 ServerFixture.Tap(phone, "TEAM STATS");
                 phone.Run("type 5 reed");
-                string found = TapIcon(phone, 1);
+                string found = Tap(phone, "Bravatec.Xamarin.Shell.Images.search.svg");
                 Assert.Equal(1, Rows(found));
                 Assert.Contains("Sam Reed", found);
 
-                TapIcon(phone, 2);
+                Tap(phone, "Bravatec.Xamarin.Shell.Images.filter.svg");
                 phone.Run("answer Failed");
                 phone.Run("type 5 Hale");
-                string none = TapIcon(phone, 1);
+                string none = Tap(phone, "Bravatec.Xamarin.Shell.Images.search.svg");
                 Assert.Equal(0, Rows(none));
                 Assert.Contains("No Stats", none);
             }
