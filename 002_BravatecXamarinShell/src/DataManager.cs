@@ -52,6 +52,7 @@ namespace Bravatec.Xamarin.Shell
         public List<EventConfig> l_CurrentEventConfig { get; set; } = new List<EventConfig>();
         public List<CreateEventCoursesNamesResult> l_EventCourseNamesPassed { get; set; } = new List<CreateEventCoursesNamesResult>();
         public List<AuthorisationsAssign_View> l_UserAssigns { get; set; } = new List<AuthorisationsAssign_View>();
+        public List<Position> l_Positions { get; set; } = new List<Position>();
         public List<ProductsUsed> l_ProductsUsed { get; set; } = new List<ProductsUsed>();
         public List<Site_View> l_Sites { get; set; } = new List<Site_View>();
         public int CurrentCourseId { get; set; }
@@ -62,7 +63,6 @@ namespace Bravatec.Xamarin.Shell
         public bool b_AuthResourcesCalled { get; set; }
         public string Iden { get; set; }
         public bool BestFitEmulation { get; set; }
-        public List<Position> l_Positions { get; set; } = new List<Position>();
 
         #endregion Public Properties
 

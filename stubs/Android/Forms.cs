@@ -172,24 +172,6 @@ namespace Xamarin.Forms
         protected override void DisableTimer() => _on = false;
     }
 
-    /// <summary>The app's isolated storage (where Xamarin.Forms caches the images it downloads): a folder of the phone's files.</summary>
-    sealed class PhoneStorage : IIsolatedStorageFile
-    {
-        static string Full(string path) => Path.Combine(DeviceBridge.FilesFolder, "isolated", path);
-
-        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
-
-        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
-
-        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
-
-        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
-
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
-
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(Full(path), mode, access, share));
-    }
-
     sealed class SystemResources : ISystemResourcesProvider
     {
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();

@@ -176,7 +176,6 @@ namespace QuaviVik.Phone
                 case null: return "(none)";
                 case FileImageSource file: return file.File;
                 case UriImageSource uri: return uri.Uri?.ToString();
-                case FFImageLoading.Svg.Forms.SvgImageSource svg: return Name(svg.ImageSource);
                 case StreamImageSource stream: return Captured(stream.Stream?.Target, 0) ?? "(stream)";
                 case FFImageLoading.Svg.Forms.SvgImageSource svg: return Name(svg.ImageSource);
                 default: return source.GetType().Name;

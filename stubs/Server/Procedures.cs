@@ -235,7 +235,7 @@ public static class Procedures
             return Value(StoreFile(c, "documents", document["DocumentId"] + "_" + document["FileName"], (string)upload["Data"]));
         },
         // Certificates and stats
-        ["GetProductsUsed"] = c => Table(c.T("ProductsUsed")),
+        ["GetProductsUsed"] = c => Table(c.T("Courses").Select(r => new JObject(r) { ["Active"] = r["Active"] ?? true })),
     };
 
     /// <summary>/v1 routes by "METHOD path" (path without /v1/, as sent).</summary>
@@ -369,7 +369,7 @@ public static class Procedures
         {
             var team = Courses(c).Where(p => p.Key != c.Me).ToList();
             var rows = team.SelectMany(p => p).ToList();
-            var accessed = c.T("ProductsUsed").OrderByDescending(p => rows.Count(v => Eq(v["ProductId"], p["ProductId"]) && (string)v["CurrentStatus"] != "-3")).ToList();
+            var accessed = c.T("Courses").OrderByDescending(p => rows.Count(v => Eq(v["ProductId"], p["ProductId"]) && (string)v["CurrentStatus"] != "-3")).ToList();
             int Percent(string status) => team.Count == 0 ? 0 : team.Count(p => p.All(v => (string)v["CurrentStatus"] == status)) * 100 / team.Count;
             return new JArray(new JObject
             {

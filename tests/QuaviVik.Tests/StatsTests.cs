@@ -70,20 +70,19 @@ namespace QuaviVik.Tests
                 Assert.Equal(50, Rows(team));
                 Assert.Matches(@"\[9\] row\n\s*Morgan Hale\n", team);
                 Assert.Equal(55, Rows(phone.Run("scroll 9")));
-                Assert.Contains("| Most accessed course: Food Hygiene Level 2", Tap(phone, "https://cdn.quavivik.example/icons/401.png"));
+                Assert.Contains("| Most accessed course: Food Hygiene Level 2", Tap(phone, "https://cdn.example/courses/401-icon.png"));
                 phone.Run("answer OK");
 
                 Tap(phone, "Bravatec.Xamarin.Shell.Images.filter.svg");
                 string failed = phone.Run("answer Failed");
-                Assert.Contains("Sam Reed", failed);
                 Assert.Contains("Alex Boyd", failed);
+                Assert.DoesNotContain("Sam Reed", failed);
                 Assert.DoesNotContain("Morgan Hale", failed);
-                Assert.DoesNotContain("Ava Ashby", failed);
-                Assert.Equal(9, Rows(failed));
+                Assert.Equal(8, Rows(failed));
 
-                string person = Tap(phone, "Sam Reed");
-                Assert.Contains("== < Sam Reed (StatsIndividual) ==", person);
-                Assert.Contains("Fire Safety Awareness\nFailed", person);
+                string person = Tap(phone, "Alex Boyd");
+                Assert.Contains("== < Alex Boyd (StatsIndividual) ==", person);
+                Assert.Contains("Food Hygiene Level 2\nFailed", person);
             }
         }
 
@@ -93,14 +92,14 @@ namespace QuaviVik.Tests
             using (var phone = _server.LoggedIn("staff1", "staff1"))
             {
                 ServerFixture.Tap(phone, "Certificates");
-                Assert.Contains("This course was not completed on this platform.", Tap(phone, "COSHH Basics"));
+                Assert.Contains("This course was not completed on this platform.", Tap(phone, "Wine Knowledge"));
                 phone.Run("answer OK");
-                Assert.Contains("Certificate not available online for this course.", Tap(phone, "Manual Handling"));
+                Assert.Contains("Certificate not available online for this course.", Tap(phone, "Fire Safety"));
             }
             using (var phone = _server.LoggedIn("staff2", "staff2"))
             {
                 ServerFixture.Tap(phone, "Certificates");
-                Assert.Contains("Only Managers are allowed to save your certificate", Tap(phone, "Fire Safety Awareness"));
+                Assert.Contains("Only Managers are allowed to save your certificate", Tap(phone, "Customer Service"));
             }
             using (var phone = _server.LoggedIn("manager", "manager1"))
             {
