@@ -103,7 +103,7 @@ namespace QuaviVik.Tests
                 phone.Run("back");
                 Assert.Contains("[1] button \"Health and Safety\"\n[2] button \"Onboarding\"", TapOn(phone, "Library"));
                 phone.Run("back");
-                Assert.Contains("== < Stats (Stats) ==", TapOn(phone, "Stats"));
+                Assert.Contains("== < My Stats (StatsIndividual) ==", TapOn(phone, "Stats"));
                 phone.Run("back");
                 Assert.Contains("image nav_home_selected.svg\n  Home\n", TapOn(phone, "Home"));
             }
