@@ -96,6 +96,15 @@ namespace Bravatec.Xamarin.Shell
         }
 
         /// <summary>
+        /// Plays a video resource at its address (a YouTube link opens in the player that handles it) and records the view.
+        /// </summary>
+        public void PlayVideo(string title, string url, int resourceId, int productId)
+        {
+            DataAccess.CallProcedure(SessionId, "MarkResourceViewed", new List<Param> { new Param("MultiUserId", MultiUser?.MultiUserId), new Param("ResourceId", resourceId) }, MarkResourceViewedCompleted);
+            Device.BeginInvokeOnMainThread(() => Device.OpenUri(new Uri(url)));
+        }
+
+        /// <summary>
         /// The sessions this device has opened for its saved account.
         /// </summary>
         public List<UserSessionStorage> LoadStoredSessionsForUser()

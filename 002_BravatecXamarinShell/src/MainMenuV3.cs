@@ -99,6 +99,7 @@ namespace Bravatec.Xamarin.Shell
                 AddTile("Quiz", Options.MenuQuiz, "Quiz");
                 AddTile("Trainer", Options.MenuEventTrainer, "");
                 AddTile("Coffee Chats", Options.MenuCoffeeChats, "CoffeeChat");
+                AddTile("Benefits", null, "");
                 AddTile("Career Pathway", null, "", 509);
                 AddTile("Account", null, "");
                 AddTile("Prepped", null, "");

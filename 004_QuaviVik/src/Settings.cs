@@ -149,6 +149,12 @@ namespace QuaviVik
 		        new KeyValuePair<string, FFImageLoading.Svg.Forms.SvgImageSource>("Stats", SvgFooterStatsSelectedUrl),
 	        };
 
+	        // The Benefits tile opens the staff benefits hub over the menu.
+	        TileClicks = new Dictionary<string, Action>
+	        {
+		        { "Benefits", () => CurrentPage.Navigation.PushAsync(new BenefitsMenu(DataManagerShell)) },
+	        };
+
 		    // Must run last, because the menu data is built from this fully populated instance.
 		    // CurrentPage is null when there is no main page yet.
 		    MenuData = (Bravatec.Xamarin.Forms.Menu.MenuData)SelectMainMenu(CurrentPage, this, true);

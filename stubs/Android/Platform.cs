@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Forms' Android platform: FormsApplicationActivity (LoadApplication, lifecycle, back, app
 // links), the platform that shows the app's pages (modal stack, appearing, platform-enabled pages, renderers) and the
-// renderer base classes whose native controls keep their colours and padding. Not the real platform.
+// renderer base classes whose native controls keep their colours and padding; the main page is laid out to the
+// screen's size. Not the real platform.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -114,10 +115,12 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>The main page fills the screen: 411 by 731 device-independent units, as a common phone.</summary>
         void SetPage()
         {
             _modals.Clear();
             _application.NavigationProxy.Inner = this;
+            _application.MainPage?.Layout(new Rectangle(0, 0, 411, 731));
         }
 
         internal bool SendBackButtonPressed()

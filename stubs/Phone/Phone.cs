@@ -438,6 +438,15 @@ namespace QuaviVik.Phone
                 case Row row:
                     row.List.NotifyRowTapped(row.Index, row.Cell);
                     break;
+                case MenuItem action:
+                    ((IMenuItemController)action).Activate();
+                    break;
+                case WebLink link:
+                    var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, link.View.Source, link.Url);
+                    ((IWebViewController)link.View).SendNavigating(navigating);
+                    if (!navigating.Cancel)
+                        link.View.Source = new UrlWebViewSource { Url = link.Url };
+                    break;
                 case View view when Taps(view).Any():
                     foreach (var tap in Taps(view).ToList())
                         tap.SendTapped(view);
@@ -520,6 +529,12 @@ namespace QuaviVik.Phone
             public UsageException(string message) : base(message)
             {
             }
+        }
+
+        sealed class WebLink
+        {
+            public WebView View;
+            public string Url;
         }
 
         sealed class Row

@@ -1,5 +1,5 @@
 // Stand-in for the phone's screen: the page on top written as text, each visible element a line, each thing that
-// takes a tap or text numbered for the commands. Not a device.
+// takes a tap or text numbered for the commands (a list row's context actions and a web page's links too). Not a device.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,6 +83,8 @@ namespace QuaviVik.Phone
                 Line(indent++, line);
             if (element is ListView list)
                 Rows(list, indent);
+            else if (element is WebView web && web.Source is HtmlWebViewSource html)
+                Html(web, html.Html, indent);
             else
                 foreach (var child in element.LogicalChildren.ToList())
                     Walk(child, indent);
@@ -138,6 +140,26 @@ namespace QuaviVik.Phone
                     Line(indent, Number(new Row { List = list, Cell = cell, Index = index }) + "row" + (text.Length > 0 ? ": " + text : ""));
                 if (cell is ViewCell viewCell && viewCell.View != null)
                     Walk(viewCell.View, indent + 1);
+                if (cell.HasContextActions)
+                    foreach (var action in cell.ContextActions)
+                        Line(indent + 1, Number(action) + "action " + Quote(action.Text));
+            }
+        }
+
+        /// <summary>An HTML page's text, images and links; a link is numbered, and tapping it follows it as the web view would.</summary>
+        void Html(WebView web, string html, int indent)
+        {
+            var page = new HtmlAgilityPack.HtmlDocument();
+            page.LoadHtml(html ?? "");
+            foreach (var node in page.DocumentNode.Descendants().Where(n => !n.Ancestors().Any(a => a.Name == "a" || a.Name == "head")))
+            {
+                var text = HtmlAgilityPack.HtmlEntity.DeEntitize(node.InnerText).Trim();
+                if (node.Name == "img")
+                    Line(indent, "image " + node.GetAttributeValue("src", ""));
+                else if (node.Name == "a")
+                    Line(indent, Number(new WebLink { View = web, Url = node.GetAttributeValue("href", "") }) + "link " + Quote(text));
+                else if (node.NodeType == HtmlAgilityPack.HtmlNodeType.Text && text.Length > 0)
+                    Line(indent, text);
             }
         }
 

@@ -241,7 +241,7 @@ public static class Procedures
     /// <summary>/v1 routes by "METHOD path" (path without /v1/, as sent).</summary>
     public static readonly Handlers Routes = new Handlers(StringComparer.OrdinalIgnoreCase)
     {
-        ["GET account/apienabled"] = c => true,
+        ["GET account/apienabled"] = c => c.T("ApiAccounts").Any(a => (int?)a["MultiUserId"] == c.Me),
         // News
         ["GET news"] = c => new JArray(c.T("News")
             .Where(n => (int?)n["Active"] == 1 && Eq(n["MultiId"], c.Multi?["MultiId"]) && ((int?)n["GlobalNews"] == 1 || Eq(n["CreateId"], c.Me) || n["Recipients"].Any(r => (int?)r == c.Me)))
@@ -392,6 +392,25 @@ public static class Procedures
                     + c.T("Positions").FirstOrDefault(o => Eq(o["PositionId"], m["PositionId"]))?["Description"]).Contains(term, StringComparison.OrdinalIgnoreCase)))
                 .Skip((c.Int("CurrentPageIndex") ?? 0) * size).Take(size)
                 .SelectMany(p => p.Select(v => Pick(v, "MultiUserId", "ProductId", "CurrentStatus"))));
+        },
+        // Coffee chats: the user's chats; archiving one (for him) or bringing it back, marking it complete
+        ["GET coffeechat"] = c => new JArray(CoffeeChats(c).Select(r => CoffeeChat(c, r))),
+        ["POST coffeechat/{id}/archive"] = c =>
+        {
+            var chat = CoffeeChats(c).First(r => Eq(r["Id"], c.P("id")));
+            var by = new JArray(chat["ArchivedBy"].Where(m => (int?)m != c.Me));
+            if ((bool?)c.P("Archived") != false)
+            {
+                by.Add(c.Me);
+            }
+            chat["ArchivedBy"] = by;
+            return CoffeeChat(c, chat);
+        },
+        ["POST coffeechat/{id}/complete"] = c =>
+        {
+            var chat = CoffeeChats(c).First(r => Eq(r["Id"], c.P("id")));
+            chat["Completed"] = true;
+            return CoffeeChat(c, chat);
         },
     };
 
@@ -577,6 +596,22 @@ public static class Procedures
         .OrderBy(m => (int?)m["MultiUserId"] != c.Me).ThenBy(m => (string)m["Surname"]).ThenBy(m => (string)m["Firstname"])
         .SelectMany(m => c.T("ValidProducts").Where(v => Eq(v["MultiUserId"], m["MultiUserId"]) && (int?)v["ProductId"] > 0))
         .GroupBy(v => (int?)v["MultiUserId"]);
+
+    /// <summary>The coffee chats the session user asked for or attends.</summary>
+    private static IEnumerable<JObject> CoffeeChats(Call c) => OfMulti(c, "CoffeeChats").Where(r => (int?)r["RequesterId"] == c.Me || r["Attendees"].Any(m => (int?)m == c.Me));
+
+    /// <summary>A coffee chat with its people's names, its status (Completed, Upcoming until it starts, then To be completed) and whether the user archived it.</summary>
+    private static JObject CoffeeChat(Call c, JObject r)
+    {
+        string Name(JToken id) => c.Store.Multis.Where(m => Eq(m["MultiUserId"], id)).Select(m => m["Firstname"] + " " + m["Surname"]).FirstOrDefault();
+        var status = (bool?)r["Completed"] == true ? "Completed" : DateTime.Parse((string)r["StartTime"]) > DateTime.Now ? "Upcoming" : "To be completed";
+        return new JObject
+        {
+            ["Id"] = r["Id"], ["Topic"] = r["Topic"], ["Colour"] = r["Colour"], ["RequesterName"] = Name(r["RequesterId"]),
+            ["Attendees"] = new JArray(r["Attendees"].Select(Name)), ["StartTime"] = r["StartTime"], ["Status"] = status,
+            ["ToBeCompleted"] = status == "To be completed", ["Archived"] = r["ArchivedBy"].Any(m => (int?)m == c.Me)
+        };
+    }
 
     /// <summary>Whether the session user has a row in a table with this column value that passes a test.</summary>
     private static bool Done(Call c, string table, string column, string data, Func<JObject, bool> ok) =>
