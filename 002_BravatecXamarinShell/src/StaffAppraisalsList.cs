@@ -1195,6 +1195,7 @@ namespace Bravatec.Xamarin.Shell
                 lbl_Hint.SetBinding(Label.IsVisibleProperty, "ShowHint");
                 lbl_Hint.SetBinding(Label.FontSizeProperty, "HintTextSize");
                 lbl_Hint.SetBinding(Label.FontFamilyProperty, "TextFont");
+                g_All.Children.Add(lbl_Hint);
 
                 // Names wrap onto at most two lines to fit the row height.
                 Label lbl_Name = new Label

@@ -176,6 +176,11 @@ public static class Procedures
         ["CheckCourseHasOnlineCertificate"] = c => Table(new[] { new JObject { ["HasOnlineCertificate"] = c.T("OnlineCertificatesConfig").Any(c.Match) ? 1 : 0 } }),
         ["Get_MultiUsersHierarchyInfoLite"] = c => Table(Team(c, c.Int("MultiUserId")).Select(m => Pick(m, "MultiUserId", "MultiId", "Firstname", "Surname", "SiteId", "PositionId"))),
         ["GetPositionsUsedAtMulti"] = c => Table(c.T("Positions").Where(c.Match)),
+        // Appraisals (AppraisalsPage, StaffAppraisalsList, StaffAppraisals, AppraisalsContent)
+        ["GetAppraisalAssignViewByAppraisalId"] = c => Table(c.T("AppraisalAssigns").Where(a => c.Below((int?)a["EmployeeMultiUserId"])
+            && Eq(a["AppraisalId"], c.P("AppraisalId")) != (c.Int("Exclude") == 1))),
+        ["GetDocumentsByItemId"] = c => Table(c.Where("Documents", "DocumentType", "ItemId").Where(d => c.Below((int?)d["MultiUserId"])
+            || c.T("AppraisalAssigns").Any(a => Eq(a["AppraisalAssignId"], d["ItemId"]) && c.Below((int?)a["EmployeeMultiUserId"])))),
     };
 
     /// <summary>Web methods (POST /method/{name}); the session is the Session param.</summary>
