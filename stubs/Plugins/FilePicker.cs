@@ -45,8 +45,11 @@ namespace Plugin.FilePicker
         {
             public Task<FileData> PickFile(string[] allowedTypes = null)
             {
-                string path = DeviceBridge.AskPath("pick file");
-                return Task.FromResult(path == null ? null : new FileData(path, Path.GetFileName(path)));
+                return Task.Run(() =>
+                {
+                    string path = DeviceBridge.AskPath("pick file");
+                    return path == null ? null : new FileData(path, Path.GetFileName(path));
+                });
             }
         }
     }
