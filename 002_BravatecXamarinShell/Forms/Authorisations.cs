@@ -21,6 +21,8 @@ namespace Bravatec.Xamarin.Forms
         public decimal AuthorisationGroupId { get; set; }
         public decimal ParentGroupId { get; set; }
         public string Description { get; set; }
+        public int Expired { get; set; }
+        public int? DisplayOrder { get; set; }
 
         public int GetAuthorisationGroupIdAsInt()
         {
@@ -51,6 +53,13 @@ namespace Bravatec.Xamarin.Forms
         public DateTime? Start_Date { get; set; }
         public Authorisations Authorisation { get; set; } = new Authorisations();
         public AuthorisationAssign authorisationAssign { get; set; } = new AuthorisationAssign();
+        public string AuthorisationGroup { get; set; }
+        public DateTime? DueDate { get; set; }
+        public DateTime? DueTime { get; set; }
+        public int? AuthDisplayOrder { get; set; }
+        public int? GroupDisplayOrder { get; set; }
+        public bool SignedOffTickAll { get; set; }
+        public bool bRemove { get; set; }
     }
 
     /// <summary>
@@ -91,6 +100,7 @@ namespace Bravatec.Xamarin.Forms
     {
         public int MultiUserId { get; set; }
         public int Number_of_outstanding_authorisation_assigns { get; set; }
+        public int Number_of_authorisations_Assigned { get; set; }
     }
 
     /// <summary>
@@ -147,6 +157,13 @@ namespace Bravatec.Xamarin.Forms
     /// A list row that shows one item of type T.
     /// </summary>
     public class DefaultListViewCell_New<T> : ViewCell
+    {
+    }
+
+    /// <summary>
+    /// A stack of the texts of a checklist row.
+    /// </summary>
+    public class StackLayoutExtended : StackLayout
     {
     }
 }

@@ -54,3 +54,10 @@ namespace Bravatec.Xamarin.Forms.Serialization
     {
     }
 }
+
+namespace Bravatec.Xamarin.Core
+{
+    internal class NamespacePlaceholder
+    {
+    }
+}

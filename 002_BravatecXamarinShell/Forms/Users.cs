@@ -14,6 +14,14 @@ namespace Bravatec.Xamarin.Forms
         public string Surname { get; set; }
         public int? SiteId { get; set; }
         public int? PositionId { get; set; }
+
+        /// <summary>
+        /// The value of a configuration key of the user's account (multiLevel: as set at any level of it); null when unset.
+        /// </summary>
+        public string Generic_Configuration(string key, bool multiLevel)
+        {
+            return (this as MultiUserExtended)?.GenericConfigMultiLevel.LastOrDefault(c => c.Generic_Configuration_Key_Id.ToString() == key)?.Value;
+        }
     }
 
     /// <summary>

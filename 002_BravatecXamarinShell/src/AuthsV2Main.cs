@@ -20,7 +20,15 @@ namespace Bravatec.Xamarin.Shell
             BackgroundColor = dm.Options.PageBackground;
             b_MultiViewResource = dm.MultiUser.GenericConfigMultiLevel.Any(c => c.Config == "MultiViewResource" && c.Value == "1");
             b_MultiUploadEvidence = dm.MultiUser.GenericConfigMultiLevel.Any(c => c.Config == "MultiUploadEvidence" && c.Value == "1");
+            if (dm.MultiUser.HasDescendants == true)
+            {
+                l_Tabs.Add("Staff checklists");
+            }
             Children.Add(new AuthsV2User(dm, this, "Root", l_Tabs[(int)AuthorisationsPage.AuthorisationsPages.UserAuthorisations], i_AuthGroupId));
+            if (dm.MultiUser.HasDescendants == true)
+            {
+                Children.Add(new AuthsV2StaffList(dm, this));
+            }
         }
 
         #region Shared by the tabs
@@ -52,6 +60,27 @@ namespace Bravatec.Xamarin.Shell
         #endregion
 
         /// <summary>
+        /// Draws the team list on the staff tab.
+        /// </summary>
+        public void DrawTeamList(List<MultiUserAuthsSummary> l_Staff, List<MultiUserAuthsSummary> l_Team)
+        {
+            StaffTab.DrawStaffList(l_Staff);
+        }
+
+        /// <summary>
+        /// Draws the folders below the group into the staff tab's list, unless its level is drawn already.
+        /// </summary>
+        public void PushGroups(List<AuthorisationAssignV2> l_Assigns, decimal d_ParentGroupId, StackLayout sl_Authorisations, List<string> l_Filters, int i_StaffMuid)
+        {
+            if (!sl_Authorisations.Children.Any(c => c is Grid))
+            {
+                StaffTab.DrawChecklists(l_Assigns);
+            }
+        }
+
+        private AuthsV2StaffList StaffTab => (AuthsV2StaffList)Children[(int)AuthorisationsPage.AuthorisationsPages.StaffAuthorisations];
+
+        /// <summary>
         /// Shows a tab.
         /// </summary>
         public void ShowTab(AuthorisationsPage.AuthorisationsPages page)
@@ -63,6 +92,7 @@ namespace Bravatec.Xamarin.Shell
         {
             base.OnCurrentPageChanged();
             (CurrentPage as AuthsV2User)?.ScrollNavButtonIntoView(Width);
+            (CurrentPage as AuthsV2StaffList)?.ScrollNavButtonIntoView(Width);
         }
     }
 }

@@ -108,7 +108,7 @@ namespace Bravatec.Xamarin.Shell
                 l_AuthFilters.Clear();
                 this.sl_Authorisations.Children.Clear();
                 s_ParentGroupId = "Root";
-                if (g.Children.Where(t => t is Button).Count() > 0)
+                while (g.Children.Where(t => t is Button).Count() > 0)
                 {
                     var button = g.Children.FirstOrDefault(t => t is Button);
                     g.Children.Remove(button);
@@ -332,7 +332,7 @@ namespace Bravatec.Xamarin.Shell
                         l_AuthorisationsList = l_AuthorisationsList.Where(t => t.ShowNAOption != 1 || (t.ShowNAOption == 1 && t.NA == null || (t.NA != null && t.NA == 0))).ToList();
                     }
 
-                    DrawOutstandingChecklists();
+                    DrawOutstandingChecklists(l_AuthorisationsList);
                 }
                 else
                 {
@@ -344,7 +344,7 @@ namespace Bravatec.Xamarin.Shell
                     // The "No checklist in this group" panel appears when no item sits directly in
                     // the current group. PushGroups is still called afterwards to add any
                     // subgroups.
-                    if (l_AuthorisationsList.Where(t => t.AuthorisationGroupId == d_ParentGroupId).ToList().Count > 0)
+                    if (l_AuthorisationsList.Where(t => t.AuthorisationGroupID == d_ParentGroupId).ToList().Count > 0)
                     {
                         DrawChecklists(l_AuthorisationsList);
                     }
@@ -393,15 +393,15 @@ namespace Bravatec.Xamarin.Shell
                 this.sl_Authorisations.IsVisible = true;
                 this.sl_Authorisations.Opacity = 0;
 
+                // At most one back button is kept in g. Any existing one is removed before a
+                // new button labelled with the latest crumb is added.
+                if (g.Children.Where(t => t is Button && Grid.GetRow(t) == 0).Count() > 0)
+                {
+                    var button = g.Children.FirstOrDefault(t => t is Button && Grid.GetRow(t) == 0);
+                    g.Children.Remove(button);
+                }
                 if (this.l_Breadcrumbs.Count > 0)
                 {
-                    // At most one back button is kept in g. Any existing one is removed before a
-                    // new button labelled with the latest crumb is added.
-                    if (g.Children.Where(t => t is Button).Count() > 0)
-                    {
-                        var button = g.Children.FirstOrDefault(t => t is Button);
-                        g.Children.Remove(button);
-                    }
                     Button i_Button = new Button
                     {
                         Text = "<  " + this.l_Breadcrumbs.Last().Description,

@@ -77,7 +77,7 @@ namespace Bravatec.Xamarin.Shell
             }
         }
         
-        void ConfigurationLoaded(IAsyncResult ar)
+        void AddExcludedGroups(IAsyncResult ar)
         {
             try
             {

@@ -27,8 +27,8 @@ namespace Bravatec.Xamarin.Shell
             // The list starts hidden and fades in once all rows are added.
             sl_Authorisations.Opacity = 0;
 
-            // remove delete button
-            if (g.Children.Where(a => a.ClassId == "delete").Count() > 0) g.Children.Remove(g.Children.FirstOrDefault(a => a.ClassId == "delete"));
+            // remove the Tick all button of the level drawn before
+            if (g.Children.Where(a => a is Button && Grid.GetRow(a) == 1).Count() > 0) g.Children.Remove(g.Children.FirstOrDefault(a => a is Button && Grid.GetRow(a) == 1));
 
             if (this.s_ParentGroupId == "Root")
             {

@@ -124,6 +124,7 @@ public static class Procedures
         {
             var a = (JObject)r.DeepClone();
             a["MultiUserAuthorisationAssignId"] = r["AuthorisationAssignId"];
+            a["AuthorisationGroup"] = c.T("AuthorisationGroups").FirstOrDefault(g => Eq(g["AuthorisationGroupId"], r["AuthorisationGroupID"]))?["Description"];
             return a;
         })),
         ["GetAuthorisationsResourceConfigByMultiId"] = c => Table(c.Where("AuthorisationResourceConfigs", "MultiId")),
@@ -181,6 +182,36 @@ public static class Procedures
             && Eq(a["AppraisalId"], c.P("AppraisalId")) != (c.Int("Exclude") == 1))),
         ["GetDocumentsByItemId"] = c => Table(c.Where("Documents", "DocumentType", "ItemId").Where(d => c.Below((int?)d["MultiUserId"])
             || c.T("AppraisalAssigns").Any(a => Eq(a["AppraisalAssignId"], d["ItemId"]) && c.Below((int?)a["EmployeeMultiUserId"])))),
+        // Team checklists (the staff tab of the checklists): the team, their counts, a group's tree and the manager's sign-offs
+        ["GetDescendants"] = c => Table(c.Store.Multis.Where(m => Eq(m["MultiId"], c.P("MultiId")) && (int?)m["MultiUserId"] != c.Me && c.Below((int?)m["MultiUserId"]))
+            .Select(m => Pick(m, "MultiUserId", "Firstname", "Surname"))),
+        ["Get_Authorisation_Tool_Counts"] = c => Table(c.T("AuthorisationAssigns").Where(a => (int?)a["MultiUserId"] != c.Me && c.Below((int?)a["MultiUserId"]))
+            .GroupBy(a => (int)a["MultiUserId"]).Select(g => new JObject
+            {
+                ["MultiUserId"] = g.Key,
+                ["Number_of_authorisations_Assigned"] = g.Count(),
+                ["Number_of_outstanding_authorisation_assigns"] = g.Count(a => (string)a["AuthorisedDate"] == null && (int?)a["NA"] != 1)
+            })),
+        ["Get_AuthorisationGroup_Tree"] = c =>
+        {
+            var tree = OfMulti(c, "AuthorisationGroups").Where(g => Eq(g["AuthorisationGroupId"], c.P("AuthorisationGroupId"))).ToList();
+            for (int n = 0; n < tree.Count; n++)
+            {
+                tree.AddRange(OfMulti(c, "AuthorisationGroups").Where(g => Eq(g["ParentGroupId"], tree[n]["AuthorisationGroupId"])));
+            }
+            return Table(tree);
+        },
+        ["ManagerAuthorisation"] = c => SignOff(c, a => Authorise(c, a, true, false)),
+        ["CancelManagerAuthorisation"] = c => SignOff(c, a => Authorise(c, a, false, false)),
+        ["ManagerAuthorisation_Multiple"] = c =>
+        {
+            foreach (var id in c.Ids("AuthorisationAssignIds"))
+            {
+                Authorise(c, c.T("AuthorisationAssigns").FirstOrDefault(a => Eq(a["AuthorisationAssignId"], id) && c.Below((int?)a["MultiUserId"]))
+                    ?? throw new InvalidOperationException("There is no such checklist item."), (bool?)c.P("Unauthorise") != true, true);
+            }
+            return Value("Success");
+        },
     };
 
     /// <summary>Web methods (POST /method/{name}); the session is the Session param.</summary>
@@ -530,6 +561,15 @@ public static class Procedures
         change(c.T("AuthorisationAssigns").FirstOrDefault(a => Eq(a["AuthorisationAssignId"], c.P("AuthorisationAssignId")) && c.Below((int?)a["MultiUserId"]))
             ?? throw new InvalidOperationException("There is no such checklist item."));
         return Value("Success");
+    }
+
+    /// <summary>Signs a checklist item off as the user, or takes the sign-off back; tickAll: with a group's Tick all.</summary>
+    private static void Authorise(Call c, JObject a, bool on, bool tickAll)
+    {
+        a["AuthorisedDate"] = on ? Now() : null;
+        a["AuthorisedById"] = on ? c.Me : null;
+        a["Authoriser_Full_Name"] = on ? c.Multi["Firstname"] + " " + c.Multi["Surname"] : null;
+        a["SignedOffTickAll"] = on && tickAll;
     }
 
     /// <summary>
