@@ -273,6 +273,7 @@ namespace Bravatec.Xamarin.Shell
                                 // handler matches this name against s_StaffName to return to the
                                 // member's top level.
                                 l_Breadcrumbs.Add(l_bread);
+                                s_ParentPage.s_StaffName = l_bread.Description;
                                 i_StaffMuid = aav.MultiUserId;
                                 l_AuthFilters.Clear();
                                 GetHitLinks(true);
@@ -446,6 +447,7 @@ namespace Bravatec.Xamarin.Shell
                         // instead of a group.
                         if (s_ParentGroupId == "Root" || (l_Breadcrumbs.Count == 0 || l_Breadcrumbs[l_Breadcrumbs.Count - 1].Description == s_ParentPage.s_StaffName))
                         {
+                            s_ParentGroupId = "Root";
                             DrawStaffAuths();
                             return;
                         }

@@ -48,10 +48,7 @@ namespace Bravatec.Xamarin.Shell
                     AuthorisationAssignV2 aav = l_GroupAssigns.FirstOrDefault(a => a.AuthorisationAssignId.ToString() == g_Row.ClassId);
                     if (aav != null)
                     {
-                        Checkbox ch_Check = g_Row.Children.OfType<Checkbox>().First();
-                        ch_Check.OnCheckChanged -= ManagerAuthToggled;
-                        ch_Check.IsChecked = aav.AuthorisedDate != null;
-                        ch_Check.OnCheckChanged += ManagerAuthToggled;
+                        g_Row.Children.OfType<Checkbox>().First().IsChecked = aav.AuthorisedDate != null;
                         GetStatusButton(aav, g_Row.Children.OfType<Button>().First());
                     }
                 }

@@ -1,0 +1,117 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Bravatec.Xamarin.Forms;
+using Xunit;
+
+namespace QuaviVik.Tests
+{
+    [Collection("server")]
+    public class TeamChecklistsTests
+    {
+        private readonly ServerFixture _server;
+
+        public TeamChecklistsTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        /// <summary>
+        /// The number of the tappable line `up` tappable lines over the first line holding the text (0: the nearest, a
+        /// row's box or a member's row).
+        /// </summary>
+        private static string Number(Phone.Phone phone, string text, int up = 0)
+        {
+            var lines = phone.Screen().Split('\n').Select(l => l.Trim()).ToList();
+            string line = lines.Take(lines.FindIndex(l => l.Contains(text))).Where(l => Regex.IsMatch(l, @"^\[\d+\]")).Reverse().ElementAt(up);
+            return line.Substring(1, line.IndexOf(']') - 1);
+        }
+
+        /// <summary>
+        /// staff1's outstanding count on the team list.
+        /// </summary>
+        private static string Outstanding(Phone.Phone phone)
+        {
+            var lines = phone.Screen().Split('\n').Select(l => l.Trim()).ToList();
+            return lines[lines.IndexOf("Sam Reed") - 1];
+        }
+
+        /// <summary>
+        /// As the manager, opens Checklists → Staff checklists → staff1 and shows all his folders (not only the
+        /// overdue ones); the outstanding count the team list showed.
+        /// </summary>
+        private static string OpenedStaff1(Phone.Phone phone)
+        {
+            ServerFixture.Tap(phone, "Checklists");
+            ServerFixture.Tap(phone, "Staff checklists");
+            string count = Outstanding(phone);
+            Assert.Contains("Folders\n[5] tap:\n  image Bravatec.Xamarin.Shell.Images.navigation_arrow.png\n  Bar Service\n", phone.Run("tap " + Number(phone, "Sam Reed")));
+            ServerFixture.Tap(phone, "<  Sam Reed");
+            return count;
+        }
+
+        [Fact]
+        public void TheManagerSignsOffAnItemWaitingForHimAndTheMembersCountFalls()
+        {
+            using (var phone = _server.LoggedIn("manager", "manager1"))
+            {
+                string count = OpenedStaff1(phone);
+                phone.Run("tap " + Number(phone, "Bar Service"));
+                phone.Run("tap " + Number(phone, "Check ID at the bar", 2));
+                Assert.Contains("Check ID at the bar\nAwaiting Manager", phone.Screen());
+                Assert.Contains("Check ID at the bar\nAuthorised", phone.Run("tap " + Number(phone, "Authorise")));
+                phone.Run("back");
+
+                phone.Run("tap " + Number(phone, "MoreIcon", 1));
+                Assert.Equal((int.Parse(count) - 1).ToString(), Outstanding(phone));
+            }
+        }
+
+        [Fact]
+        public void TheManagerSignsOnlySelfSignedOrManagerOnlyItemsAndNoneOnceTheFinalIsSigned()
+        {
+            using (var phone = _server.LoggedIn("manager", "manager1"))
+            {
+                OpenedStaff1(phone);
+                string screen = phone.Run("tap " + Number(phone, "Bar Service"));
+                Assert.Contains("tap: (disabled)\n    [ ]\n  Pour a pint", screen);
+                Assert.Contains("tap: (disabled)\n    [ ]\n  Clean the glass washer", screen);
+                phone.Run("tap " + Number(phone, "Pour a pint", 2));
+                Assert.Contains("This checklist item has not yet been signed off by this team member", phone.Run("tap " + Number(phone, "Authorise")));
+                phone.Run("answer OK");
+                phone.Run("back");
+                phone.Run("tap " + Number(phone, "Clean the glass washer", 2));
+                Assert.Contains("This checklist item has been marked as Not Applicable", phone.Run("tap " + Number(phone, "Authorise")));
+                phone.Run("answer OK");
+                phone.Run("back");
+                Assert.Contains("tap:\n    [ ]\n  Clean the beer lines", phone.Run("tap " + Number(phone, "Cellar")));
+
+                phone.Run("tap " + Number(phone, "MoreIcon", 1));
+                phone.Run("tap " + Number(phone, "Sam Reed"));
+                phone.Run("tap " + Number(phone, "Closing Up"));
+                Assert.Contains("The final sign off has been signed off", phone.Run("tap " + Number(phone, "Set the alarm")));
+                Assert.Contains("[ ]\n  Set the alarm", phone.Run("answer OK"));
+            }
+        }
+
+        [Fact]
+        public void TickAllSignsOffTheGroupsReadyItemsAndUndoTakesThemBack()
+        {
+            using (var server = new ServerFixture())
+            using (var phone = server.LoggedIn("manager", "manager1"))
+            {
+                string count = OpenedStaff1(phone);
+                phone.Run("tap " + Number(phone, "Cellar"));
+                Assert.Contains("[x]\n  Change a keg\n[12] tap:\n  [13] button \"\"\n  0\n  [14] tap:\n    [x]\n  Clean the beer lines", ServerFixture.Tap(phone, "Tick all"));
+                Assert.Contains("[ ]\n  Change a keg\n[12] tap:\n  [13] button \"\"\n  0\n  [14] tap:\n    [ ]\n  Clean the beer lines", ServerFixture.Tap(phone, "Undo"));
+                ServerFixture.Tap(phone, "Tick all");
+
+                phone.Run("tap " + Number(phone, "MoreIcon", 1));
+                Assert.Equal((int.Parse(count) - 2).ToString(), Outstanding(phone));
+                phone.Run("tap " + Number(phone, "Sam Reed"));
+                ServerFixture.Tap(phone, "<  Sam Reed");
+                Assert.Contains("(disabled)\n    [x]\n  Clean the beer lines", phone.Run("tap " + Number(phone, "Cellar")));
+            }
+            Options.BravatecApiBaseUrl = _server.Url;
+        }
+    }
+}
