@@ -27,6 +27,15 @@ namespace QuaviVik.Tests
         }
 
         /// <summary>
+        /// The number of the home icon, which goes back to the team: the tappable line after the tab buttons.
+        /// </summary>
+        private static string Home(Phone.Phone phone)
+        {
+            string line = phone.Screen().Split('\n').SkipWhile(l => !l.EndsWith("button \"Staff checklists\"")).Skip(1).First(l => l.StartsWith("["));
+            return line.Substring(1, line.IndexOf(']') - 1);
+        }
+
+        /// <summary>
         /// staff1's outstanding count on the team list.
         /// </summary>
         private static string Outstanding(Phone.Phone phone)
@@ -44,7 +53,7 @@ namespace QuaviVik.Tests
             ServerFixture.Tap(phone, "Checklists");
             ServerFixture.Tap(phone, "Staff checklists");
             string count = Outstanding(phone);
-            Assert.Contains("Folders\n[5] tap:\n  image Bravatec.Xamarin.Shell.Images.navigation_arrow.png\n  Bar Service\n", phone.Run("tap " + Number(phone, "Sam Reed")));
+            Assert.Matches(@"Folders\n\[\d+\] tap:\n  image Bravatec.Xamarin.Shell.Images.navigation_arrow.png\n  Bar Service\n", phone.Run("tap " + Number(phone, "Sam Reed")));
             ServerFixture.Tap(phone, "<  Sam Reed");
             return count;
         }
@@ -61,7 +70,7 @@ namespace QuaviVik.Tests
                 Assert.Contains("Check ID at the bar\nAuthorised", phone.Run("tap " + Number(phone, "Authorise")));
                 phone.Run("back");
 
-                phone.Run("tap " + Number(phone, "MoreIcon", 1));
+                phone.Run("tap " + Home(phone));
                 Assert.Equal((int.Parse(count) - 1).ToString(), Outstanding(phone));
             }
         }
@@ -85,7 +94,7 @@ namespace QuaviVik.Tests
                 phone.Run("back");
                 Assert.Contains("tap:\n    [ ]\n  Clean the beer lines", phone.Run("tap " + Number(phone, "Cellar")));
 
-                phone.Run("tap " + Number(phone, "MoreIcon", 1));
+                phone.Run("tap " + Home(phone));
                 phone.Run("tap " + Number(phone, "Sam Reed"));
                 phone.Run("tap " + Number(phone, "Closing Up"));
                 Assert.Contains("The final sign off has been signed off", phone.Run("tap " + Number(phone, "Set the alarm")));
@@ -101,11 +110,11 @@ namespace QuaviVik.Tests
             {
                 string count = OpenedStaff1(phone);
                 phone.Run("tap " + Number(phone, "Cellar"));
-                Assert.Contains("[x]\n  Change a keg\n[12] tap:\n  [13] button \"\"\n  0\n  [14] tap:\n    [x]\n  Clean the beer lines", ServerFixture.Tap(phone, "Tick all"));
-                Assert.Contains("[ ]\n  Change a keg\n[12] tap:\n  [13] button \"\"\n  0\n  [14] tap:\n    [ ]\n  Clean the beer lines", ServerFixture.Tap(phone, "Undo"));
+                Assert.Matches(@"\[x\]\n  Change a keg\n\[\d+\] tap:\n  \[\d+\] button """"\n  0\n  \[\d+\] tap:\n    \[x\]\n  Clean the beer lines", ServerFixture.Tap(phone, "Tick all"));
+                Assert.Matches(@"\[ \]\n  Change a keg\n\[\d+\] tap:\n  \[\d+\] button """"\n  0\n  \[\d+\] tap:\n    \[ \]\n  Clean the beer lines", ServerFixture.Tap(phone, "Undo"));
                 ServerFixture.Tap(phone, "Tick all");
 
-                phone.Run("tap " + Number(phone, "MoreIcon", 1));
+                phone.Run("tap " + Home(phone));
                 Assert.Equal((int.Parse(count) - 2).ToString(), Outstanding(phone));
                 phone.Run("tap " + Number(phone, "Sam Reed"));
                 ServerFixture.Tap(phone, "<  Sam Reed");
