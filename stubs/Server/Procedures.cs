@@ -79,7 +79,7 @@ public static class Procedures
         ["SaveIncident"] = c =>
         {
             var row = (c.Int("IncidentId") ?? 0) == 0
-                ? new JObject { ["IncidentId"] = Incidents(c).Select(r => (int)r["IncidentId"]).DefaultIfEmpty(0).Max() + 1, ["CreateDate"] = DateTime.Now.ToString("s"), ["CreateId"] = c.Me }
+                ? new JObject { ["IncidentId"] = NewId(c, "Incidents", "IncidentId"), ["CreateDate"] = Now(), ["CreateId"] = c.Me }
                 : Incidents(c).FirstOrDefault(r => Eq(r["IncidentId"], c.P("IncidentId")) && c.Below((int?)r["MultiUserId"]));
             if (row == null)
             {
@@ -304,10 +304,10 @@ public static class Procedures
                 || ((c.Int("NotJustDescendants") == 1 || c.Below((int?)m["MultiUserId"])) && (To("ToPositionIds").Contains((string)m["PositionId"]) || sites.Contains((string)m["SiteId"])))
                 || (c.Int("SendToAllDescendants") > 0 && c.Below((int?)m["MultiUserId"])))).Select(m => m["MultiUserId"]).ToList();
             var news = (JObject)c.Body.DeepClone();
-            news["NewsId"] = c.T("News").Select(n => (int)n["NewsId"]).DefaultIfEmpty(0).Max() + 1;
+            news["NewsId"] = NewId(c, "News", "NewsId");
             news["MultiId"] = multi["MultiId"];
             news["CreateId"] = c.Me;
-            news["CreateDate"] = DateTime.Now.ToString("s");
+            news["CreateDate"] = Now();
             news["Recipients"] = new JArray(to);
             c.T("News").Add(news);
             return new JObject { ["NewsId"] = news["NewsId"], ["TotalRecipients"] = (int?)news["GlobalNews"] == 1 ? 0 : to.Count };
@@ -482,7 +482,7 @@ public static class Procedures
     private static JArray NewRow(Call c, string table, params string[] keys)
     {
         var row = new JObject(keys.Select(k => new JProperty(k, c.P(k))));
-        row["Id"] = c.T(table).Select(r => (int?)r["Id"] ?? 0).DefaultIfEmpty(0).Max() + 1;
+        row["Id"] = NewId(c, table, "Id");
         c.T(table).Add(row);
         return Table(new[] { Pick(row, "Id") });
     }
