@@ -19,7 +19,17 @@ public static class Procedures
             }
             return Table(null);
         },
-        ["Get_MultiUser_Notification_Bubble_Counts"] = c => Table(c.Where("NotificationBubbles", "MultiUserId", "Application_Id")),
+        ["Get_MultiUser_Notification_Bubble_Counts"] = c =>
+        {
+            var multi = c.Store.Multis.FirstOrDefault(m => Eq(m["MultiUserId"], c.P("MultiUserId")));
+            var counts = new JObject
+            {
+                ["Authorisations"] = c.Where("AuthorisationAssigns", "MultiUserId").Count(Outstanding),
+                ["News"] = Feed(c, multi).Count(),
+                ["Messages"] = c.Where("Messages", "MultiUserId").Count(m => (bool?)m["Read"] != true)
+            };
+            return Table(multi == null ? null : counts.Properties().Select(p => new JObject { ["MultiUserId"] = multi["MultiUserId"], ["Application_Id"] = c.P("Application_Id"), ["Description"] = p.Name, ["Counted"] = p.Value }));
+        },
         ["GetDirectDescendants"] = c => Table(c.Store.Multis.Where(m => Eq(m["ParentMultiUserId"], c.P("MultiUserId")) && Eq(m["MultiId"], c.P("MultiId")))
             .Select(m => Pick(m, "MultiUserId", "Firstname", "Surname", "SiteId", "PositionId"))),
         ["Get_MultiUsers_Notification_Email_Address"] = c => Table(c.Store.Multis.Where(m => Eq(m["MultiUserId"], c.P("MultiUserId"))).Select(m => Pick(m, "Email"))),
@@ -141,8 +151,20 @@ public static class Procedures
         {
             a["SelfAuthDate"] = Now();
             a["NA"] = null;
+            // Allowcomments 4: the team member's own sign-off is the authorisation.
+            if ((int?)a["Allowcomments"] == 4)
+            {
+                Authorise(c, a, true, false);
+            }
         }),
-        ["CancelSelfAuthorisation"] = c => SignOff(c, a => a["SelfAuthDate"] = null),
+        ["CancelSelfAuthorisation"] = c => SignOff(c, a =>
+        {
+            a["SelfAuthDate"] = null;
+            if ((int?)a["Allowcomments"] == 4)
+            {
+                Authorise(c, a, false, false);
+            }
+        }),
         ["MarkAuthorisationAsNA"] = c => SignOff(c, a =>
         {
             a["NA"] = 1;
@@ -190,7 +212,7 @@ public static class Procedures
             {
                 ["MultiUserId"] = g.Key,
                 ["Number_of_authorisations_Assigned"] = g.Count(),
-                ["Number_of_outstanding_authorisation_assigns"] = g.Count(a => (string)a["AuthorisedDate"] == null && (int?)a["NA"] != 1)
+                ["Number_of_outstanding_authorisation_assigns"] = g.Count(Outstanding)
             })),
         ["Get_AuthorisationGroup_Tree"] = c =>
         {
@@ -279,8 +301,7 @@ public static class Procedures
     {
         ["GET account/apienabled"] = c => c.T("ApiAccounts").Any(a => (int?)a["MultiUserId"] == c.Me),
         // News
-        ["GET news"] = c => new JArray(c.T("News")
-            .Where(n => (int?)n["Active"] == 1 && Eq(n["MultiId"], c.Multi?["MultiId"]) && ((int?)n["GlobalNews"] == 1 || Eq(n["CreateId"], c.Me) || n["Recipients"].Any(r => (int?)r == c.Me)))
+        ["GET news"] = c => new JArray(Feed(c, c.Multi)
             .OrderByDescending(n => (string)n["CreateDate"]).ThenByDescending(n => (int)n["NewsId"])
             .Select(n =>
             {
@@ -657,6 +678,13 @@ public static class Procedures
             ["ToBeCompleted"] = status == "To be completed", ["Archived"] = r["ArchivedBy"].Any(m => (int?)m == c.Me)
         };
     }
+
+    /// <summary>Whether a checklist item is outstanding: neither authorised nor not applicable.</summary>
+    private static bool Outstanding(JObject a) => (string)a["AuthorisedDate"] == null && (int?)a["NA"] != 1;
+
+    /// <summary>A multi user's news feed: the active items of his MultiId sent to everyone, by him or to him.</summary>
+    private static IEnumerable<JObject> Feed(Call c, JObject multi) => c.T("News").Where(n => multi != null && (int?)n["Active"] == 1 && Eq(n["MultiId"], multi["MultiId"])
+        && ((int?)n["GlobalNews"] == 1 || Eq(n["CreateId"], multi["MultiUserId"]) || n["Recipients"].Any(r => Eq(r, multi["MultiUserId"]))));
 
     /// <summary>Whether the session user has a row in a table with this column value that passes a test.</summary>
     private static bool Done(Call c, string table, string column, string data, Func<JObject, bool> ok) =>

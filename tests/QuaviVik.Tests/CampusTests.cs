@@ -99,7 +99,7 @@ namespace QuaviVik.Tests
             using (var phone = _server.LoggedIn("staff2", "staff2"))
             {
                 Assert.DoesNotContain("nav_home_selected.svg", phone.Screen());
-                Assert.Contains("== < Activity Centre (ActivityCenter) ==\nNo new activity", TapOn(phone, "Activity"));
+                Assert.Contains("== < Activity Centre (ActivityCenter) ==\nNews: ", TapOn(phone, "Activity"));
                 phone.Run("back");
                 Assert.Contains("[1] button \"Health and Safety\"\n[2] button \"Onboarding\"", TapOn(phone, "Library"));
                 phone.Run("back");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Shell.Menu;
 using QuaviVik.Droid;
@@ -33,19 +34,46 @@ namespace QuaviVik.Tests
             }
         }
 
-        [Fact]
-        public void TheBubblesShowEachTilesCountCappedAt99AndNoneForAUserWithout()
+        /// <summary>
+        /// The count in the bubble under a menu button; "" when it shows none.
+        /// </summary>
+        private static string Bubble(Phone.Phone phone, string button)
         {
+            return Regex.Match(phone.Screen(), "button \"" + button + "\"\n(\\d*)").Groups[1].Value;
+        }
+
+        [Fact]
+        public void TheBubblesCountFromTheTablesAndFollowASignOffAndPublishedNews()
+        {
+            int news;
+            using (var phone = _server.LoggedIn("staff1", "staff1"))
+            {
+                Assert.Equal("", Bubble(phone, "Inbox"));
+                int items = int.Parse(Bubble(phone, "Checklists"));
+                news = int.Parse(Bubble(phone, "News"));
+                ServerFixture.Tap(phone, "Checklists");
+                ServerFixture.Tap(phone, "Kitchen Induction");
+                ServerFixture.Tap(phone, "Hand washing routine");
+                Assert.Contains("Hand washing routine\nAuthorised", phone.Run("tap 1"));
+                phone.Run("back");
+                phone.Run("back");
+                Assert.Equal((items - 1).ToString(), Bubble(phone, "Checklists"));
+            }
             using (var phone = _server.LoggedIn("manager", "manager1"))
             {
-                string screen = phone.Screen();
-                Assert.Contains("button \"Inbox\"\n3\n", screen);
-                Assert.Contains("button \"News\"\n99+\n", screen);
-                Assert.Contains("button \"Checklists\"\n2\n", screen);
+                Assert.Equal("3", Bubble(phone, "Inbox"));
+                Assert.Equal("", Bubble(phone, "Checklists"));
+                ServerFixture.Tap(phone, "News");
+                ServerFixture.Tap(phone, "Create");
+                ServerFixture.Tap(phone, "Text");
+                phone.Run("tap " + NewsTests.Number(phone, "Everyone", true));
+                phone.Run("type " + NewsTests.Number(phone, "(Headline)") + " Team meeting");
+                phone.Run("type " + NewsTests.Number(phone, "editor \"\" {") + " Monday at ten");
+                Assert.Contains("News published", ServerFixture.Tap(phone, "Publish"));
             }
-            using (var phone = _server.LoggedIn("staff2", "staff2"))
+            using (var phone = _server.LoggedIn("staff1", "staff1"))
             {
-                Assert.DoesNotMatch(@"button ""[^""]+""\n\d", phone.Screen());
+                Assert.Equal((news + 1).ToString(), Bubble(phone, "News"));
             }
         }
 

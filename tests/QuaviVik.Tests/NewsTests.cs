@@ -20,7 +20,7 @@ namespace QuaviVik.Tests
         /// <summary>
         /// The number of the first line on the screen holding this text, or of the tap line above a label.
         /// </summary>
-        private static string Number(Phone.Phone phone, string text, bool tapAbove = false)
+        internal static string Number(Phone.Phone phone, string text, bool tapAbove = false)
         {
             var lines = phone.Screen().Split('\n').ToList();
             string line = lines[lines.FindIndex(l => l.Contains(text))];
