@@ -200,14 +200,11 @@ namespace Bravatec.Xamarin.Shell
             rb_RiskAssessment.SelectedIndex = 0;
             AddSpacer(sl_FollowUp);
 
-            // This label starts hidden, and so do the samples, analysis, results, health-officer
-            // and NSF labels and their editors below. Nothing in this method makes them visible,
-            // so they stay off screen until other code changes IsVisible. Their pickers do not set
-            // IsVisible, so they use the default and are shown.
+            // The samples, analysis, results, health-officer and NSF questions show with their
+            // pickers; the details editors below start hidden until their question is answered Yes.
             lbl_Samples = new FontLabel()
             {
                 FontFamily = DataManager.Options.TextFamily,
-                IsVisible = false,
                 Text = "Are samples available for examination or lab analysis?\r\n(If Yes, provide details)",
                 FontSize = DataManager.Options.PrimaryTextSize,
                 TextColor = DataManager.Options.DarkText
@@ -248,7 +245,6 @@ namespace Bravatec.Xamarin.Shell
             lbl_SamplesAnalysis = new FontLabel()
             {
                 FontFamily = DataManager.Options.TextFamily,
-                IsVisible = false,
                 Text = "Have samples been taken away by anyone for analysis/assistance?",
                 FontSize = DataManager.Options.PrimaryTextSize,
                 TextColor = DataManager.Options.DarkText
@@ -275,7 +271,6 @@ namespace Bravatec.Xamarin.Shell
             lbl_Results = new FontLabel()
             {
                 FontFamily = DataManager.Options.TextFamily,
-                IsVisible = false,
                 Text = "Have any results been issued?\r\n(If Yes, provide details)",
                 FontSize = DataManager.Options.PrimaryTextSize,
                 TextColor = DataManager.Options.DarkText
@@ -316,7 +311,6 @@ namespace Bravatec.Xamarin.Shell
             lbl_EHOLoungers = new FontLabel()
             {
                 FontFamily = DataManager.Options.TextFamily,
-                IsVisible = false,
                 Text = "Is the EHO involved?\r\n(If Yes, provide details)",
                 FontSize = DataManager.Options.PrimaryTextSize,
                 TextColor = DataManager.Options.DarkText
@@ -354,12 +348,9 @@ namespace Bravatec.Xamarin.Shell
             sl_FollowUp.Children.Add(txt_EHOLoungers);
             AddSpacer(sl_FollowUp);
 
-            // The label for this question starts hidden, like the other labels kept in fields from
-            // the samples question onward.
             lbl_NSF = new FontLabel()
             {
                 FontFamily = DataManager.Options.TextFamily,
-                IsVisible = false,
                 Text = "Would you like NSF to visit the house to provide advice or support?",
                 FontSize = DataManager.Options.PrimaryTextSize,
                 TextColor = DataManager.Options.DarkText

@@ -623,7 +623,7 @@ namespace Bravatec.Xamarin.Shell
                     sl_DescendantFilter.IsVisible = true;
                     lbl_NoRecordsMsg.IsVisible = false;
                     g_Main.Children.Remove(lv_List);
-                    if (filter.StartsWith("team_desc"))
+                    if (filter.StartsWith("team_desc") && lv_Courses != null)
                     {
                         g_Main.Children.Remove(lv_Courses);
                     }

@@ -336,6 +336,7 @@ namespace Bravatec.Xamarin.Shell
                     ai_Loading.IsVisible = true;
                     ai_Loading.IsRunning = true;
                     b_QueryRunning = true;
+                    i_CurrentPageIndex = 0;
                     gr_Refresh.Opacity = .8;
                     // SearchTerm must be set before the query, because the completion handlers
                     // read it to decide between appending and rebuilding the list.

@@ -48,6 +48,13 @@ namespace QuaviVik.Tests
                 Assert.Contains("== < Add Incident (IncidentAddEdit) ==", form);
                 Assert.Contains("Does the guest wish to be contacted?\n[13] picker", form);
                 Assert.Contains("Are they related, or work/live together?\n[16] picker", form);
+                string followUp = ServerFixture.Tap(phone, "Follow-up");
+                Assert.Contains("lab analysis?\r\n(If Yes, provide details)\n[10] picker", followUp);
+                Assert.Contains("analysis/assistance?\n[11] picker", followUp);
+                Assert.Contains("results been issued?\r\n(If Yes, provide details)\n[12] picker", followUp);
+                Assert.Contains("EHO involved?\r\n(If Yes, provide details)\n[13] picker", followUp);
+                Assert.Contains("advice or support?\n[14] picker", followUp);
+                ServerFixture.Tap(phone, "Guest");
                 phone.Run("pick 4 Yes");
                 phone.Run("pick 6 Mrs");
                 phone.Run("type 7 Erin Vale");

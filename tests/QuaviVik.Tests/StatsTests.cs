@@ -51,6 +51,9 @@ namespace QuaviVik.Tests
             {
                 ServerFixture.Tap(phone, "Certificates");
                 Tap(phone, "Descendants");
+                string people = phone.Run("tap 5");
+                Assert.Contains("[5] Descendants\n[6] row\n  Sam Reed\n", people);
+                Assert.DoesNotContain("crashed", people);
                 Tap(phone, "Courses");
 
                 string screen = Tap(phone, "Food Hygiene Level 2");
@@ -115,6 +118,7 @@ namespace QuaviVik.Tests
             {
                 ServerFixture.Tap(phone, "Stats");
                 ServerFixture.Tap(phone, "TEAM STATS");
+                phone.Run("scroll 9");
                 phone.Run("type 5 reed");
                 string found = Tap(phone, "Bravatec.Xamarin.Shell.Images.search.svg");
                 Assert.Equal(1, Rows(found));
