@@ -204,7 +204,7 @@ namespace Bravatec.Xamarin.Shell
                 // Clear widget tapped, clear text
                 Command = new Command(x =>
                 {
-                    if (e_Search.Text?.Length > 0)
+                    if (e_Search.Text?.Length > 0 && b_CanResetSearch)
                     {
                         SearchTerm = "";
                         // Setting the text to empty raises TextChanged, and that handler performs
@@ -215,6 +215,11 @@ namespace Bravatec.Xamarin.Shell
                         ai_Loading.IsRunning = true;
                         b_QueryRunning = true;
                         i_CurrentPageIndex = 0;
+                    }
+                    else
+                    {
+                        // No search has been run, so the drawn list stays and only the text is cleared.
+                        e_Search.Text = "";
                     }
                 }),
             });

@@ -118,7 +118,11 @@ namespace QuaviVik.Tests
             {
                 ServerFixture.Tap(phone, "Stats");
                 ServerFixture.Tap(phone, "TEAM STATS");
-                phone.Run("scroll 9");
+                phone.Run("type 5 reed");
+                string cleared = Tap(phone, "Bravatec.Xamarin.Shell.Images.whiteOnGreyX.png");
+                Assert.Contains("[5] entry \"\" (Search (by name or position))", cleared);
+                Assert.DoesNotContain("(disabled)", cleared);
+                Assert.Equal(55, Rows(phone.Run("scroll 9")));
                 phone.Run("type 5 reed");
                 string found = Tap(phone, "Bravatec.Xamarin.Shell.Images.search.svg");
                 Assert.Equal(1, Rows(found));
