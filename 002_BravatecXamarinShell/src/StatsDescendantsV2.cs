@@ -664,9 +664,9 @@ namespace Bravatec.Xamarin.Shell
         /// <param name="MultiUserId"></param>
         internal void LoadDescLoggedInUserStats(int MultiUserId = 0)
         {
-            // Reloading the same user that is already loaded sets this flag, so the hierarchy
-            // callback refreshes l_Users without issuing a second stats query.
-            CalledFirstQuery = i_CurrentMultiUserId > 0 && i_CurrentMultiUserId == MultiUserId;
+            // LoadDescStats empties the list, so the hierarchy callback queries the stats again,
+            // also when the same user is reloaded.
+            CalledFirstQuery = false;
             i_CurrentMultiUserId = MultiUserId;
 
             // 0 means the logged-in user.
