@@ -765,7 +765,7 @@ namespace Bravatec.Xamarin.Shell
         /// <summary>
         /// Method to perform query for stats
         /// </summary>
-        private void CombinedStatsProductsQuery()
+        private async void CombinedStatsProductsQuery()
         {
             // Marks that the first query has been issued, so the hierarchy and position callbacks
             // do not start a duplicate page-0 query.
@@ -786,21 +786,21 @@ namespace Bravatec.Xamarin.Shell
                 // is abandoned and nothing is redrawn.
                 if (l_Users == null) return;
 
-                // Task.Run(...).Result blocks the calling thread until the API responds. The
-                // completion handler then runs on that same thread.
-                var l = Task.Run(async () => await DataManager.api.CallApiAsync<List<Forms.HPCCCombinedDescendantsQuery>>($"/v1/stats/CombinedStatsProductsQuery?CurrentMultiUserId={DataManager.MultiUser.MultiUserId}&CurrentPageIndex={0}&PageSize={l_Users.Count}&FailedCourses=true" + Branding)).Result.Item2;
+                // The API call is awaited, so the calling thread is not held while it runs. The
+                // completion handler runs once it responds.
+                var l = (await DataManager.api.CallApiAsync<List<Forms.HPCCCombinedDescendantsQuery>>($"/v1/stats/CombinedStatsProductsQuery?CurrentMultiUserId={i_CurrentMultiUserId}&CurrentPageIndex={0}&PageSize={l_Users.Count}&FailedCourses=true" + Branding)).Item2;
 
                 FailedStatsQueryCompleted(l);
             }
             else
             {
-                var l = Task.Run(async () => await DataManager.api.CallApiAsync<List<Forms.HPCCCombinedDescendantsQuery>>($"/v1/stats/CombinedStatsProductsQuery?CurrentMultiUserId={DataManager.MultiUser.MultiUserId}&CurrentPageIndex={i_CurrentPageIndex}&PageSize={i_PageSize}&FailedCourses=false" + Branding)).Result.Item2;
+                var l = (await DataManager.api.CallApiAsync<List<Forms.HPCCCombinedDescendantsQuery>>($"/v1/stats/CombinedStatsProductsQuery?CurrentMultiUserId={i_CurrentMultiUserId}&CurrentPageIndex={i_CurrentPageIndex}&PageSize={i_PageSize}&FailedCourses=false" + Branding)).Item2;
 
                 MobileHierarchyStatsQueryCompleted(l);
             }
         }
 
-        private void SearchCombinedStatsProductsQuery(string s_SearchTerm)
+        private async void SearchCombinedStatsProductsQuery(string s_SearchTerm)
         {
             CalledFirstQuery = i_CurrentPageIndex == 0;
 
@@ -816,13 +816,13 @@ namespace Bravatec.Xamarin.Shell
 
             if (FailedCoursesFilter)
             {
-                var l = Task.Run(async () => await DataManager.api.CallApiAsync<List<Forms.HPCCCombinedDescendantsQuery>>($"/v1/stats/CombinedStatsProductsQuery?CurrentMultiUserId={DataManager.MultiUser.MultiUserId}&CurrentPageIndex={0}&PageSize={l_Users.Count}&FailedCourses=true&SearchTerm={s_EscapedSearchTerm}" + Branding)).Result.Item2;
+                var l = (await DataManager.api.CallApiAsync<List<Forms.HPCCCombinedDescendantsQuery>>($"/v1/stats/CombinedStatsProductsQuery?CurrentMultiUserId={i_CurrentMultiUserId}&CurrentPageIndex={0}&PageSize={l_Users.Count}&FailedCourses=true&SearchTerm={s_EscapedSearchTerm}" + Branding)).Item2;
 
                 FailedStatsQueryCompleted(l);
             }
             else
             {
-                var l = Task.Run(async () => await DataManager.api.CallApiAsync<List<Forms.HPCCCombinedDescendantsQuery>>($"/v1/stats/CombinedStatsProductsQuery?CurrentMultiUserId={DataManager.MultiUser.MultiUserId}&CurrentPageIndex={i_CurrentPageIndex}&PageSize={i_PageSize}&FailedCourses=false&SearchTerm={s_EscapedSearchTerm}" + Branding)).Result.Item2;
+                var l = (await DataManager.api.CallApiAsync<List<Forms.HPCCCombinedDescendantsQuery>>($"/v1/stats/CombinedStatsProductsQuery?CurrentMultiUserId={i_CurrentMultiUserId}&CurrentPageIndex={i_CurrentPageIndex}&PageSize={i_PageSize}&FailedCourses=false&SearchTerm={s_EscapedSearchTerm}" + Branding)).Item2;
 
                 MobileHierarchyStatsQueryCompleted(l);
             }
