@@ -743,6 +743,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                                                                     if (layout.DataManager.l_PathwayValidProducts == null || (layout.DataManager.l_PathwayValidProducts.Count == 0 && b_GettingProds == false))
                                                                                     {
                                                                                         b_GettingProds = true;
+                                                                                        layout.DataManager.l_PathwayValidProducts = layout.DataManager.l_PathwayValidProducts ?? new List<ValidProduct>();
                                                                                         layout.DataManager.DataAccess.CallProcedure(layout.DataManager.SessionId, "GetMultiUserValidProducts", new List<Param> { new Param("MultiUserId", layout.DataManager.MultiUser.MultiUserId), new Param("TreatPreviousGenerationPassesAsCurrentGenerationPasses", true) }, result2 =>
                                                                                           {
                                                                                               foreach (var vp in layout.DataManager.DataAccess.GetList<MultiUsersValidUsers_Employees_View>(result2))
@@ -797,6 +798,10 @@ namespace Bravatec.Xamarin.Shell.Menu
                                                                                     i_TypesCalled++;
                                                                                     break;
                                                                                 case "AuthorisationGroups":
+                                                                                    i_TypesCalled++;
+                                                                                    break;
+                                                                                default:
+                                                                                    // Nothing to load for this type
                                                                                     i_TypesCalled++;
                                                                                     break;
                                                                             }
