@@ -99,7 +99,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                     return;
                 }
 
-                if (!Options.RequestEmails || dataManager == null || !IsMultiUser())
+                if (!Options.RequestEmails || DataManager == null || !IsMultiUser())
                 {
                     RenderMenu(e.Menu);
                     return;
@@ -1136,7 +1136,7 @@ namespace Bravatec.Xamarin.Shell.Menu
 
         public static int GetNotificationBubbleCount(MenuSidebarItem tile)
         {
-            var notificationCount = 0;
+            var notificationCount = TotalNotifications(((DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager)?.MultiUser?.NotificationBubbles?.Where(w => w.Description.Contains(tile.Token)).ToList());
             tile.UpdateSideBarNotification = bubbles =>
             {
                 notificationCount = TotalNotifications(bubbles);
