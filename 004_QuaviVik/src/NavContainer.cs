@@ -44,10 +44,10 @@ namespace QuaviVik
 
                 if (e.Page is CourseViewer)
                 {
-                    // After a course viewer closes, the last Courses page in this container's
-                    // stack reloads its combined products. If no Courses page is on the stack,
-                    // nothing is refreshed.
-                    var coursesPage = Navigation.NavigationStack.Where(w => w is Courses).Cast<Courses>().LastOrDefault();
+                    // After a course viewer closes, the last Courses page in the shown navigation
+                    // page's stack reloads its combined products. If no Courses page is on the
+                    // stack, nothing is refreshed.
+                    var coursesPage = tabBarPage.Navigation.NavigationStack.Where(w => w is Courses).Cast<Courses>().LastOrDefault();
                     if (coursesPage != null) coursesPage.GetValidCombinedProducts();
                 }
 
