@@ -218,11 +218,11 @@ namespace Bravatec.Xamarin.Shell
 
             // These organisations get their own wording for the empty message, which overrides the
             // configured title.
-            if (DataManager.MultiUser.MultiId == 93227)
+            if (DataManager.MultiUser?.MultiId == 93227)
             {
                 lbl_NoStaffAppraisalsMsg.Text = "No Staff Data";
             }
-            if (DataManager.MultiUser.MultiId == 89672)
+            if (DataManager.MultiUser?.MultiId == 89672)
             {
                 lbl_NoStaffAppraisalsMsg.Text = "No Team Found";
             }
@@ -251,17 +251,21 @@ namespace Bravatec.Xamarin.Shell
 
             // Assignments are fetched only when the parent page holds none yet. The completed
             // result is stored on the parent, so the fetch is shared between the appraisal
-            // screens.
+            // screens; assignments the parent already holds are drawn at once.
             if (s_ParentPage.l_Assigns == null)
             {
 
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAppraisalAssignViewByAppraisalId", new List<Param>
                 {
-                    new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
+                    new Param("MultiUserId", DataManager.MultiUser?.MultiUserId),
                     new Param("AppraisalId", 389),
                     new Param("Exclude", 1),
                     new Param("HtmlIntro", true)
                 }, GetAppraisalsCompleted);
+            }
+            else
+            {
+                GetAppraisalsCompleted(null);
             }
         }
 
@@ -309,7 +313,7 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
-               s_ParentPage.l_Assigns = DataManager.DataAccess.GetList<AppraisalAssignView>(result, true);
+               s_ParentPage.l_Assigns = s_ParentPage.l_Assigns ?? DataManager.DataAccess.GetList<AppraisalAssignView>(result, true);
 
                if (s_ParentPage.l_Assigns != null)
                {
@@ -319,7 +323,7 @@ namespace Bravatec.Xamarin.Shell
                    s_ParentPage.l_Assigns = s_ParentPage.l_Assigns.Where(ap => ap.AppraisalTerm != "Mojo").ToList();
                }
 
-               if (DataManager.MultiUser.MultiId == 103781)
+               if (DataManager.MultiUser?.MultiId == 103781)
                {
                    // These appraisal ids are hidden for this one organisation only.
                    var iAppraisalsToHide = new[] { 1369, 1370, 1371, 1519, 1388 };
@@ -330,7 +334,7 @@ namespace Bravatec.Xamarin.Shell
 
                 // The signed-in user's own appraisals are left out, so that only their staff
                 // appear.
-                l_StaffAssigns = l_Assigns.Where(w => w.EmployeeMultiUserId != DataManager.MultiUser.MultiUserId).ToList();
+                l_StaffAssigns = l_Assigns.Where(w => w.EmployeeMultiUserId != DataManager.MultiUser?.MultiUserId).ToList();
 
                 // Groups the flat assignment rows into one entry per employee id. The name is
                 // taken from the first row seen for that employee, and later rows are appended to
@@ -1053,10 +1057,10 @@ namespace Bravatec.Xamarin.Shell
                         // 2. A null AppraisalStatus would throw here.
                         int staffNo = aav.DrawAllAssigns.Count(
                             c => (c.EmployeeMultiUserId == aav.MultiUserId && c.AppraisalStatus.Contains("Line Manager")
-                                && c.LineManagerMultiUserId == DataManager.MultiUser.MultiUserId)
+                                && c.LineManagerMultiUserId == DataManager.MultiUser?.MultiUserId)
 
                                  || (c.EmployeeMultiUserId == aav.MultiUserId && c.AppraisalStatus.Contains("Manager") &&
-                                    !c.AppraisalStatus.Contains("Line Manager") && c.ManagerMultiUserId == DataManager.MultiUser.MultiUserId)
+                                    !c.AppraisalStatus.Contains("Line Manager") && c.ManagerMultiUserId == DataManager.MultiUser?.MultiUserId)
 
                                  || ((c.EmployeeMultiUserId == aav.MultiUserId && c.AppraisalStatus == "Awaiting Both")));
 
