@@ -292,9 +292,8 @@ namespace Bravatec.Xamarin.Shell
                     ai_Loading.IsRunning = true;
                     ai_Loading.IsVisible = true;
 
-                    // Passing true always redraws with current, non-archived assignments here,
-                    // whatever the archive checkbox holds.
-                    DrawStaffAppraisals(l_AllStaffNameAssigns, true);
+                    // The next page keeps the archive choice of the filter screen.
+                    DrawStaffAppraisals(l_AllStaffNameAssigns, !ArchiveState);
                 }
             }
 
@@ -991,11 +990,12 @@ namespace Bravatec.Xamarin.Shell
                     }
                 }
 
-                if (FilterStates != null && FilterStates.Count > 0)
+                // With "All" unticked and no status ticked, no assignment is shown.
+                if (UncheckAll || (FilterStates != null && FilterStates.Count > 0))
                 {
                     foreach (var staffName in l_Staff_Names)
                     {
-                        staffName.DrawAllAssigns = staffName.DrawAllAssigns.Where(r => FilterStates.Contains(r.AppraisalStatus)).ToList();
+                        staffName.DrawAllAssigns = staffName.DrawAllAssigns.Where(r => FilterStates != null && FilterStates.Contains(r.AppraisalStatus)).ToList();
                     }
                 }
 

@@ -67,6 +67,12 @@ namespace QuaviVik.Tests
                 phone.Run("back");
 
                 phone.Run("tap 1");
+                Tick(phone, "All");
+                string none = ServerFixture.Tap(phone, "Apply Filters");
+                Assert.Contains("  None\n", none);
+                Assert.DoesNotContain("Sam Reed", none);
+
+                phone.Run("tap 1");
                 Tick(phone, "Current");
                 Tick(phone, "Awaiting Employee");
                 string waiting = ServerFixture.Tap(phone, "Apply Filters");
