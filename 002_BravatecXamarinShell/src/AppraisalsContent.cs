@@ -86,7 +86,7 @@ namespace Bravatec.Xamarin.Shell
             }
             catch (Exception e)
             {
-
+                UploadCompleted(false);
             }
         }
 
@@ -168,11 +168,15 @@ namespace Bravatec.Xamarin.Shell
                 //Cancelled
                 return;
             }
+            using (mediaFile)
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 // Copies the whole image into memory so its bytes outlive the MediaFile, which is
                 // disposed right after the upload starts.
-                mediaFile.GetStream().CopyTo(memoryStream);
+                using (Stream s_Image = mediaFile.GetStream())
+                {
+                    s_Image.CopyTo(memoryStream);
+                }
                 // Falls back to "jpg" when the path gives no extension, so the built FileName
                 // always ends in an extension.
                 string fileExt = StringExtentions.FileExtention(((MediaFile)mediaFile).Path, "jpg");
