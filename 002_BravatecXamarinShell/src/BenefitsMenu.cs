@@ -132,6 +132,8 @@ namespace Bravatec.Xamarin.Shell
                                         }
                                     }
 
+                                    // The index of the tile that opened the last tile row.
+                                    int i_RowTile = -1;
                                     for (int i = 0; i < l_Tiles.Count; i++)
                                     {
                                         var tile = l_Tiles[i];
@@ -163,17 +165,24 @@ namespace Bravatec.Xamarin.Shell
                                                 }
                                             }) });
                                             // Even indexes open a new fixed-height row in column
-                                            // 0. Odd indexes fill column 1 of the row opened last.
-                                            // For example, tiles 0 and 1 share one row, and tile 2
-                                            // starts the next.
+                                            // 0. Odd indexes fill column 1 of the row their even
+                                            // neighbour opened, or open one when that tile has no
+                                            // image. For example, tiles 0 and 1 share one row, and
+                                            // tile 2 starts the next.
                                             if (i % 2 == 0)
                                             {
                                                 g_Body.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(i_Tileheight, GridUnitType.Absolute) });
                                                 counter++;
+                                                i_RowTile = i;
                                                 g_Body.Children.Add(mt_Tile, 0, counter);
                                             }
                                             else
                                             {
+                                                if (i_RowTile != i - 1)
+                                                {
+                                                    g_Body.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(i_Tileheight, GridUnitType.Absolute) });
+                                                    counter++;
+                                                }
                                                 g_Body.Children.Add(mt_Tile, 1, counter);
                                             }
                                         }
