@@ -170,13 +170,15 @@ namespace Bravatec.Xamarin.Shell
 			// doesn't change the layout.
 			subGrid.Children.Add(placeholder, 0, 3);
 			// The hidden placeholder exists only to read ToBeCompleted as text after each binding
-			// context change. The mark-complete action is added only when that text equals "true"
-			// in any letter case.
+			// context change. The mark-complete action of the previous context is taken away, and
+			// one is added only when that text equals "true" in any letter case.
+			MenuItem markCompleteItem = null;
 			placeholder.BindingContextChanged += (sender, e) =>
 			{
+				ContextActions.Remove(markCompleteItem);
 				if (placeholder.Text != null && placeholder.Text.ToLower() == "true")
 				{
-					var markCompleteItem = new MenuItem { IsDestructive = false, Text = "Mark Complete" };
+					markCompleteItem = new MenuItem { IsDestructive = false, Text = "Mark Complete" };
 					markCompleteItem.SetBinding(MenuItem.CommandProperty, "MarkCompleteItem");
 					ContextActions.Add(markCompleteItem);
 				}
