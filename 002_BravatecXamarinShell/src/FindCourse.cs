@@ -149,7 +149,8 @@ namespace Bravatec.Xamarin.Shell
                         e_Search.IsEnabled = false;
 
                         // The search is not awaited. The scale animation runs while the results
-                        // load, and the spinner is hidden later by LoopThroughAndDrawCourses.
+                        // load, and the spinner is hidden later by LoopThroughAndDrawCourses, or by
+                        // GetProductsUsedCompleted when the search fails.
                         SearchProducts(e_Search.Text);
                         await fr_Refresh.ScaleTo(0.8, 200);
                         await Task.Delay(150);
@@ -353,6 +354,12 @@ namespace Bravatec.Xamarin.Shell
             {
                 DataManager.GenericFaultHandling(e);
 
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    e_Search.IsEnabled = true;
+                    ai_Loading.IsRunning = false;
+                    ai_Loading.IsVisible = false;
+                });
             }
         }
 
@@ -454,9 +461,9 @@ namespace Bravatec.Xamarin.Shell
                                     null,
                                     l_Options.ToArray());
 
-                                // Anything other than register, e-mail or cancel falls to the
-                                // default and dials the support number. This is the "Call Support"
-                                // option, which is only offered on phones.
+                                // Anything other than register, e-mail, cancel or a dismissed sheet
+                                // falls to the default and dials the support number. This is the
+                                // "Call Support" option, which is only offered on phones.
                                 switch (ans)
                                 {
                                     case "Register account":
@@ -470,6 +477,7 @@ namespace Bravatec.Xamarin.Shell
 
                                         break;
                                     case "Cancel":
+                                    case null:
                                         break;
                                     default:
 
@@ -487,8 +495,8 @@ namespace Bravatec.Xamarin.Shell
                             {
                     
                                 // Taps are ignored while a tile lookup is in flight. The flag is
-                                // cleared only when the lookup returns no tile, or again in
-                                // OnAppearing when the page comes back into view.
+                                // cleared only when the lookup returns no tile or fails, or again
+                                // in OnAppearing when the page comes back into view.
                                 if (!isNavigating)
                                 {
                                     isNavigating = true;
@@ -529,7 +537,7 @@ namespace Bravatec.Xamarin.Shell
                                 catch (Exception e)
                                 {
                                     DataManager.GenericFaultHandling(e);
-
+                                    isNavigating = false;
                                 }
                                 });
 
@@ -547,7 +555,7 @@ namespace Bravatec.Xamarin.Shell
                 }
 
                 // The entry starts disabled and a search from the refresh button disables it
-                // again. It is re-enabled only here, once results are drawn.
+                // again. It is re-enabled here, once results are drawn, or when the search fails.
                 e_Search.IsEnabled = true;
 
                 sl_CourseList.FadeTo(1, 250);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Bravatec.Xamarin.Forms;
 using Xunit;
@@ -35,6 +36,9 @@ namespace QuaviVik.Tests
                 phone.Run("type 1 food");
                 Assert.Contains("Level 2 Food Hygiene for Catering\n  [4] button \"Learn\nMore\"", phone.Run("tap 2"));
                 Assert.Contains("Interested in our Level 2 Food Hygiene for Catering course?", phone.Run("tap 4"));
+                phone.Run("back");
+                Assert.DoesNotContain(phone.OpenedUris, u => u.StartsWith("tel:"));
+                phone.Run("tap 4");
                 phone.Run("answer Email Support for more details");
                 Assert.Equal("mailto:support@quavivik.example", phone.OpenedUris.Last());
             }
@@ -67,6 +71,16 @@ namespace QuaviVik.Tests
                 phone.Run("type 3 morgan@quavivik.example");
                 Assert.Contains("Your account has been registered", phone.Run("tap 4"));
                 Assert.Contains("(FindCourse) ==", phone.Run("answer OK"));
+
+                string session = ((Bravatec.Xamarin.Shell.DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager).SessionId;
+                var dataAccess = new DataAccess();
+                ServerFixture.Call(cb => dataAccess.CallProcedure(session, "Unauthenticate_UserSession",
+                    new List<Param> { new Param("IdList", "UniqueIdentifierList", new[] { session }, "Input") }, cb));
+                phone.Run("type 1 hygiene");
+                Assert.Contains("Your session has ended", phone.Run("tap 2"));
+                string failed = phone.Run("answer OK");
+                Assert.DoesNotContain("(busy)", failed);
+                Assert.DoesNotContain("(disabled)", failed);
             }
         }
     }
