@@ -506,7 +506,7 @@ namespace Bravatec.Xamarin.Shell
                 if (aav.AuthorisationAssignId != 0)
                 {
                     var s_Status = "Not Started";
-                    var comments = s_ParentPage.l_UserAuthComments.Count(c => c.AuthorisationAssignId == aav.AuthorisationAssignId);
+                    var comments = s_ParentPage.l_StaffAuthComments.Count(c => c.AuthorisationAssignId == aav.AuthorisationAssignId);
 
                     // Not Applicable takes precedence over Authorised, so an item that has both
                     // shows as not applicable. The order of these branches sets which status wins.
@@ -534,7 +534,7 @@ namespace Bravatec.Xamarin.Shell
                         {
                             // Evidence counts only when the member created it against this assign.
                             // Evidence uploaded by someone else does not mark the item as started.
-                            var evidence = s_ParentPage.l_UserAuthEvidence.Count(c => c.Create_Id == aav.MultiUserId && c.Object_Id == aav.AuthorisationAssignId);
+                            var evidence = s_ParentPage.l_StaffAuthEvidence.Count(c => c.Create_Id == aav.MultiUserId && c.Object_Id == aav.AuthorisationAssignId);
 
                             if (evidence > 0)
                             {

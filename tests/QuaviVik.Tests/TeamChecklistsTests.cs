@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Bravatec.Xamarin.Forms;
@@ -119,6 +120,59 @@ namespace QuaviVik.Tests
                 phone.Run("tap " + Number(phone, "Sam Reed"));
                 ServerFixture.Tap(phone, "<  Sam Reed");
                 Assert.Contains("(disabled)\n    [x]\n  Clean the beer lines", phone.Run("tap " + Number(phone, "Cellar")));
+            }
+            Options.BravatecApiBaseUrl = _server.Url;
+        }
+
+        /// <summary>
+        /// Filters the shown folder to the Started items; the page then shown.
+        /// </summary>
+        private static string StartedOnly(Phone.Phone phone)
+        {
+            phone.Run("tap " + Number(phone, "Filters"));
+            var lines = phone.Screen().Split('\n').Select(l => l.Trim()).ToList();
+            string box = lines[lines.LastIndexOf("Started") + 1];
+            phone.Run("tap " + box.Substring(1, box.IndexOf(']') - 1));
+            return phone.Run("tap " + Number(phone, "CrossGrey"));
+        }
+
+        [Fact]
+        public void TheStartedFilterKeepsTheItemsTheMemberHasCommentsOrEvidenceOn()
+        {
+            string file = Path.Combine(StartTests.NewFilesFolder(), "float.txt");
+            File.WriteAllText(file, "float counted");
+            using (var server = new ServerFixture())
+            {
+                using (var phone = server.LoggedIn("manager", "manager1"))
+                {
+                    OpenedStaff1(phone);
+                    phone.Run("tap " + Number(phone, "Till Training"));
+                    string screen = StartedOnly(phone);
+                    Assert.Contains("Read the till guide", screen);
+                    Assert.DoesNotContain("Count a till float", screen);
+                }
+                using (var phone = server.LoggedIn("staff1", "staff1"))
+                {
+                    ServerFixture.Tap(phone, "Checklists");
+                    ServerFixture.Tap(phone, "Till Training");
+                    ServerFixture.Tap(phone, "Read the till guide");
+                    phone.Run("tap " + Number(phone, "Till guide"));
+                    Assert.Contains("Awaiting Manager", phone.Run("tap " + Number(phone, "Authorise")));
+                    phone.Run("back");
+                    ServerFixture.Tap(phone, "Count a till float");
+                    phone.Run("tap " + Number(phone, "Upload Evidence"));
+                    phone.Run("answer Upload from device");
+                    Assert.Contains("Evidence has been uploaded", phone.Run("answer " + file));
+                    phone.Run("answer OK");
+                }
+                using (var phone = server.LoggedIn("manager", "manager1"))
+                {
+                    OpenedStaff1(phone);
+                    phone.Run("tap " + Number(phone, "Till Training"));
+                    string screen = StartedOnly(phone);
+                    Assert.Contains("Count a till float", screen);
+                    Assert.DoesNotContain("Read the till guide", screen);
+                }
             }
             Options.BravatecApiBaseUrl = _server.Url;
         }
