@@ -414,9 +414,9 @@ namespace Bravatec.Xamarin.Shell
                     i_Button.Clicked += (sender, args) =>
                     {
                         // Back steps unwind one level at a time, checking in order: the last
-                        // non-blank status filter, then the overdue view, then the staff list
-                        // flag. The breadcrumb is always popped, so a tap that only clears a
-                        // filter still removes a crumb.
+                        // non-blank status filter, then the overdue view, then, at the member's
+                        // top level, the staff list flag. The breadcrumb is always popped, so a
+                        // tap that only clears a filter still removes a crumb.
                         if (l_AuthFilters.Count > 0 && !string.IsNullOrWhiteSpace(l_AuthFilters[l_AuthFilters.Count - 1]))
                         {
                             l_AuthFilters.RemoveAt(l_AuthFilters.Count - 1);
@@ -425,15 +425,15 @@ namespace Bravatec.Xamarin.Shell
                         {
                             this.b_Outstanding = false;
                         }
-                        else if (this.b_StaffList)
+                        else if (s_ParentGroupId == "Root")
                         {
-                            this.b_StaffList = false;
+                            this.b_StaffList = true;
                         }
                         this.l_Breadcrumbs.RemoveAt(this.l_Breadcrumbs.Count - 1);
 
-                        // The staff list flag is cleared in the branch above before it is checked
-                        // here, so this return to the team list only runs when an earlier branch
-                        // consumed the tap.
+                        // The staff list flag is set in the branch above when nothing else was
+                        // left to unwind at the member's top level, and this returns to the team
+                        // list.
                         if (this.b_StaffList)
                         {
                             this.b_StaffList = false;

@@ -118,7 +118,8 @@ namespace QuaviVik.Tests
                 phone.Run("tap " + Home(phone));
                 Assert.Equal((int.Parse(count) - 2).ToString(), Outstanding(phone));
                 phone.Run("tap " + Number(phone, "Sam Reed"));
-                ServerFixture.Tap(phone, "<  Sam Reed");
+                Assert.Contains("Team Members\nItems\nOutstanding", ServerFixture.Tap(phone, "<  Sam Reed"));
+                phone.Run("tap " + Number(phone, "Sam Reed"));
                 Assert.Contains("(disabled)\n    [x]\n  Clean the beer lines", phone.Run("tap " + Number(phone, "Cellar")));
             }
             Options.BravatecApiBaseUrl = _server.Url;
