@@ -460,8 +460,8 @@ namespace Bravatec.Xamarin.Shell
                         if (l_Breadcrumbs.Count > 0)
                         {
                             // The new parent id is read from the remaining last crumb before the
-                            // tree call. The tree result then replaces l_Descendants with group
-                            // ids and descriptions held in MultiUserId and Firstname.
+                            // tree call. The parent group is drawn once the tree has come back;
+                            // the team list in l_Descendants is left as it is.
                             s_ParentGroupId = l_Breadcrumbs.Last().AuthorisationGroupId.ToString();
                             this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "Get_AuthorisationGroup_Tree",
                                                                         new List<Param>
@@ -471,13 +471,7 @@ namespace Bravatec.Xamarin.Shell
                                 l_bhg =>
                                 {
                                     List<AuthorisationGroups> l_Groups = this.DataManager.DataAccess.GetDataSet<AuthorisationGroups>(l_bhg);
-                                    // decimal.ToInt32 throws OverflowException for a group id
-                                    // outside the Int32 range.
-                                    s_ParentPage.l_Descendants = l_Groups.Select(t => new MultiUserAuthsSummary
-                                    {
-                                        MultiUserId = decimal.ToInt32(t.AuthorisationGroupId),
-                                        Firstname = t.Description
-                                    }).ToList();
+                                    DrawStaffAuths();
                                 });
                         }
                     };

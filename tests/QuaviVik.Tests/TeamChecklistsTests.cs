@@ -94,6 +94,7 @@ namespace QuaviVik.Tests
                 phone.Run("answer OK");
                 phone.Run("back");
                 Assert.Contains("tap:\n    [ ]\n  Clean the beer lines", phone.Run("tap " + Number(phone, "Cellar")));
+                Assert.Contains("Check ID at the bar", ServerFixture.Tap(phone, "<  Cellar"));
 
                 phone.Run("tap " + Home(phone));
                 phone.Run("tap " + Number(phone, "Sam Reed"));
