@@ -148,10 +148,10 @@ namespace Bravatec.Xamarin.Shell
                     ch_Check.IsEnabled = aav.AuthorisedDate > dt_DataCall;
                 }
                 ch_Check.OnCheckChanged += ManagerAuthToggled;
-                g_App.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Absolute) });
-                // When multi-view resource is off, the count column takes zero width, so column 4
-                // (comments) keeps its place.
+                // When multi-view resource is off, the count column (3) takes zero width, so column
+                // 4 (comments) keeps its place.
                 g_App.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(s_ParentPage.b_MultiViewResource ? 50 : 0, GridUnitType.Absolute) });
+                g_App.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Absolute) });
                 g_App.Children.Add(ch_Check, 0, 1, 0, 2);
                 if (ch_Check.IsEnabled == false)
                 {
