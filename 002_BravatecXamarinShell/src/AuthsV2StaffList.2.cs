@@ -159,7 +159,10 @@ namespace Bravatec.Xamarin.Shell
                     g_Main.Children.Add(sv_FilterScreen, 0, 1, 0, g_Main.RowDefinitions.Count);
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                DataManager.GenericFaultHandling(e);
+            }
         }
         /// <summary>
         /// Closing is what applies the filters: staff mode redraws from the full descendant list,
@@ -335,8 +338,16 @@ namespace Bravatec.Xamarin.Shell
                             new Param("User_Table_Id", 2)
                         }, res =>
                         {
-                            l_OutstandingDescendants = DataManager.DataAccess.GetList<AuthorisationAssignToolCount>(res);
-                            CheckForExcludedGroups();
+                            try
+                            {
+                                l_OutstandingDescendants = DataManager.DataAccess.GetList<AuthorisationAssignToolCount>(res, true);
+                                CheckForExcludedGroups();
+                            }
+                            catch (Exception ex)
+                            {
+                                Device.BeginInvokeOnMainThread(() => { ai_Loading.IsVisible = false; ai_Loading.IsRunning = false; });
+                                DataManager.GenericFaultHandling(ex);
+                            }
                         });
             }
             catch (Exception e)

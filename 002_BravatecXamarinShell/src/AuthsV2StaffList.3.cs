@@ -72,8 +72,8 @@ namespace Bravatec.Xamarin.Shell
             {
                 var api = new Bravatec.Xamarin.Shell.Classes.Api(null, null);
                 // This blocks the calling thread until the API call finishes. Any failure,
-                // including a null result list, lands in the catch below, and then nothing is
-                // drawn for this call.
+                // including a null result list, lands in the catch below, which reports it and
+                // hides the loading overlay; nothing is drawn for this call.
                 var l_StaffsAuthsComments = Task.Run(async () => await api.CallApiAsync<List<AuthorisationAssignComment>>($"/v1/authorisations/AuthCommentList?MultiUserid={i_StaffMuid}", RequestMethod.GET)).Result.Item2;
 
                 s_ParentPage.l_StaffAuthComments = l_StaffsAuthsComments.ToList();
@@ -82,6 +82,8 @@ namespace Bravatec.Xamarin.Shell
             catch (Exception ex)
             {
                 var t = ex.ToString();
+                Device.BeginInvokeOnMainThread(() => s_ParentPage.OverlayController?.HideOverlay());
+                DataManager.GenericFaultHandling(ex);
             }
             return;
         }

@@ -99,7 +99,11 @@ namespace Bravatec.Xamarin.Shell
 
                 DrawStaffList(s_ParentPage.l_Descendants);
             }
-            catch { }
+            catch (Exception e)
+            {
+                Device.BeginInvokeOnMainThread(() => { ai_Loading.IsVisible = false; ai_Loading.IsRunning = false; });
+                this.DataManager.GenericFaultHandling(e);
+            }
         }
 
         #endregion
