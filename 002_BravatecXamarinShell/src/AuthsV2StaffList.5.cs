@@ -122,9 +122,9 @@ namespace Bravatec.Xamarin.Shell
 						string s_Selection = await DisplayActionSheet("Select Folder", "Cancel", null, l_Breadcrumbs.Take(i_HiddenCount).Select(t => t.Description).Distinct().ToArray());
 						if (!String.IsNullOrWhiteSpace(s_Selection) && s_Selection != "Cancel")
 						{
-							// The match is by description, so the first group with that text is
-							// used.
-							AuthorisationGroups group = DataManager.l_MultiAuthGroups.FirstOrDefault(t => t.Description == s_Selection);
+							// The match is by description among the hidden crumbs, so the first
+							// hidden crumb with that text is used.
+							AuthorisationGroups group = l_Breadcrumbs.Take(i_HiddenCount).FirstOrDefault(t => t.Description == s_Selection);
 							l_AuthFilters.Clear();
 							if (group != null)
 							{

@@ -83,8 +83,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 List<Bravatec.Xamarin.Forms.Generic_Configuration> l_Config = this.DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.Generic_Configuration>(ar, true, null);
 
-                // Filtering works on a copy, so removals from l_loop leave l_DescendantAssigns
-                // unchanged.
+                // Filtering works on a copy, which then replaces l_DescendantAssigns.
                 List<Bravatec.Xamarin.Forms.AuthorisationAssignV2> l_loop = l_DescendantAssigns.ToList();
 
                 foreach (var gc in l_Config)
@@ -96,6 +95,7 @@ namespace Bravatec.Xamarin.Shell
                         l_loop.Remove(item);
                     }
                 }
+                l_DescendantAssigns = l_loop;
 
                 DrawStaffList(s_ParentPage.l_Descendants);
             }
