@@ -94,16 +94,15 @@ namespace Bravatec.Xamarin.Shell
                 g_Content.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
 
 
-                // This branch is entered only when a Legacy child exists, but the code reads
-                // Children[0]. If the first child is not Legacy, the cast below throws
-                // InvalidCastException.
+                // This branch is entered only when a Legacy child exists, and the first Legacy
+                // child is the one drawn.
                 var widget = ch_CurrentChannel.Children.FirstOrDefault();
                 if (widget == null)
                 {
                     return;
                 }
 
-                Legacy leg = (Legacy)ch_CurrentChannel.Children[0];
+                Legacy leg = (Legacy)ch_CurrentChannel.Children.First(w => w is Legacy);
                 // The page name is matched by case-insensitive substring, tried in the order
                 // stats, news, bookshelf, default. So a name containing both "news" and "stats"
                 // opens stats. A name matching none of them adds nothing to the body.
@@ -473,10 +472,9 @@ namespace Bravatec.Xamarin.Shell
             var i_Percentage = (int)apiresult.Percentage;
             if (!string.IsNullOrWhiteSpace(s_Additional))
             {
-                // Reads the named property by reflection. If the property is missing, GetProperty
-                // returns null and this throws inside async void. If the value is not a
-                // List<Status>, the list stays empty and no bars are drawn.
-                li_StatusItems = apiresult.GetType().GetProperty(s_Additional).GetValue(apiresult) as List<Bravatec.Core.Models.Api.Campus.Status> ?? li_StatusItems;
+                // Reads the named property by reflection. If the property is missing, or the value
+                // is not a List<Status>, the list stays empty and no bars are drawn.
+                li_StatusItems = apiresult.GetType().GetProperty(s_Additional)?.GetValue(apiresult) as List<Bravatec.Core.Models.Api.Campus.Status> ?? li_StatusItems;
             }
             else
             {
@@ -570,9 +568,9 @@ namespace Bravatec.Xamarin.Shell
             i_DiscoverPage = b_ClearEntries ? (short)1 : (short)(i_DiscoverPage + 1);
 
             short i_PageSize = 12;
-            // Assumes the first child is the Discover widget and that its data source has at least
-            // one property. Otherwise the fetch throws and shows the API fault message.
-            Discover widget = (Discover)ch_CurrentChannel.Children[0];
+            // Uses the channel's first Discover widget, and assumes its data source has at least one
+            // property. Otherwise the fetch throws and shows the API fault message.
+            Discover widget = (Discover)ch_CurrentChannel.Children.First(w => w is Discover);
             var payload = new WidgetList { Page = i_DiscoverPage, PageSize = i_PageSize, Variables = new List<Variable>() };
 
             // Group and search filters are sent to the server. Tag filters are applied on the
@@ -1576,9 +1574,8 @@ namespace Bravatec.Xamarin.Shell
                             }
                             else
                             {
-                                // Only destinations containing "insights" get a URL. For any other
-                                // account path, s_url stays empty and the final branch passes an
-                                // empty string to Uri, which throws.
+                                // Only destinations containing "insights" get a URL. Any other
+                                // account path shows "Coming Soon".
                                 var s_url = "";
                                 if (destination.ToLower().Contains("insights"))
                                 {
@@ -1620,7 +1617,7 @@ namespace Bravatec.Xamarin.Shell
                                 {
                                     Device.BeginInvokeOnMainThread(async () =>
                                     {
-                                        await Launcher.TryOpenAsync(new Uri(s_url));
+                                        await Application.Current.MainPage.DisplayAlert("Coming Soon", "This item is coming soon", "OK");
                                     });
                                 }
                             }

@@ -25,6 +25,8 @@ namespace QuaviVik.Tests
                 string home = phone.Screen();
                 Assert.Contains("70%\nCourses\n100%\nChecklists\n", home);
                 Assert.Contains("My Courses\n  85%\n", home);
+                Assert.Contains("  Team Progress\n[", home);
+                Assert.Empty(phone.Crashes);
                 Assert.Contains("== < Library (Bookshelf) ==\nFire Safety\n", TapOn(phone, "Fire Safety Library"));
                 phone.Run("back");
 
@@ -38,6 +40,8 @@ namespace QuaviVik.Tests
                 string file = phone.OpenedUris.Last();
                 Assert.Equal(_server.Url + "files/resources/305_EvacuationPlan.pdf", file);
                 Assert.StartsWith("%PDF", new HttpClient().GetStringAsync(file).Result);
+
+                Assert.Contains("Courses completed: 1 of 2", TapOn(phone, "My Stats"));
             }
         }
 
@@ -84,6 +88,8 @@ namespace QuaviVik.Tests
             using (var phone = _server.LoggedIn("manager", "manager1"))
             {
                 Assert.Contains("+-- alert: Coming Soon --", TapOn(phone, "Rewards"));
+                phone.Run("answer OK");
+                Assert.Contains("+-- alert: Coming Soon --", TapOn(phone, "Account Settings"));
                 phone.Run("answer OK");
 
                 TapOn(phone, "Prepped");
