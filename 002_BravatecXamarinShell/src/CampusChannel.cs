@@ -666,9 +666,7 @@ namespace Bravatec.Xamarin.Shell
                                 // left.
                                 l_DiscoverBreadcrumbs.Remove(l_DiscoverBreadcrumbs.Last().Key);
                                 l_SelectedFilters.Clear();
-                                // The key is truncated to short. An id above 32767 wraps, and the
-                                // wrong group is requested.
-                                i_ParentGroupId = l_DiscoverBreadcrumbs.Count > 0 ? (short)l_DiscoverBreadcrumbs.Last().Key : 0;
+                                i_ParentGroupId = l_DiscoverBreadcrumbs.Count > 0 ? (int)l_DiscoverBreadcrumbs.Last().Key : 0;
                                 DrawDiscover(true);
                             })
                         });
@@ -857,8 +855,9 @@ namespace Bravatec.Xamarin.Shell
             {
                 if (this.s_SearchTerm == searchTerm)
                 {
-                    // A new search clears the breadcrumbs, but i_ParentGroupId stays as it was.
+                    // A new search clears the breadcrumbs and searches from the top level.
                     this.l_DiscoverBreadcrumbs.Clear();
+                    this.i_ParentGroupId = 0;
                     this.DrawDiscover(true, searchTerm);
                 }
                 return false;
@@ -927,8 +926,7 @@ namespace Bravatec.Xamarin.Shell
                     }
 
                     // Every 2 seconds this fades the visible image out and the next one in,
-                    // wrapping back to index 0. The timer returns true, so it keeps running even
-                    // after the tile is discarded.
+                    // wrapping back to index 0. The timer stops once a redraw has removed the tile.
                     Device.StartTimer(TimeSpan.FromSeconds(2), () =>
                     {
                         // Find the one that's visible
@@ -959,7 +957,7 @@ namespace Bravatec.Xamarin.Shell
                             toImage.FadeTo(1, 250);
                         }
 
-                        return true; // return false to not continue.
+                        return g_Tiles.Children.Contains(g_Tile.Parent as View); // return false to not continue.
                     });
                 }
                 catch (Exception E) { }
@@ -1340,11 +1338,11 @@ namespace Bravatec.Xamarin.Shell
                 {
                     if (item.Id.HasValue)
                     {
-                        // Adding the same id twice throws ArgumentException from Dictionary.Add.
-                        // An item without a text Name throws a NullReferenceException.
-                        l_DiscoverBreadcrumbs.Add(item.Id.Value, Name.Value.ToString());
+                        // An id already in the breadcrumbs keeps its place; an item without a text
+                        // Name gets an empty breadcrumb.
+                        l_DiscoverBreadcrumbs[item.Id.Value] = Name != null ? Name.Value.ToString() : "";
                         l_SelectedFilters.Clear();
-                        i_ParentGroupId = (short)item.Id.Value;
+                        i_ParentGroupId = (int)item.Id.Value;
                         DrawDiscover(true);
                     }
                 }
@@ -1358,14 +1356,18 @@ namespace Bravatec.Xamarin.Shell
                     {
                         if (item.Action.Count > 0)
                         {
-                            // Blocks on the network call. A null response or null Items throws,
-                            // with no catch here.
+                            // Blocks on the network call. A failed call gives no response, and
+                            // the fault message shows.
                             Response res = Task.Run(async () =>
                             {
                                 return await api.CallApiAsync<Response>(string.Format("/v1/campus/discover/item/{0}/action?Ref={1}", item.Id, item.Action[0].Ref), Bravatec.Xamarin.Forms.RequestMethod.GET);
                             }).Result.Item2;
 
-                            if (res.Items.Count > 0 && res.Items[0].Action.Count > 0)
+                            if (res == null)
+                            {
+                                dataManager.APIFaultMessage("Campus/Discover");
+                            }
+                            else if (res.Items.Count > 0 && res.Items[0].Action.Count > 0)
                             {
                                 string url = res.Items[0].Action[0].Value.ToString();
                                 if (!string.IsNullOrWhiteSpace(url))

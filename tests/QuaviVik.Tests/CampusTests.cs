@@ -41,7 +41,24 @@ namespace QuaviVik.Tests
                 Assert.Equal(_server.Url + "files/resources/305_EvacuationPlan.pdf", file);
                 Assert.StartsWith("%PDF", new HttpClient().GetStringAsync(file).Result);
 
+                string all = phone.Run("type " + Number(phone.Screen(), "entry \"safety\" (Search...)") + " staff");
+                Assert.Contains("  Staff Handbook\n", all);
                 Assert.Contains("Courses completed: 1 of 2", TapOn(phone, "My Stats"));
+            }
+        }
+
+        [Fact]
+        public void ADiscoverFolderOpensWhateverItsIdAndItsBackButtonReturnsToItsParent()
+        {
+            using (var phone = _server.LoggedIn("staff1", "staff1"))
+            {
+                TapOn(phone, "Discover");
+                Assert.Contains("  Cocktails\n", TapOn(phone, "Bar Guides"));
+                Assert.Contains("No Results", TapOn(phone, "Cocktails"));
+
+                string back = TapOn(phone, "Cocktails");
+                Assert.Contains("  Bar Guides\n", back);
+                Assert.Contains("  Cocktails\n", back);
             }
         }
 
