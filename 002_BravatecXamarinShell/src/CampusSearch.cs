@@ -186,14 +186,14 @@ namespace Bravatec.Xamarin.Shell
         async void GetSearchResultsAsync(string searchTerm)
         {
 
-            // The callback runs on the UI thread, so the blocking t.Result below holds up the UI
-            // until the API call returns.
+            // The callback runs on the UI thread, so the search itself runs on a worker thread,
+            // where the blocking t.Result below does not hold up the UI.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
                 // s_SearchTerm is set by the search tap and the clear handler before they call
                 // this method. A call made without changing it runs only if the stored term
                 // already matches.
-                if (s_SearchTerm == searchTerm)
+                if (s_SearchTerm == searchTerm) Task.Run(() =>
                 {
                     List<Channel> l = new List<Channel>();
                     bool suc = false;
@@ -208,9 +208,8 @@ namespace Bravatec.Xamarin.Shell
                     }
                     else
                     {
-                        // The term is appended to the query string as typed, with no URL encoding.
-                        // A term holding "&" or "#" changes the query the API receives.
-                        code = "?term=" + searchTerm + "&IncludeContent=false&IncludeSmart=false";
+                        // The term is URL-encoded, so a term holding "&" or "#" reaches the API whole.
+                        code = "?term=" + Uri.EscapeDataString(searchTerm) + "&IncludeContent=false&IncludeSmart=false";
                     }
 
                     try
@@ -246,7 +245,7 @@ namespace Bravatec.Xamarin.Shell
                             DrawSearches(l);
                         });
                     }
-                }
+                });
 
                 // The timer is one-shot, so a stale term never queries the API later.
                 return false; // True = Repeat again, False = Stop the timer
@@ -263,7 +262,7 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
-                await Api.CallApiAsync<int>("/v1/campus/search/history?term=" + searchTerm, RequestMethod.DELETE);
+                await Api.CallApiAsync<int>("/v1/campus/search/history?term=" + Uri.EscapeDataString(searchTerm), RequestMethod.DELETE);
 
                 // The reload only runs if the box text still equals s_SearchTerm when the timer
                 // fires.
@@ -795,8 +794,8 @@ namespace Bravatec.Xamarin.Shell
                     {
                         IDevice dev = DependencyService.Get<IDevice>();
 
-                        // On old API levels the PDF is not opened. The user is only warned if
-                        // storage permission is missing.
+                        // On old API levels the PDF is downloaded and opened by the device once
+                        // storage permission is granted; without it the user is warned.
                         if (dev != null && dev.OldAPILevel())
                         {
 
@@ -814,6 +813,10 @@ namespace Bravatec.Xamarin.Shell
                                             "OK"
                                         );
 
+                                    }
+                                    else
+                                    {
+                                        dev.IntentDocument(ResourceId, Url, d => { }, resourceType);
                                     }
                                 });
                             }

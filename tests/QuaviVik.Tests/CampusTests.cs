@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using Bravatec.Xamarin.Forms;
+using QuaviVik.Stubs;
 using Xunit;
 
 namespace QuaviVik.Tests
@@ -78,6 +80,31 @@ namespace QuaviVik.Tests
                 var login = dataAccess.GetObject<LoginResult>(ServerFixture.Call(cb => dataAccess.Login(null, null, opened.Substring(opened.IndexOf("SSO=") + 4), cb)));
                 Assert.Equal(1001, login.MultiUserInfo.MultiUserId);
             }
+        }
+
+        [Fact]
+        public void CampusSearchOpensALibraryPdfOnAnOlderAndroidOnceStorageIsGranted()
+        {
+            string files = StartTests.NewFilesFolder();
+            DeviceBridge.Permissions["Storage"] = "Granted";
+            using (var phone = new Phone.Phone(_server.Url.ToString(), files, 25))
+            {
+                phone.Start(typeof(QuaviVik.Droid.MainActivity));
+                phone.Run("tap 1");
+                phone.Run("type 1 manager");
+                phone.Run("type 2 manager1");
+                phone.Run("tap 3");
+                TapOn(phone, "Search");
+                phone.Run("type 3 policy");
+                phone.Run("tap 2");
+                TapOn(phone, "Fire Safety Policy");
+
+                string pdf = new Uri(phone.OpenedUris.Last()).LocalPath;
+                Assert.StartsWith(Path.Combine(files, "sdcard", "Download"), pdf);
+                Assert.EndsWith("FireSafetyPolicy.pdf", pdf);
+                Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+            }
+            DeviceBridge.Permissions.Remove("Storage");
         }
 
         [Fact]
