@@ -936,10 +936,22 @@ namespace Bravatec.Xamarin.Shell
             try
             {
                 BoolResult br = DataManager.DataAccess.GetObject<BoolResult>(result);
-                // Only a true result reports completion. A false one leaves the page as it is.
+                // Only a true result reports completion. A false one closes the page and reports
+                // the failure, with sleep mode back on.
                 if (br.Value)
                 {
                     PublishComplete();
+                }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DependencyService.Get<Bravatec.Xamarin.Forms.ISettingsManager>().SetSleepMode(true);
+                        this.Navigation.PopAsync();
+                        this.DisplayAlert(HelperMethods.GetTranslationText("Upload Failed", this.DataManager),
+                        HelperMethods.GetTranslationText("Unknown Error", this.DataManager),
+                        "OK");
+                    });
                 }
             }
             catch (Exception ex)
