@@ -112,10 +112,10 @@ namespace Bravatec.Xamarin.Shell
 
             if (nv.NewsType == "Text")
             {
-                // The content's lines come as <Run>line</Run><LineBreak />.
+                // The content's lines come as <Run>line</Run><LineBreak />, their markup characters escaped.
                 sl_Item.Children.Add(new Label
                 {
-                    Text = Regex.Replace(nv.NewsContent ?? "", @"<LineBreak\s*/>", "\n").Replace("<Run>", "").Replace("</Run>", "").TrimEnd('\n'),
+                    Text = System.Net.WebUtility.HtmlDecode(Regex.Replace(nv.NewsContent ?? "", @"<LineBreak\s*/>", "\n").Replace("<Run>", "").Replace("</Run>", "").TrimEnd('\n')),
                     TextColor = this.DataManager.Options.DarkText,
                     FontSize = this.DataManager.Options.PrimaryTextSize,
                     FontFamily = this.DataManager.Options.TextFamily

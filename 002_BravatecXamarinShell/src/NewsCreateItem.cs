@@ -1333,7 +1333,7 @@ namespace Bravatec.Xamarin.Shell
             }
         }
 
-        void Btn_Publish_Clicked(object sender, EventArgs e)
+        async void Btn_Publish_Clicked(object sender, EventArgs e)
         {
             DataManager.RecordActivity(34, "News - Create Item - Publish Button");
 
@@ -1357,9 +1357,10 @@ namespace Bravatec.Xamarin.Shell
                     // 0 before their chunks are uploaded.
                     Active = 1;
                     string[] Lines = e_Content.Text.Split(new string[] { "\n" }, StringSplitOptions.None);
-                    // Each line becomes its own Run followed by a LineBreak. For example "a\nb"
-                    // becomes "<Run>a</Run><LineBreak /><Run>b</Run><LineBreak />".
-                    foreach (string Line in Lines) { NewsContent = NewsContent + "<Run>" + Line + "</Run><LineBreak />"; }
+                    // Each line becomes its own Run followed by a LineBreak, its markup characters
+                    // escaped. For example "a\nb & c" becomes
+                    // "<Run>a</Run><LineBreak /><Run>b &amp; c</Run><LineBreak />".
+                    foreach (string Line in Lines) { NewsContent = NewsContent + "<Run>" + System.Security.SecurityElement.Escape(Line) + "</Run><LineBreak />"; }
                 }
 
                 string Caption = "";
@@ -1389,12 +1390,12 @@ namespace Bravatec.Xamarin.Shell
                 };
 
                 string query = "?";
-                // For every recipient type, entries whose Id equals the poster's own MultiUserId
-                // are left out, so ids from the picker go out as comma lists such as "12,40".
+                // User entries whose Id equals the poster's own MultiUserId are left out, so ids
+                // from the picker go out as comma lists such as "12,40".
                 query += this.l_Recipients.Any(a => a.Type == "User" && !(a.Id == this.DataManager.MultiUser.MultiUserId)) ? "&ToMultiUserIds=" + string.Join(",", this.l_Recipients.Where(a => a.Type == "User" && !(a.Id == this.DataManager.MultiUser.MultiUserId)).Select(s => s.Id.ToString())) : "";
-                query += this.l_Recipients.Any(a => a.Type == "Position" && !(a.Id == this.DataManager.MultiUser.MultiUserId)) ? "&ToPositionIds=" + string.Join(",", this.l_Recipients.Where(a => a.Type == "Position" && !(a.Id == this.DataManager.MultiUser.MultiUserId)).Select(s => s.Id.ToString())) : "";
-                query += this.l_Recipients.Any(a => a.Type == "Site" && !(a.Id == this.DataManager.MultiUser.MultiUserId)) ? "&ToSiteIds=" + string.Join(",", this.l_Recipients.Where(a => a.Type == "Site" && !(a.Id == this.DataManager.MultiUser.MultiUserId)).Select(s => s.Id.ToString())) : "";
-                query += this.l_Recipients.Any(a => a.Type == "Division" && !(a.Id == this.DataManager.MultiUser.MultiUserId)) ? "&ToDivisionIds=" + string.Join(",", this.l_Recipients.Where(a => a.Type == "Division" && !(a.Id == this.DataManager.MultiUser.MultiUserId)).Select(s => s.Id.ToString())) : "";
+                query += this.l_Recipients.Any(a => a.Type == "Position") ? "&ToPositionIds=" + string.Join(",", this.l_Recipients.Where(a => a.Type == "Position").Select(s => s.Id.ToString())) : "";
+                query += this.l_Recipients.Any(a => a.Type == "Site") ? "&ToSiteIds=" + string.Join(",", this.l_Recipients.Where(a => a.Type == "Site").Select(s => s.Id.ToString())) : "";
+                query += this.l_Recipients.Any(a => a.Type == "Division") ? "&ToDivisionIds=" + string.Join(",", this.l_Recipients.Where(a => a.Type == "Division").Select(s => s.Id.ToString())) : "";
                 // This is a count of MyStaff entries with Id 0, not a flag, so two such entries
                 // would send 2.
                 query += "&SendToAllDescendants=" + this.l_Recipients.Count(c => c.Type == "MyStaff" && c.Id == 0);
@@ -1406,13 +1407,13 @@ namespace Bravatec.Xamarin.Shell
                 // "?ToSiteIds=4&SendToAllDescendants=0&NotJustDescendants=1".
                 query = (query).Replace("?&", "?");
 
-                // The API call runs on the thread pool and .Result blocks the click handler until
-                // it answers. Every UI change after it is marshalled back with
+                // The API call runs on the thread pool and is awaited, so the UI thread is free
+                // until it answers. Every UI change after it is marshalled back with
                 // BeginInvokeOnMainThread.
-                var (success, objReturn) = Task.Run(() => this.DataManager.api.CallApiAsync<CreateNewsResult>(
+                var (success, objReturn) = await Task.Run(() => this.DataManager.api.CallApiAsync<CreateNewsResult>(
                     "/v1/news/New" + query,
                      RequestMethod.POST,
-                    nv)).Result;
+                    nv));
 
                 if (success)
                 {

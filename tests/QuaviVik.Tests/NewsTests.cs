@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Bravatec.Xamarin.Forms;
 using SkiaSharp;
 using Xunit;
@@ -132,6 +133,51 @@ namespace QuaviVik.Tests
                 Assert.Contains("News published to the news feed", ServerFixture.Tap(phone, "Publish"));
             }
             Assert.Contains(Feed("staff2", "staff2"), n => n.NewsTitle == "For all");
+        }
+
+        [Fact]
+        public void ATextForADivisionReachesItsSiteWithItsMarkupCharactersAndThePhoneAnswersWhileItIsSent()
+        {
+            using (var phone = _server.LoggedIn("manager", "manager1"))
+            {
+                ServerFixture.Tap(phone, "News");
+                ServerFixture.Tap(phone, "Create");
+                ServerFixture.Tap(phone, "Text");
+                phone.Run("tap " + Number(phone, "Custom selection", true));
+                ServerFixture.Tap(phone, "Select Recipients");
+                phone.Run("pick 1 Divisions");
+                phone.Run("tap " + Number(phone, "Harbour Group", true));
+                ServerFixture.Tap(phone, "Done");
+                phone.Run("type " + Number(phone, "(Headline)") + " Fish night");
+                phone.Run("type " + Number(phone, "editor \"\" {") + " Fish & chips <b>Friday</b>");
+
+                // While the server works on the new item, the phone's UI thread still answers.
+                bool uiAnswered = false;
+                var create = QuaviVik.Server.Procedures.Routes["POST news/New"];
+                QuaviVik.Server.Procedures.Routes["POST news/New"] = c =>
+                {
+                    try
+                    {
+                        uiAnswered = phone.UiThread.Run(() => true, System.TimeSpan.FromSeconds(3));
+                    }
+                    catch (System.TimeoutException)
+                    {
+                    }
+                    return create(c);
+                };
+                try
+                {
+                    Assert.Contains("News published to selected recipients", ServerFixture.Tap(phone, "Publish"));
+                }
+                finally
+                {
+                    QuaviVik.Server.Procedures.Routes["POST news/New"] = create;
+                }
+                Assert.True(uiAnswered);
+                Assert.Contains("Fish night\nFish & chips <b>Friday</b>\n", phone.Run("answer OK"));
+            }
+            var item = Feed("staff2", "staff2").Single(n => n.NewsTitle == "Fish night");
+            Assert.Equal("Fish & chips <b>Friday</b>", XElement.Parse("<Content>" + item.NewsContent + "</Content>").Element("Run").Value);
         }
 
         [Fact]
