@@ -535,9 +535,9 @@ namespace Bravatec.Xamarin.Shell
 
                     btn_Next.Clicked += (sender, e) =>
                     {
-                        // btn_Next is never disabled, so repeated taps can push the same next
-                        // question or ask for the totals more than once.
-                        btn_Next.IsEnabled = true;
+                        // btn_Next is disabled by its first tap, so repeated taps cannot push the
+                        // same next question or ask for the totals more than once.
+                        btn_Next.IsEnabled = false;
                         if (btn_Next.Text.ToLower() == "next")
                         {
                             //next question see if that's the last one either way!

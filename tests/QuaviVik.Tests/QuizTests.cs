@@ -55,6 +55,42 @@ namespace QuaviVik.Tests
         }
 
         [Fact]
+        public void ADoubleTapOnNextOrCompleteOpensOnePage()
+        {
+            using (var phone = _server.LoggedIn("manager", "manager1"))
+            {
+                ServerFixture.Tap(phone, "Quiz");
+                ServerFixture.Tap(phone, "Round 1: Food Safety");
+                phone.OnUi(() => DoubleTap("NEXT"));
+                phone.WaitIdle();
+                Assert.Contains("(Q 2 / 3)", phone.Screen());
+                Assert.Equal(2, phone.OnUi(() => Application.Current.MainPage.Navigation.NavigationStack.OfType<QuizSurveyQuestion>().Count()));
+
+                ServerFixture.Tap(phone, "NEXT");
+                phone.OnUi(() => DoubleTap("COMPLETE"));
+                phone.WaitIdle();
+                Assert.Contains("You scored 0 / 3", phone.Screen());
+                Assert.Single(phone.OnUi(() => Application.Current.MainPage.Navigation.NavigationStack.OfType<Congratulations>().ToList()));
+            }
+        }
+
+        /// <summary>
+        /// Two taps on the shown question's button before the first one's page is pushed.
+        /// </summary>
+        private static void DoubleTap(string text)
+        {
+            var page = (ContentPage)Application.Current.MainPage.Navigation.NavigationStack.Last();
+            var button = ((Grid)page.Content).Children.OfType<Button>().Single(b => b.Text == text);
+            for (int i = 0; i < 2; i++)
+            {
+                if (button.IsEnabled)
+                {
+                    ((IButtonController)button).SendClicked();
+                }
+            }
+        }
+
+        [Fact]
         public void AnAnsweredQuestionScoresNoMoreBackIsIgnoredAndQuitAsksFirst()
         {
             using (var phone = _server.LoggedIn("staff2", "staff2"))
