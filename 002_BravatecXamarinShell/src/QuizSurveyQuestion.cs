@@ -470,13 +470,19 @@ namespace Bravatec.Xamarin.Shell
                     }
                 }
             }
-            else
+            // These defaults apply to each key with no entry, when either lookup comes back empty
+            // or holds no text for that key. ShowCorrectAnswer looks up feedback by the keys
+            // "Correct", "Incorrect" and "Time Run Out", and indexing into an empty list throws.
+            if (!l_Feedback.Any(a => a.Key == "Correct"))
             {
-                // These defaults apply only when either lookup comes back empty. ShowCorrectAnswer
-                // looks up feedback by the keys "Correct", "Incorrect" and "Time Run Out". If a
-                // key has no entry, indexing into the empty list throws.
                 l_Feedback.Add(new KeyValuePair<string, string>("Correct", "Correct"));
+            }
+            if (!l_Feedback.Any(a => a.Key == "Incorrect"))
+            {
                 l_Feedback.Add(new KeyValuePair<string, string>("Incorrect", "Incorrect"));
+            }
+            if (!l_Feedback.Any(a => a.Key == "Time Run Out"))
+            {
                 l_Feedback.Add(new KeyValuePair<string, string>("Time Run Out", "Time Run Out"));
             }
             
