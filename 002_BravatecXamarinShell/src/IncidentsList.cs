@@ -506,7 +506,7 @@ namespace Bravatec.Xamarin.Shell
             }
             catch (Exception e)
             {
-                e.ToString();
+                DataManager.GenericFaultHandling(e);
             }
         }
 
