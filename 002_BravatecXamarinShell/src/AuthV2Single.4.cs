@@ -223,9 +223,9 @@ namespace Bravatec.Xamarin.Shell
 
         private async Task<(bool, IdObj)> CreateAuthAssign_Comment()
         {
-            // Non-ASCII characters in the comment are encoded for the query string. Archived=0
-            // creates a live comment.
-            return await dataManager.api.CallApiAsync<IdObj>($"/v1/authorisations/CreateAuthAssignComment?AssignId={currentAuthAssign.AuthorisationAssignId}&Comment={s_Comment.EncodeNonAsciiCharacters()}&AmendId={((MultiUser)this.dataManager.MultiUser).MultiUserId}&Archived=0", Bravatec.Xamarin.Forms.RequestMethod.POST);
+            // Non-ASCII characters in the comment are encoded, then the comment is escaped for the
+            // query string. Archived=0 creates a live comment.
+            return await dataManager.api.CallApiAsync<IdObj>($"/v1/authorisations/CreateAuthAssignComment?AssignId={currentAuthAssign.AuthorisationAssignId}&Comment={Uri.EscapeDataString(s_Comment.EncodeNonAsciiCharacters())}&AmendId={((MultiUser)this.dataManager.MultiUser).MultiUserId}&Archived=0", Bravatec.Xamarin.Forms.RequestMethod.POST);
         }
 
         private async void DeleteComment(AuthActivity Entry)

@@ -121,8 +121,14 @@ namespace QuaviVik.Tests
             using (var phone = Opened(_server, "Kitchen Induction", "Allergen briefing"))
             {
                 Assert.DoesNotContain("EditIconBlack", ServerFixture.Tap(phone, "Comment"));
-                phone.Run("type " + Number(phone, "(Type Comment...)", 0) + " Fridge temps checked");
-                Assert.Contains("Sam Reed\nFridge temps checked\n", ServerFixture.Tap(phone, "Comment"));
+                phone.Run("type " + Number(phone, "(Type Comment...)", 0) + " Fridge & freezer temps checked");
+                Assert.Contains("Sam Reed\nFridge & freezer temps checked\n", ServerFixture.Tap(phone, "Comment"));
+                phone.Run("back");
+                phone.Run("back");
+
+                ServerFixture.Tap(phone, "Checklists");
+                ServerFixture.Tap(phone, "Kitchen Induction");
+                Assert.Contains("Sam Reed\nFridge & freezer temps checked\n", ServerFixture.Tap(phone, "Allergen briefing"));
                 phone.Run("tap " + Number(phone, "EditIconBlack", 0));
                 phone.Run("answer EDIT COMMENT");
                 phone.Run("type " + Number(phone, "editor \"Fridge", 0) + " Fridge temps logged");
