@@ -170,8 +170,8 @@ namespace Bravatec.Xamarin.Shell
             try
             {
                 List<Bravatec.Xamarin.Forms.Resources> l_List = this.dataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.Resources>(result);
-                // A result without exactly one row adds nothing and leaves l_ResourceIds
-                // unchanged.
+                // A result without exactly one row adds nothing; its id is dropped from
+                // l_ResourceIds and from the count still to fetch.
                 if (l_List.Count == 1)
                 {
                     l_ResourcesConfig.Add(new Bravatec.Xamarin.Forms.Resources
@@ -193,6 +193,11 @@ namespace Bravatec.Xamarin.Shell
                     // Removing the id means First() on the next call picks a resource not yet
                     // fetched.
                     l_ResourceIds.Remove(Convert.ToInt32(l_List[0].ResourceId));
+                }
+                else
+                {
+                    l_ResourceIds.RemoveAt(0);
+                    i_ResourceCount--;
                 }
                 // The callback may run off the UI thread, so the status is redrawn through the
                 // main thread after each resource arrives.
