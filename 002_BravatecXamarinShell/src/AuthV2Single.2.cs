@@ -110,6 +110,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     l_AuthActivities.RemoveAll(t => t.Type == EntryType.Authorisation);
                     aa_Existing.NA = 0;
+                    aa_Existing.NADate = null;
                 }
 
                 DrawActivity();

@@ -137,13 +137,13 @@ namespace Bravatec.Xamarin.Shell
                     #region Add Activity To List
                     //Add it to activities to display
                     //Name Split
-                    string[] nameSplit = aa_Existing.Authoriser_Full_Name.Split(' ');
+                    string[] nameSplit = aa_Existing.Authoriser_Full_Name.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                     string initials = "";
 
                     // Each space-separated part contributes its first letter. For example, "Anna
-                    // Lee" gives "AL". Two spaces in a row produce an empty part, and name[0] then
-                    // throws.
+                    // Lee" gives "AL". Empty parts from a double, leading or trailing space are
+                    // skipped.
                     foreach (string name in nameSplit)
                     {
                         initials += name[0].ToString().ToUpper();

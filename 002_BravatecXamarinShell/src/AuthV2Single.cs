@@ -261,7 +261,7 @@ namespace Bravatec.Xamarin.Shell
                     {
                         Source = SvgImageSource.FromResource(
                             "Bravatec.Xamarin.Shell.Images." +
-                            ResourceIcon(Entry.EntryContent.Substring(Entry.EntryContent.LastIndexOf('.'))) + ".svg",
+                            ResourceIcon(Entry.EntryContent.Substring(Math.Max(0, Entry.EntryContent.LastIndexOf('.')))) + ".svg",
                             null),
                         HorizontalOptions = LayoutOptions.Center,
                         VerticalOptions = LayoutOptions.Center,
@@ -291,7 +291,7 @@ namespace Bravatec.Xamarin.Shell
                             {
                                 Link_Id = (int)Entry.EntryId,
                                 Link_Description = Entry.EntryContent.Substring(
-                                    Entry.EntryContent.LastIndexOf('.'))
+                                    Math.Max(0, Entry.EntryContent.LastIndexOf('.')))
                             };
                             // The file is not opened here. Opening continues in
                             // GetAzureStorageUrlCompleted once the storage URL for this activity

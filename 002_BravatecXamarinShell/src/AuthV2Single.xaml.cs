@@ -164,9 +164,9 @@ namespace Bravatec.Xamarin.Shell
                 else
                 {
                     // Initials come from each space-separated word of the authoriser's name. For
-                    // example, "jane van doe" gives "JVD". A double space produces an empty word,
-                    // and word[0] would then throw.
-                    string[] words = aav.Authoriser_Full_Name.Split(' ');
+                    // example, "jane van doe" gives "JVD". Empty words from a double, leading or
+                    // trailing space are skipped.
+                    string[] words = aav.Authoriser_Full_Name.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string word in words)
                         sActiveBadge = sActiveBadge + word[0].ToString().ToUpper();
 

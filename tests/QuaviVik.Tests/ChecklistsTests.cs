@@ -150,5 +150,24 @@ namespace QuaviVik.Tests
                 Assert.DoesNotContain("Fridge temps", ServerFixture.Tap(phone, "Allergen briefing"));
             }
         }
+
+        [Fact]
+        public void AnAuthorisedItemShowsItsEvidenceAndAnItemNoLongerNotApplicableHoldsTheFinalSignOff()
+        {
+            using (var phone = Opened(_server, "Opening Up", "Check the fire exits"))
+            {
+                Assert.Contains("Check the fire exits\nAuthorised", phone.Screen());
+                Assert.Contains("File has failed to download", phone.Run("tap " + Number(phone, "fire-exit-check")));
+                phone.Run("answer OK");
+                phone.Run("back");
+
+                ServerFixture.Tap(phone, "Unlock the doors");
+                phone.Run("tap " + Number(phone, "Not Applicable"));
+                phone.Run("tap " + Number(phone, "Not Applicable"));
+                phone.Run("back");
+                ServerFixture.Tap(phone, "Opening final sign-off");
+                Assert.Contains("All other checklist items within this folder need to be completed prior to final sign off", phone.Run("tap " + Number(phone, "Authorise")));
+            }
+        }
     }
 }
