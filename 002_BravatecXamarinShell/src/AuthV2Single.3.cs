@@ -443,15 +443,27 @@ namespace Bravatec.Xamarin.Shell
                     },
                     (ar) =>
                     {
-                        var GenericLink = dataManager.DataAccess.GetList<IdObj>(ar);
-
-                        if (GenericLink != null && GenericLink.Count > 0)
+                        try
                         {
-                            UploadNextChunk();
-                            return;
-                        }
+                            var GenericLink = dataManager.DataAccess.GetList<IdObj>(ar);
 
-                        DisplayAlert("Oops", "Something went wrong. Please try again", "OK");
+                            if (GenericLink != null && GenericLink.Count > 0)
+                            {
+                                UploadNextChunk();
+                                return;
+                            }
+
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                OverlayController?.HideOverlay();
+                                DisplayAlert("Oops", "Something went wrong. Please try again", "OK");
+                            });
+                        }
+                        catch (Exception ex)
+                        {
+                            Device.BeginInvokeOnMainThread(() => OverlayController?.HideOverlay());
+                            dataManager.GenericFaultHandling(ex);
+                        }
                     });
 
 

@@ -90,6 +90,11 @@ namespace Bravatec.Xamarin.Shell
             }
             catch (Exception)
             {
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    OverlayController?.HideOverlay();
+                    await DisplayAlert("Failure", "Evidence upload failed", "OK");
+                });
             }
         }
     }
