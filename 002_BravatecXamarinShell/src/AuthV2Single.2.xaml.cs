@@ -160,7 +160,7 @@ namespace Bravatec.Xamarin.Shell
             }
             else
             {
-                OverlayController.HideOverlay();
+                OverlayController?.HideOverlay();
             }
             
         }
