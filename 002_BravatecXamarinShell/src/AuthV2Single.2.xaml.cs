@@ -393,7 +393,7 @@ namespace Bravatec.Xamarin.Shell
                         EntryContent = Bravatec.Xamarin.Forms.StringExtentions.DecodeEncodedNonAsciiCharacters(c.Comment),
                         EntryDate = c.Create_Date,
                         EntryHeading = c.Firstname + " " + c.Surname,
-                        EntryInitials = c.Firstname[0] + c.Surname[0].ToString(),
+                        EntryInitials = c.Firstname.Substring(0, Math.Min(1, c.Firstname.Length)) + c.Surname.Substring(0, Math.Min(1, c.Surname.Length)),
                         BGColour = Color.White,
                         HeaderColour = dataManager.Options.DarkText,
                         EntryId = (int)c.Id,

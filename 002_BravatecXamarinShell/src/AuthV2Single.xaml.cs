@@ -150,6 +150,7 @@ namespace Bravatec.Xamarin.Shell
             if (aav.AuthorisedDate != null)
             {
                 string sActiveBadge = "";
+                string sFullName = aav.Authoriser_Full_Name;
                 decimal dActiveUserId = 0;
 
                 // When Allowcomments is 4, the authorisation is credited to the assignment's own
@@ -157,7 +158,7 @@ namespace Bravatec.Xamarin.Shell
                 // each name, with a space between them, for example "J S".
                 if (aav.Allowcomments != null && aav.Allowcomments == 4)
                 {
-                    string sFullName = MultiUser.Firstname + " " + MultiUser.Surname;
+                    sFullName = MultiUser.Firstname + " " + MultiUser.Surname;
                     sActiveBadge = MultiUser.Firstname[0] + " " + MultiUser.Surname[0];
                     dActiveUserId = aav.MultiUserId;
                 }
@@ -182,7 +183,7 @@ namespace Bravatec.Xamarin.Shell
                     EntryContent = dActiveUserId.ToString(),
                     BGColour = Color.FromHex("ADE3D0"),
                     HeaderColour = Color.FromHex("32B989"),
-                    EntryHeading = aav.Authoriser_Full_Name + " marked as authorised",
+                    EntryHeading = sFullName + " marked as authorised",
                     EntryInitials = sActiveBadge,
                     EntryId = null
                 });
@@ -776,7 +777,7 @@ namespace Bravatec.Xamarin.Shell
                                     SaveToAlbum = false,
                                     CompressionQuality = 90,
                                     Directory = dataManager.GetFileUploadRelativePath(),
-                                    Name = $"video.jpg"
+                                    Name = $"video.mp4"
                                 };
 
                                 Plugin.Media.Abstractions.MediaFile selectedMedia = await CrossMedia.Current.TakeVideoAsync(videoOptions);
