@@ -285,11 +285,10 @@ namespace Bravatec.Xamarin.Shell
                         ms.Dispose();
                     }
 
-                    // Both substrings depend on the picked file name containing a dot. Without
-                    // one, LastIndexOf returns -1: the extension becomes the whole name, and the
-                    // second Substring throws. That exception is swallowed by the catch below.
-                    var name = resultio.FileName.Substring(resultio.FileName.LastIndexOf(".", StringComparison.Ordinal) + 1);
-                    var str_withoutExt = resultio.FileName.Substring(0, resultio.FileName.LastIndexOf(".", StringComparison.Ordinal));
+                    // A picked file name without a dot has no extension and keeps its whole name.
+                    int i_Dot = resultio.FileName.LastIndexOf(".", StringComparison.Ordinal);
+                    var name = i_Dot < 0 ? "" : resultio.FileName.Substring(i_Dot + 1);
+                    var str_withoutExt = i_Dot < 0 ? resultio.FileName : resultio.FileName.Substring(0, i_Dot);
 
                     var fu = new FileUpload()
                     {

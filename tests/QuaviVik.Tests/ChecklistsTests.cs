@@ -82,6 +82,12 @@ namespace QuaviVik.Tests
                 Assert.Contains("Evidence has been uploaded", phone.Run("answer " + photo));
                 Assert.Contains("photo.jpg", phone.Run("answer OK"));
                 Assert.Equal(File.ReadAllBytes(photo), Http.GetByteArrayAsync(server.Url + "files/documents/2_photo.jpg").Result);
+                string tally = Path.Combine(StartTests.NewFilesFolder(), "tally");
+                File.WriteAllText(tally, "tally counted");
+                phone.Run("tap " + Number(phone, "Upload Evidence"));
+                phone.Run("answer Upload from device");
+                Assert.Contains("Evidence has been uploaded", phone.Run("answer " + tally));
+                phone.Run("answer OK");
                 Assert.Contains("Awaiting Manager", phone.Run("tap " + Number(phone, "Authorise")));
                 phone.Run("back");
 
