@@ -473,17 +473,12 @@ namespace Bravatec.Xamarin.Shell
             // These defaults apply to each key with no entry, when either lookup comes back empty
             // or holds no text for that key. ShowCorrectAnswer looks up feedback by the keys
             // "Correct", "Incorrect" and "Time Run Out", and indexing into an empty list throws.
-            if (!l_Feedback.Any(a => a.Key == "Correct"))
+            foreach (string s_Key in new[] { "Correct", "Incorrect", "Time Run Out" })
             {
-                l_Feedback.Add(new KeyValuePair<string, string>("Correct", "Correct"));
-            }
-            if (!l_Feedback.Any(a => a.Key == "Incorrect"))
-            {
-                l_Feedback.Add(new KeyValuePair<string, string>("Incorrect", "Incorrect"));
-            }
-            if (!l_Feedback.Any(a => a.Key == "Time Run Out"))
-            {
-                l_Feedback.Add(new KeyValuePair<string, string>("Time Run Out", "Time Run Out"));
+                if (!l_Feedback.Any(a => a.Key == s_Key))
+                {
+                    l_Feedback.Add(new KeyValuePair<string, string>(s_Key, s_Key));
+                }
             }
             
             dm.DataAccess.CallProcedure(dm.SessionId, "Get_Generic_Configuration", new List<Param>()
