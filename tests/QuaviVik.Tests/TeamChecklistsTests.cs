@@ -138,6 +138,19 @@ namespace QuaviVik.Tests
             return phone.Run("tap " + Number(phone, "CrossGrey"));
         }
 
+        /// <summary>
+        /// The manager's view of staff1's Till Training filtered to the Started items.
+        /// </summary>
+        private static string StartedTillTraining(ServerFixture server)
+        {
+            using (var phone = server.LoggedIn("manager", "manager1"))
+            {
+                OpenedStaff1(phone);
+                phone.Run("tap " + Number(phone, "Till Training"));
+                return StartedOnly(phone);
+            }
+        }
+
         [Fact]
         public void TheStartedFilterKeepsTheItemsTheMemberHasCommentsOrEvidenceOn()
         {
@@ -145,14 +158,9 @@ namespace QuaviVik.Tests
             File.WriteAllText(file, "float counted");
             using (var server = new ServerFixture())
             {
-                using (var phone = server.LoggedIn("manager", "manager1"))
-                {
-                    OpenedStaff1(phone);
-                    phone.Run("tap " + Number(phone, "Till Training"));
-                    string screen = StartedOnly(phone);
-                    Assert.Contains("Read the till guide", screen);
-                    Assert.DoesNotContain("Count a till float", screen);
-                }
+                string screen = StartedTillTraining(server);
+                Assert.Contains("Read the till guide", screen);
+                Assert.DoesNotContain("Count a till float", screen);
                 using (var phone = server.LoggedIn("staff1", "staff1"))
                 {
                     ServerFixture.Tap(phone, "Checklists");
@@ -167,14 +175,9 @@ namespace QuaviVik.Tests
                     Assert.Contains("Evidence has been uploaded", phone.Run("answer " + file));
                     phone.Run("answer OK");
                 }
-                using (var phone = server.LoggedIn("manager", "manager1"))
-                {
-                    OpenedStaff1(phone);
-                    phone.Run("tap " + Number(phone, "Till Training"));
-                    string screen = StartedOnly(phone);
-                    Assert.Contains("Count a till float", screen);
-                    Assert.DoesNotContain("Read the till guide", screen);
-                }
+                screen = StartedTillTraining(server);
+                Assert.Contains("Count a till float", screen);
+                Assert.DoesNotContain("Read the till guide", screen);
             }
             Options.BravatecApiBaseUrl = _server.Url;
         }
