@@ -42,6 +42,7 @@ namespace Bravatec.Xamarin.Shell
                     //Filter out manager-only items if system config key 271 is not set on
                     if (DataManager.MultiUser.GenericConfigMultiLevel.Count(t => t.Generic_Configuration_Key_Id == 271 && t.Value == "1") == 0)
                         l_DescendantAssigns = l_DescendantAssigns.Where(t => t.Manager_Only == false).ToList();
+                    l_DescendantAssigns = l_DescendantAssigns.Where(t => !l_ExcludedGroups.Any(gc => gc.Parent_Id == t.AuthorisationGroupID)).ToList();
 
                     // This records when the assigns were fetched. It is set before the evidence
                     // call, so it marks the first call, not the end of loading.

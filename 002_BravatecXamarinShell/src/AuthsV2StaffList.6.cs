@@ -83,7 +83,9 @@ namespace Bravatec.Xamarin.Shell
             {
                 List<Bravatec.Xamarin.Forms.Generic_Configuration> l_Config = this.DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.Generic_Configuration>(ar, true, null);
 
-                // Filtering works on a copy, which then replaces l_DescendantAssigns.
+                // Filtering works on a copy, which then replaces l_DescendantAssigns; the groups are
+                // kept so that GetHitLinks excludes them from the assigns it loads.
+                l_ExcludedGroups = l_Config;
                 List<Bravatec.Xamarin.Forms.AuthorisationAssignV2> l_loop = l_DescendantAssigns.ToList();
 
                 foreach (var gc in l_Config)

@@ -41,6 +41,7 @@ namespace Bravatec.Xamarin.Shell
         internal List<AuthorisationAssignToolCount> l_OutstandingDescendants = new List<AuthorisationAssignToolCount>();
         private bool b_Outstanding = true;
         private List<AuthorisationAssignV2> l_DescendantAssigns = new List<AuthorisationAssignV2>();
+        private List<Generic_Configuration> l_ExcludedGroups = new List<Generic_Configuration>();
         private List<AuthorisationAssignV2> l_Filteredlist = new List<AuthorisationAssignV2>();
         private DateTime dt_DataCall;
 
