@@ -9,8 +9,8 @@ namespace Bravatec.Core.Models.Api.Admin
     {
         #region Private Variables
 
-        private int _objectid;
-        private int _linkid;
+        private int _userGroupId;
+        private int _itemId;
         private string _description;
         private string _objectType;
         private int _tableId;
@@ -20,18 +20,11 @@ namespace Bravatec.Core.Models.Api.Admin
 
         #region Public Properties
 
-        /// <summary>
-        /// Backed by _objectid; the field name differs from the property, so keep the two paired
-        /// when editing.
-        /// </summary>
         [JsonProperty("userGroupId")]
-        public int UserGroupId { get { return _objectid; } set { _objectid = value; OnPropertyChanged("UserGroupId"); } }
+        public int UserGroupId { get { return _userGroupId; } set { _userGroupId = value; OnPropertyChanged("UserGroupId"); } }
 
-        /// <summary>
-        /// Backed by _linkid and mapped to "itemId".
-        /// </summary>
         [JsonProperty("itemId")]
-        public int ItemId { get { return _linkid; } set { _linkid = value; OnPropertyChanged("ItemId"); } }
+        public int ItemId { get { return _itemId; } set { _itemId = value; OnPropertyChanged("ItemId"); } }
 
         [JsonProperty("description")]
         public string Description { get { return _description; } set { _description = value; OnPropertyChanged("Description"); } }
