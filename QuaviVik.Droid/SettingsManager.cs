@@ -56,11 +56,11 @@ namespace QuaviVik.Droid
             imageIntent.SetType("image/*");
             imageIntent.SetAction(Intent.ActionGetContent);
 
-            MainActivity opt = (MainActivity)Xamarin.Forms.Forms.Context;
-            opt.MediaPickerNonVideo = null;
-            opt.MediaPickerVideo = null;
+            MainActivity activity = (MainActivity)Xamarin.Forms.Forms.Context;
+            activity.MediaPickerNonVideo = null;
+            activity.MediaPickerVideo = null;
             ImageSelected = true;
-            opt.MediaPickerNonVideo = mp;
+            activity.MediaPickerNonVideo = mp;
             ((Activity)Xamarin.Forms.Forms.Context).StartActivityForResult(
                 Intent.CreateChooser(imageIntent, "Select photo"), 1);
 
@@ -73,18 +73,18 @@ namespace QuaviVik.Droid
         {
 
             mp_video = new Bravatec.Xamarin.Forms.MediaPicker();
-            var imageIntent = new Intent();
-            imageIntent.SetType("video/*");
-            imageIntent.SetAction(Intent.ActionGetContent);
+            var videoIntent = new Intent();
+            videoIntent.SetType("video/*");
+            videoIntent.SetAction(Intent.ActionGetContent);
 
-            MainActivity opt = (MainActivity)Xamarin.Forms.Forms.Context;
+            MainActivity activity = (MainActivity)Xamarin.Forms.Forms.Context;
 
-            opt.MediaPickerNonVideo = null;
-            opt.MediaPickerVideo = null;
+            activity.MediaPickerNonVideo = null;
+            activity.MediaPickerVideo = null;
             ImageSelected = false;
-            opt.MediaPickerVideo = mp_video;
+            activity.MediaPickerVideo = mp_video;
             ((Activity)Xamarin.Forms.Forms.Context).StartActivityForResult(
-                Intent.CreateChooser(imageIntent, "Select video"), 1);
+                Intent.CreateChooser(videoIntent, "Select video"), 1);
 
 
             mp_video.GotImage = false;
@@ -142,7 +142,7 @@ namespace QuaviVik.Droid
         public List<string> GetExternalStorage()
         {
             string documentsPath = Android.OS.Environment.ExternalStorageDirectory.Path + @"/" + Android.OS.Environment.DirectoryDownloads;
-            var filePaths = Directory.GetFiles(documentsPath.ToString());
+            var filePaths = Directory.GetFiles(documentsPath);
             return filePaths.ToList();
 
         }
@@ -169,28 +169,18 @@ namespace QuaviVik.Droid
                     sum += count;  // sum is a buffer offset for next reading
                     length -= count;
                 }
-                length = buffer.Length;
                 return buffer;
             }
         }
 
         public string EncryptToken(string textToEncrypt, string encryptionPassword)
         {
-            string retVal = string.Empty;
-
-            retVal = Bravatec.Xamarin.Droid.SecurePassword.Encrypt(textToEncrypt, encryptionPassword);
-            return retVal;
-
-           
+            return Bravatec.Xamarin.Droid.SecurePassword.Encrypt(textToEncrypt, encryptionPassword);
         }
 
         public string DecryptToken(string textToDecrypt, string decryptionPassword)
         {
-
-            string retVal = string.Empty;
-
-            retVal = Bravatec.Xamarin.Droid.SecurePassword.Decrypt(textToDecrypt, decryptionPassword);
-            return retVal;
+            return Bravatec.Xamarin.Droid.SecurePassword.Decrypt(textToDecrypt, decryptionPassword);
         }
     }
 }
