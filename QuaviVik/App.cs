@@ -140,7 +140,7 @@ namespace QuaviVik
             // page.
             if (Login.HasAccountSaved() == false)
             {
-                FirstPage = ((Settings)s).InitalPage != null ? (Page)Activator.CreateInstance(((Settings)s).InitalPage) : new Landing(login);
+                FirstPage = s.InitalPage != null ? (Page)Activator.CreateInstance(s.InitalPage) : new Landing(login);
             }
 
             MainPage = new NavigationPage(FirstPage) { BarBackgroundColor = s.NavBarBackground, BarTextColor = s.NavBarText };
