@@ -185,9 +185,9 @@ namespace Bravatec.Xamarin.Shell.Menu
             //clear badges
             IDevice.SetNotificationBadgeCount(0);
 
-            if (((MenuData)options.MenuData).Actions != null && ((MenuData)options.MenuData).Actions.ContainsKey("launch"))
+            if (options.MenuData.Actions != null && options.MenuData.Actions.ContainsKey("launch"))
             {
-                ((MenuData)options.MenuData).Actions["launch"].Invoke();
+                options.MenuData.Actions["launch"].Invoke();
                 return;
             }
 
@@ -362,7 +362,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                     page = new Courses(layout.DataManager);
                                     break;
                                 case "User Profile":
-                                    page = new UserProfile(layout.DataManager, ((MultiUser)layout.DataManager.MultiUser).MultiUserId);
+                                    page = new UserProfile(layout.DataManager, layout.DataManager.MultiUser.MultiUserId);
                                     break;
                                 case "Social Learning":
                                     page = new SocialLearning(layout.DataManager);
@@ -1018,7 +1018,7 @@ namespace Bravatec.Xamarin.Shell.Menu
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                data.Menu.Navigation.PushModalAsync(new PersonalDetails((DataManager)data.DataManager, details, new Bravatec.Xamarin.Forms.Delegate<object>(() => { RenderMenu(data.Menu); return true; })));
+                data.Menu.Navigation.PushModalAsync(new PersonalDetails(data.DataManager, details, new Bravatec.Xamarin.Forms.Delegate<object>(() => { RenderMenu(data.Menu); return true; })));
             });
         }
 
