@@ -504,30 +504,30 @@ namespace Bravatec.Xamarin.Shell.Menu
                                     page = new ContentPage { Content = webView };
                                     break;
                                 case "Apprenticeships":
-                                    var data2 = layout.DataManager.MultiUser.GenericConfigMultiLevel.LastOrDefault(f => f.Generic_Configuration_Key_Id == 1147);
-                                    if (data2 == null)
+                                    var apprenticeshipsConfig = layout.DataManager.MultiUser.GenericConfigMultiLevel.LastOrDefault(f => f.Generic_Configuration_Key_Id == 1147);
+                                    if (apprenticeshipsConfig == null)
                                     {
                                         break;
                                     }
-                                    var url2 = data2.Value;
-                                    var webView2 = new WebView
+                                    var apprenticeshipsUrl = apprenticeshipsConfig.Value;
+                                    var apprenticeshipsWebView = new WebView
                                     {
-                                        Source = url2
+                                        Source = apprenticeshipsUrl
                                     };
-                                    page = new ContentPage { Content = webView2 };
+                                    page = new ContentPage { Content = apprenticeshipsWebView };
                                     break;
                                 case "GenericUri":
-                                    var data3 = layout.DataManager.MultiUser.GenericConfigMultiLevel.LastOrDefault(f => f.Generic_Configuration_Key_Id == 1249);
-                                    if (data3 == null)
+                                    var genericUriConfig = layout.DataManager.MultiUser.GenericConfigMultiLevel.LastOrDefault(f => f.Generic_Configuration_Key_Id == 1249);
+                                    if (genericUriConfig == null)
                                     {
                                         break;
                                     }
-                                    var url3 = data3.Value;
-                                    var webView3 = new WebView
+                                    var genericUri = genericUriConfig.Value;
+                                    var genericUriWebView = new WebView
                                     {
-                                        Source = url3
+                                        Source = genericUri
                                     };
-                                    page = new ContentPage { Content = webView3 };
+                                    page = new ContentPage { Content = genericUriWebView };
                                     break;
                                 case "Account":
                                     if (!b_TileClicked)
@@ -539,10 +539,10 @@ namespace Bravatec.Xamarin.Shell.Menu
                                         var platform = Device.RuntimePlatform;
                                         var token = DependencyService.Get<ISettingsManager>().DecryptToken(DependencyService.Get<ISettingsManager>().Load("ApiAuthToken"), deviceId);
 
-                                        string url4 = "https://identity.example/Security?Token=" + token + "&DeviceId=" + deviceId + "&DeviceType=" + platform + 
+                                        string accountUrl = "https://identity.example/Security?Token=" + token + "&DeviceId=" + deviceId + "&DeviceType=" + platform + 
                                         "&OriginUrl=http%3A%2F%2F" + DependencyService.Get<IDeviceInfo>().GetBundleIdentifier() + "-Account/Access&DeviceId=" + deviceId;
 
-                                        page = new AccountsSecurity(url4);
+                                        page = new AccountsSecurity(accountUrl);
                                     }
                                     break;
                                 case "Prepped":
