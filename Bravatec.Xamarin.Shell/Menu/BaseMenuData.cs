@@ -193,11 +193,11 @@ namespace Bravatec.Xamarin.Shell.Menu
 
             var loginView = new Login(options);
             //add login 
-            loginView.LoginSuccessful += (sender2, e2) =>
+            loginView.LoginSuccessful += (sender, e) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Application.Current.MainPage.Navigation.PushModalAsync(new NavCtr(new DataManager(e2.SessionId, e2.options, e2.MultiUserInfo, e2.SingleUserInfo, new DataAccess())));
+                    Application.Current.MainPage.Navigation.PushModalAsync(new NavCtr(new DataManager(e.SessionId, e.options, e.MultiUserInfo, e.SingleUserInfo, new DataAccess())));
                 });
             };
 
