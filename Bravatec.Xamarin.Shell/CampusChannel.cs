@@ -619,9 +619,9 @@ namespace Bravatec.Xamarin.Shell
                     g_Body.Children.Add(g_Tiles, 0, 1);
                 }
 
-                // col is passed as the running row index to the list view, and as the column to
+                // row is passed as the running row index to both views, and col as the column to
                 // the grid view.
-                int col = -1, row = 0;
+                int row = -1, col = 0;
                 if (b_ClearEntries)
                 {
                     g_Tiles.Children.Clear();
@@ -686,14 +686,14 @@ namespace Bravatec.Xamarin.Shell
                         // 1.
                         g_Tiles.Children.Add(g_DiscoverBreadcrumb, 0, g_Tiles.ColumnDefinitions.Count, 0, 1);
 
-                        col = 0;
+                        row = 0;
                     }
                 }
                 else
                 {
                     // When appending, this continues the list-view row count. The grid view resets
                     // its own column and row at each even item.
-                    col = g_Tiles.RowDefinitions.Count - 1;
+                    row = g_Tiles.RowDefinitions.Count - 1;
                 }
 
                 // Only an empty first page shows "No Results". An empty later page adds nothing.
@@ -732,14 +732,11 @@ namespace Bravatec.Xamarin.Shell
                     {
                         // The list view adds one 80-unit row per item and bumps the row index
                         // before placing the item.
-                        DrawDiscoverListRow(item, g_Tiles, ref col);
+                        DrawDiscoverListRow(item, g_Tiles, ref row);
                     }
                     else
                     {
-                        // The argument order is row, then col, but the parameters are declared as
-                        // column, then row. Inside, i_Column is this method's row counter and
-                        // i_Row is its col.
-                        DrawDiscoverGridTile(item, g_Tiles, ref row, ref col, ref i_Item);
+                        DrawDiscoverGridTile(item, g_Tiles, ref col, ref row, ref i_Item);
                     }
 
                     i_Item++;
@@ -1028,8 +1025,6 @@ namespace Bravatec.Xamarin.Shell
                 });
             }
 
-            // Here i_Column holds the row counter and i_Row holds the column, because of the
-            // argument order at the call site.
             g_Tiles.Children.Add(fr_Tile, i_Column, i_Row);
         }
 
