@@ -606,7 +606,7 @@ namespace Bravatec.Xamarin.Shell
                 }
                 else
                 {
-                    var gr_Tiles = new Grid
+                    g_Tiles = new Grid
                     {
                         BackgroundColor = Color.FromHex("EAEAEF"),
                         ClassId = i_ParentGroupId.ToString(),
@@ -614,7 +614,6 @@ namespace Bravatec.Xamarin.Shell
                         RowSpacing = 0,
                         ColumnSpacing = 0
                     };
-                    g_Tiles = gr_Tiles;
 
                     g_Body.Children.Add(g_Tiles, 0, 1);
                 }
@@ -637,11 +636,10 @@ namespace Bravatec.Xamarin.Shell
 
                     if (l_DiscoverBreadcrumbs.Count > 0)
                     {
-                        var gr_DiscoverBreadcrumb = new Grid
+                        var g_DiscoverBreadcrumb = new Grid
                         {
                             BackgroundColor = Color.White
                         };
-                        var g_DiscoverBreadcrumb = gr_DiscoverBreadcrumb;
                         g_DiscoverBreadcrumb.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(50, GridUnitType.Absolute) });
                         g_DiscoverBreadcrumb.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(50, GridUnitType.Absolute) });
                         g_DiscoverBreadcrumb.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
@@ -757,14 +755,13 @@ namespace Bravatec.Xamarin.Shell
             g_Tiles.RowDefinitions.Add(new RowDefinition { Height = 80 });
             i_Row++;
 
-            var gr_Tile = new Grid
+            var g_Tile = new Grid
             {
                 Margin = 0,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 BackgroundColor = Color.White
             };
-            var g_Tile = gr_Tile;
             g_Tile.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(80, GridUnitType.Absolute) });
             g_Tile.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
 
@@ -829,8 +826,8 @@ namespace Bravatec.Xamarin.Shell
             }
 
 
-            gr_Tile.AutomationId = "Discover Tile " + i_Row;
-            gr_Tile.GestureRecognizers.Add(new TapGestureRecognizer()
+            g_Tile.AutomationId = "Discover Tile " + i_Row;
+            g_Tile.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 Command = new Command(() =>
                 {
@@ -838,7 +835,7 @@ namespace Bravatec.Xamarin.Shell
                 })
             });
 
-            g_Tiles.Children.Add(gr_Tile, 0, i_Row);
+            g_Tiles.Children.Add(g_Tile, 0, i_Row);
         }
 
         /// <summary>
@@ -879,14 +876,13 @@ namespace Bravatec.Xamarin.Shell
                 i_Column++;
             }
 
-            var gr_Tile = new Grid
+            var g_Tile = new Grid
             {
                 Margin = 0,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 IsClippedToBounds = true
             };
-            var g_Tile = gr_Tile;
 
             g_Tile.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
@@ -972,8 +968,8 @@ namespace Bravatec.Xamarin.Shell
                 FontFamily = dataManager.Options.CampusTileFont
             };
 
-            gr_Tile.AutomationId = "Discover Tile " + i_Item;
-            gr_Tile.GestureRecognizers.Add(new TapGestureRecognizer
+            g_Tile.AutomationId = "Discover Tile " + i_Item;
+            g_Tile.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(() =>
                 {
@@ -1007,7 +1003,7 @@ namespace Bravatec.Xamarin.Shell
             g_Tile.Children.Add(cv_Shadow);
             #endregion
 
-            fr_Tile.Content = gr_Tile;
+            fr_Tile.Content = g_Tile;
             // The banner is added after the shadow so it draws above it.
             g_Tile.Children.Add(la_Banner);
 
@@ -1034,14 +1030,13 @@ namespace Bravatec.Xamarin.Shell
         /// </summary>
         private Grid DrawDiscoverFilterScreen(List<string> l_Tags)
         {
-            var gr_FilterScreen = new Grid
+            var g_FilterScreen = new Grid
             {
                 BackgroundColor = Color.White,
                 Margin = new Thickness(0, 0, 0, 0),
                 HorizontalOptions = LayoutOptions.Fill,
                 VerticalOptions = LayoutOptions.Fill
             };
-            var g_FilterScreen = gr_FilterScreen;
             g_FilterScreen.RowDefinitions.Add(new RowDefinition { Height = new GridLength(60, GridUnitType.Absolute) });
             g_FilterScreen.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
             g_FilterScreen.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
@@ -1087,11 +1082,10 @@ namespace Bravatec.Xamarin.Shell
             g_FilterScreen.Children.Add(gr_Close);
             g_FilterScreen.Children.Add(bx_Close);
 
-            var gr_DisplayOption = new Grid
+            var g_DisplayOption = new Grid
             {
                 Margin = 20
             };
-            var g_DisplayOption = gr_DisplayOption;
             g_DisplayOption.ColumnDefinitions.Add(new ColumnDefinition() { Width = GridLength.Star });
             g_DisplayOption.ColumnDefinitions.Add(new ColumnDefinition() { Width = GridLength.Star });
             g_DisplayOption.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(40, GridUnitType.Absolute) });
@@ -1153,8 +1147,7 @@ namespace Bravatec.Xamarin.Shell
             // Tags
             if (l_Tags.Count > 0)
             {
-                var gr_Tags = new Grid { HorizontalOptions = LayoutOptions.Fill };
-                var g_Tags = gr_Tags;
+                var g_Tags = new Grid { HorizontalOptions = LayoutOptions.Fill };
 
                 int cols = 2;
                 // One tag column below 350 width, three above 900, otherwise two.
@@ -1186,12 +1179,11 @@ namespace Bravatec.Xamarin.Shell
 
                     // The tag text is kept in ClassId so the tap handler can toggle it in
                     // l_SelectedFilters.
-                    var gr_Tag = new Grid
+                    var g_Tag = new Grid
                     {
                         ClassId = tag,
                         Margin = new Thickness(padding, 5)
                     };
-                    var g_Tag = gr_Tag;
                     g_Tag.RowDefinitions.Add(new RowDefinition { Height = 40 });
 
                     g_Tag.Children.Add(new BoxView
