@@ -238,8 +238,8 @@ namespace Bravatec.Xamarin.Shell
 
             // The tablet flag is read once, when the field is set, from MainPage width above 500.
             // If MainPage is null it evaluates as not a tablet.
-            int tileWidth = b_TabletView ? 400 : 200;
-            int tileIndex = -1, col = 0, pos = 0, linkCount = 0;
+            int tileHeight = b_TabletView ? 400 : 200;
+            int row = -1, col = 0, pos = 0, linkCount = 0;
             foreach (var channelObject in list)
             {
                 // pos counts tiles placed. col = pos % cols, and each new row adds a row
@@ -250,14 +250,14 @@ namespace Bravatec.Xamarin.Shell
                 {
                     if (TwoColumns)
                     {
-                        tileHolder.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(tileWidth, GridUnitType.Absolute) });
+                        tileHolder.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(tileHeight, GridUnitType.Absolute) });
                     }
                     else
                     {
                         tileHolder.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
                     }
 
-                    tileIndex++;
+                    row++;
                 }
 
                 // Every item is cast straight to Tile. Callers must pass only Tile objects.
@@ -266,7 +266,7 @@ namespace Bravatec.Xamarin.Shell
                 double height = 0;
                 if (TwoColumns)
                 {
-                    height = tileWidth;
+                    height = tileHeight;
                 }
                 else
                 {
@@ -408,7 +408,7 @@ namespace Bravatec.Xamarin.Shell
                     })
                 });
 
-                tileHolder.Children.Add(fr_Img, col, tileIndex);
+                tileHolder.Children.Add(fr_Img, col, row);
                 pos++;
             }
 
@@ -862,12 +862,12 @@ namespace Bravatec.Xamarin.Shell
         {
             var isPinned = item.Properties.Any(a => a.Ref.ToLower() == "pinned");
 
-            int tileWidth = 200;
+            int tileHeight = 200;
             // Items are placed in pairs. An even i_Item opens a 200-unit row. i_Item counts only
             // the items actually drawn, so filtered-out items leave no gaps.
             if (i_Item % 2 == 0)
             {
-                g_Tiles.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(tileWidth, GridUnitType.Absolute) });
+                g_Tiles.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(tileHeight, GridUnitType.Absolute) });
                 i_Column = 0;
                 i_Row++;
             }
@@ -996,7 +996,7 @@ namespace Bravatec.Xamarin.Shell
             var cv_Shadow = new SKCanvasView
             {
                 ClassId = "ShadowTop",
-                HeightRequest = tileWidth / 2,
+                HeightRequest = tileHeight / 2,
                 VerticalOptions = LayoutOptions.Start
             };
             cv_Shadow.PaintSurface += CanvasView_PaintShadowGradient;
