@@ -195,7 +195,7 @@ namespace Bravatec.Xamarin.Shell
                 // already matches.
                 if (s_SearchTerm == searchTerm) Task.Run(() =>
                 {
-                    List<Channel> l = new List<Channel>();
+                    List<Channel> l_Channels = new List<Channel>();
                     bool suc = false;
 
                     string code = "";
@@ -224,7 +224,7 @@ namespace Bravatec.Xamarin.Shell
                         // both keep their defaults (false and an empty list), so the failure alert
                         // shows.
                         suc = t.Result.Item1;
-                        l = t.Result.Item2;
+                        l_Channels = t.Result.Item2;
                     }
                     catch (Exception)
                     {
@@ -242,7 +242,7 @@ namespace Bravatec.Xamarin.Shell
                         // DrawSearches rebuilds views and must run on the main thread.
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            DrawSearches(l);
+                            DrawSearches(l_Channels);
                         });
                     }
                 });
