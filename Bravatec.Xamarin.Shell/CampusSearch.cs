@@ -887,7 +887,7 @@ namespace Bravatec.Xamarin.Shell
 
         public void LaunchCourse(int ProductId, int CustomCourseId, string Title, bool Scorm)
         {
-            dataManager.RecordActivity(34, "Courses - Launch ProductId:" + ProductId.ToString());
+            dataManager.RecordActivity((int)Bravatec.Xamarin.Forms.DataManager.ActivityRecorded.Applications_Courses_View, "Courses - Launch ProductId:" + ProductId.ToString());
 
             // This first Key is overwritten whenever a launch goes ahead, and it is unused when
             // both ids are 0.
