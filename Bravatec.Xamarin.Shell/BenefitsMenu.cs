@@ -75,19 +75,19 @@ namespace Bravatec.Xamarin.Shell
                 {
                     // Images for every tile at this level come in one call. Lookups later filter
                     // them by Object_Id and key id.
-                    dataManager.DataAccess.CallProcedure(dataManager.SessionId, "Get_Generic_Link", new List<Bravatec.Xamarin.Forms.Param>() { new Bravatec.Xamarin.Forms.Param("Id", "Int", null, "Input"), new Bravatec.Xamarin.Forms.Param("Link_Generic_Configuration_Table_Id", 131), new Bravatec.Xamarin.Forms.Param("Populate_Description", true), new Bravatec.Xamarin.Forms.Param("Object_Id_List", "IdList", l_Tiles.Select(t => t.Id).ToArray(), "Input") }, result2 =>
+                    dataManager.DataAccess.CallProcedure(dataManager.SessionId, "Get_Generic_Link", new List<Bravatec.Xamarin.Forms.Param>() { new Bravatec.Xamarin.Forms.Param("Id", "Int", null, "Input"), new Bravatec.Xamarin.Forms.Param("Link_Generic_Configuration_Table_Id", 131), new Bravatec.Xamarin.Forms.Param("Populate_Description", true), new Bravatec.Xamarin.Forms.Param("Object_Id_List", "IdList", l_Tiles.Select(t => t.Id).ToArray(), "Input") }, ImageResult =>
                     {
-                        l_Images = dataManager.DataAccess.GetList<GenericLink>(result2);
+                        l_Images = dataManager.DataAccess.GetList<GenericLink>(ImageResult);
                         // Content rows are keyed by their Parent_Id, so a leaf tile can later find
                         // its content by its own id.
-                        dataManager.DataAccess.CallProcedure(dataManager.SessionId, "Get_Generic_Configuration", new List<Bravatec.Xamarin.Forms.Param>() { new Bravatec.Xamarin.Forms.Param("Id", "Int", null, "Input"), new Bravatec.Xamarin.Forms.Param("Generic_Configuration_Table_Id", 72), new Bravatec.Xamarin.Forms.Param("Generic_Configuration_Key_Id", 1429), new Bravatec.Xamarin.Forms.Param("Parent_Id_List", "IdList", l_Tiles.Select(t => t.Id).ToArray(), "Input") }, result3 =>
+                        dataManager.DataAccess.CallProcedure(dataManager.SessionId, "Get_Generic_Configuration", new List<Bravatec.Xamarin.Forms.Param>() { new Bravatec.Xamarin.Forms.Param("Id", "Int", null, "Input"), new Bravatec.Xamarin.Forms.Param("Generic_Configuration_Table_Id", 72), new Bravatec.Xamarin.Forms.Param("Generic_Configuration_Key_Id", 1429), new Bravatec.Xamarin.Forms.Param("Parent_Id_List", "IdList", l_Tiles.Select(t => t.Id).ToArray(), "Input") }, ContentResult =>
                         {
-                            l_TileContent = dataManager.DataAccess.GetList<Generic_Configuration>(result3);
+                            l_TileContent = dataManager.DataAccess.GetList<Generic_Configuration>(ContentResult);
                             // Links are loaded for every tile now, so a leaf can be routed without
                             // another lookup.
-                            dataManager.DataAccess.CallProcedure(dataManager.SessionId, "Get_Generic_Link", new List<Bravatec.Xamarin.Forms.Param>() { new Bravatec.Xamarin.Forms.Param("Id", "Int", null, "Input"), new Bravatec.Xamarin.Forms.Param("Object_Id_List", "IdList", l_Tiles.Select(t => t.Id).ToArray(), "Input"), new Bravatec.Xamarin.Forms.Param("Object_Generic_Configuration_Table_Id", 72), new Bravatec.Xamarin.Forms.Param("Generic_Configuration_Key_Id", 1522) }, result4 =>
+                            dataManager.DataAccess.CallProcedure(dataManager.SessionId, "Get_Generic_Link", new List<Bravatec.Xamarin.Forms.Param>() { new Bravatec.Xamarin.Forms.Param("Id", "Int", null, "Input"), new Bravatec.Xamarin.Forms.Param("Object_Id_List", "IdList", l_Tiles.Select(t => t.Id).ToArray(), "Input"), new Bravatec.Xamarin.Forms.Param("Object_Generic_Configuration_Table_Id", 72), new Bravatec.Xamarin.Forms.Param("Generic_Configuration_Key_Id", 1522) }, LinkResult =>
                             {
-                                l_TileLinks = dataManager.DataAccess.GetList<GenericLink>(result4);
+                                l_TileLinks = dataManager.DataAccess.GetList<GenericLink>(LinkResult);
                                 // The folder stack grows only when entering a folder. A repeated
                                 // id is not pushed twice, so one Back step leaves it.
                                 if (Parent_Id > 0 && !l_ParentFolders.Contains(Parent_Id))
