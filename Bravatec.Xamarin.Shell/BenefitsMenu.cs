@@ -22,7 +22,7 @@ namespace Bravatec.Xamarin.Shell
         /// The tile row height is half the main page width, read once when the page is built. For
         /// example, a width of 375 gives rows of 187 units.
         /// </summary>
-        int i_Tileheight = (int)Math.Floor((double)global::Xamarin.Forms.Application.Current.MainPage.Width / 2);
+        int i_Tileheight = (int)Math.Floor(global::Xamarin.Forms.Application.Current.MainPage.Width / 2);
         List<IFile> _filesToRemoveOnAppearing = new List<IFile>();
         Resources ResourceToOpen;
 
