@@ -725,13 +725,13 @@ namespace Bravatec.Xamarin.Shell
                 }
                 else
                 {
-                    string s0 = photo.AlbumPath.FileExtention();
+                    string AlbumFileExtension = photo.AlbumPath.FileExtention();
 
-                    string b = "GIF";
-                    string extention = s0.Substring(s0.IndexOf("ext=", StringComparison.OrdinalIgnoreCase) + 4);
-                    var result = extention.ToUpper() == b;
-                    NewPath = s0.Replace(b + "?id=", "")
-                        .Replace("&ext=" + b, "");
+                    string GifExtension = "GIF";
+                    string extention = AlbumFileExtension.Substring(AlbumFileExtension.IndexOf("ext=", StringComparison.OrdinalIgnoreCase) + 4);
+                    var result = extention.ToUpper() == GifExtension;
+                    NewPath = AlbumFileExtension.Replace(GifExtension + "?id=", "")
+                        .Replace("&ext=" + GifExtension, "");
 
                 }
 
