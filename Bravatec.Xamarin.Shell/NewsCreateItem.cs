@@ -605,9 +605,9 @@ namespace Bravatec.Xamarin.Shell
 
             // This finds the comments grid by its AutomationId containing "Disable". Its image
             // shows the selected radio while comments are disabled.
-            foreach (Grid g_Ufg in sl_Body.Children.Where(w => w is Grid && w.AutomationId.Contains("Disable")))
+            foreach (Grid g_Option in sl_Body.Children.Where(w => w is Grid && w.AutomationId.Contains("Disable")))
             {
-                foreach (Image img in g_Ufg.Children.Where(w => w is Image))
+                foreach (Image img in g_Option.Children.Where(w => w is Image))
                 {
                     if (img.ClassId == g_Image.ClassId)
                     {
@@ -751,9 +751,9 @@ namespace Bravatec.Xamarin.Shell
             // The option grids are found by AutomationId containing "Selection". The image whose
             // ClassId matches the tapped grid's ClassId is marked selected, and all the others are
             // cleared.
-            foreach (Grid g_Ufg in sl_Body.Children.Where(w => w is Grid && w.AutomationId.Contains("Selection")))
+            foreach (Grid g_Option in sl_Body.Children.Where(w => w is Grid && w.AutomationId.Contains("Selection")))
             {
-                foreach (Image img in g_Ufg.Children.Where(w => w is Image))
+                foreach (Image img in g_Option.Children.Where(w => w is Image))
                 {
                     if (img.ClassId == g_Image.ClassId)
                     {
