@@ -1093,15 +1093,15 @@ namespace Bravatec.Xamarin.Shell
             fileUpload = new FileUpload();
 
             string FileExtension = "";
-            bool IsAndroidGif = false;
+            bool IsGif = false;
             // On Android the extension comes from the file path. A GIF is only accepted after the
             // user agrees to treat it as a still image.
             if (Device.RuntimePlatform == "Android")
             {
                 FileExtension = photo.Path.FileExtention();
                 string extention = FileExtension.Substring(FileExtension.LastIndexOf(".", StringComparison.OrdinalIgnoreCase) + 1);
-                IsAndroidGif = (extention.ToUpper() == "GIF");
-                if (IsAndroidGif)
+                IsGif = (extention.ToUpper() == "GIF");
+                if (IsGif)
                 {
                     var result = await DisplayAlert("Warning", "Are you sure you want to convert a GIF into a still image?", "Yes", "No");
                     if (!result)
@@ -1116,13 +1116,13 @@ namespace Bravatec.Xamarin.Shell
                 // On other platforms the album path carries the type after "ext=", and that
                 // decides whether the file is a GIF.
                 string extention = FileExtension.Substring(FileExtension.IndexOf("ext=", StringComparison.OrdinalIgnoreCase) + 4);
-                IsAndroidGif = (extention.ToUpper() == "GIF");
+                IsGif = (extention.ToUpper() == "GIF");
             }
 
             byte[] imageBytes = DependencyService.Get<IFileStorage>().ReadAllBytes(photo.Path);
             byte[] rotatedImageBytes = imageBytes;
 
-            if (IsAndroidGif == false)
+            if (IsGif == false)
             {
                 // Only three orientations need turning: 180, 90 and 270 degrees. Every other value
                 // still goes through the manipulator with 0.
@@ -1149,12 +1149,12 @@ namespace Bravatec.Xamarin.Shell
             if (rotatedImageBytes.Length == 0)
                 rotatedImageBytes = imageBytes;
 
-            using (MemoryStream photoStream = new MemoryStream(IsAndroidGif ? imageBytes : rotatedImageBytes))
+            using (MemoryStream photoStream = new MemoryStream(IsGif ? imageBytes : rotatedImageBytes))
             {
-                s_UploadFileExtension = IsAndroidGif ? "gif" : photo.Path.FileExtention("jpg");
+                s_UploadFileExtension = IsGif ? "gif" : photo.Path.FileExtention("jpg");
                 // The flag is also set from the album path on iOS. There the GIF bytes come from
                 // the asset library rather than the file read above.
-                if (IsAndroidGif && Device.RuntimePlatform == "iOS")
+                if (IsGif && Device.RuntimePlatform == "iOS")
                 {
                     var path = FileExtension.Replace("GIF?id=", "").Replace("&ext=GIF", "");
                     l_BytesToUpload = IDevice.GetAssetsLibrary(path).ToList();
