@@ -408,7 +408,7 @@ namespace Bravatec.Xamarin.Shell
                             FontAttributes = FontAttributes.Bold,
                             CornerRadius = this.DataManager.Options.MainButtonBorders
                         };
-                        btn_SelectImage.Clicked += this.SelectGIFcCicked;
+                        btn_SelectImage.Clicked += this.SelectGIF_Clicked;
                         btn_RemoveMedia.Clicked += RemoveGIF_Clicked;
                         sl_Body.Children.Add(btn_SelectImage);
 
@@ -1181,7 +1181,7 @@ namespace Bravatec.Xamarin.Shell
         /// Storage permission is checked first. If it is still refused after asking, the user is
         /// offered the app settings and nothing is selected.
         /// </summary>
-        void SelectGIFcCicked(object sender, EventArgs e)
+        void SelectGIF_Clicked(object sender, EventArgs e)
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
