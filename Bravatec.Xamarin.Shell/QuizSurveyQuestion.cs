@@ -174,8 +174,8 @@ namespace Bravatec.Xamarin.Shell
                 img_QuitBtn.GestureRecognizers.Add(tap_QuitBtn);
                 tap_QuitBtn.Tapped += async (sender, e) =>
                 {
-                    var a = await DisplayAlert("Quit", "Are you sure? You can to continue this round at a later date", "Yes", "Cancel");
-                    if (a)
+                    var b_Quit = await DisplayAlert("Quit", "Are you sure? You can to continue this round at a later date", "Yes", "Cancel");
+                    if (b_Quit)
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
