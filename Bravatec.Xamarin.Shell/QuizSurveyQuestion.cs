@@ -322,9 +322,9 @@ namespace Bravatec.Xamarin.Shell
                 // upper bound, so the last answer always moves to an earlier position and never
                 // stays last. With three answers it lands at index 0 or 1. An empty answer list
                 // throws here, because Last() needs at least one item.
-                int p = r.Next(0, QuestionAnswers.Count - 1);
+                int i_Pos = r.Next(0, QuestionAnswers.Count - 1);
                 QuestionAnswers.Remove(s_LaspItem);
-                QuestionAnswers.Insert(p, s_LaspItem);
+                QuestionAnswers.Insert(i_Pos, s_LaspItem);
                 foreach (string s_Answer in QuestionAnswers)
                 {
                     int i_FontSize = 18;
