@@ -427,14 +427,14 @@ namespace Bravatec.Xamarin.Shell
                 DisplayAlert("Oops", "Something went wrong.", "OK");
                 Application.Current.MainPage.Navigation.PushAsync(new QuizHome(dm));
                 //remove random question pages from stack
-                var l_v = Application.Current.MainPage.Navigation.NavigationStack.ToList();
-                foreach (Page p in l_v)
+                var l_Pages = Application.Current.MainPage.Navigation.NavigationStack.ToList();
+                foreach (Page p in l_Pages)
                 {
                     if (p is QuizSurveyQuestion || p is QuizRoundIntro || p is QuizIntroVideo || p is QuizHome || p is Congratulations)
                     {
                         // The last page in the snapshot is the one on top when the snapshot is
                         // taken.
-                        if (p != l_v.Last())
+                        if (p != l_Pages.Last())
                         {
                             Application.Current.MainPage.Navigation.RemovePage(p);
                         }
