@@ -464,9 +464,9 @@ namespace Bravatec.Xamarin.Shell
             {
                 foreach (Generic_Configuration gc in l_Lookup)
                 {
-                    foreach (var l_Feed in l_QuestionLookup.Where(w => w.Parent_Id == gc.Id))
+                    foreach (var gc_Feedback in l_QuestionLookup.Where(w => w.Parent_Id == gc.Id))
                     {
-                        l_Feedback.Add(new KeyValuePair<string, string>(gc.Description, l_Feed.Value));
+                        l_Feedback.Add(new KeyValuePair<string, string>(gc.Description, gc_Feedback.Value));
                     }
                 }
             }
