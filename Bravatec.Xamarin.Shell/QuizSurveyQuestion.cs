@@ -607,7 +607,7 @@ namespace Bravatec.Xamarin.Shell
                             {
                                 lbl_Timer.TextColor = Color.White;
                                 lbl_Timer.ScaleTo(1.5, 250, Easing.CubicIn);
-                                Device.StartTimer(TimeSpan.FromMilliseconds((double)250), () =>
+                                Device.StartTimer(TimeSpan.FromMilliseconds(250), () =>
                                 {
                                     lbl_Timer.ScaleTo(1, 250, Easing.CubicOut);
                                     return false; // True = Repeat again, False = Stop the timer
