@@ -772,11 +772,11 @@ namespace Bravatec.Xamarin.Shell
                     new Param("Id", null),
                     new Param("IdList", "IdList", new int[]{},"Input"),
                     new Param("QuestionIdList", "IdList", new int[]{sq_CurrentQuestion.Id},"Input"),
-                }, ar2 =>
+                }, ar_Answers =>
                 {
                     // An answer is inserted only if none exists yet for this question id.
                     // Otherwise no points are added and the page moves on after one second.
-                    if (dm.DataAccess.GetList<IdObj>(ar2).Count == 0)
+                    if (dm.DataAccess.GetList<IdObj>(ar_Answers).Count == 0)
                     {
                         dm.DataAccess.CallProcedure(dm.SessionId, "Insert_Generic_SurveyAnswer", new List<Param>()
                     {
@@ -848,7 +848,7 @@ namespace Bravatec.Xamarin.Shell
                             new Param("Id",0)
                         }, aRes =>
                         {
-                            var l_Ret1 = dm.DataAccess.GetList<IdObj>(aRes);
+                            var l_UserEarner = dm.DataAccess.GetList<IdObj>(aRes);
                             
                             //Put on site
                             try
@@ -860,9 +860,9 @@ namespace Bravatec.Xamarin.Shell
                                     new Param("Parent_Id", (int)dm.MultiUser.SiteId),
                                     new Param("Generic_Configuration_Table_Id", 50),
                                     new Param("Id",0)
-                                }, arRes1 =>
+                                }, ar_SiteEarner =>
                                 {
-                                    var l_Ret2 = dm.DataAccess.GetList<IdObj>(arRes1);
+                                    var l_SiteEarner = dm.DataAccess.GetList<IdObj>(ar_SiteEarner);
 
                                     //Put it on the team!
                                     if (yourTeam != null)
@@ -876,9 +876,9 @@ namespace Bravatec.Xamarin.Shell
                                                 new Param("Parent_Id", yourTeam.Id),
                                                 new Param("Generic_Configuration_Table_Id", 17),
                                                 new Param("Id",0)
-                                            }, arRes2 =>
+                                            }, ar_TeamEarner =>
                                             {
-                                                dm.DataAccess.GetList<IdObj>(arRes2);
+                                                dm.DataAccess.GetList<IdObj>(ar_TeamEarner);
 
                                         //Finally next page!!!
                                         NavigateToNextPage();
