@@ -944,13 +944,13 @@ namespace Bravatec.Xamarin.Shell
 
         private void GetPointsforRound()
         {
-            var a = new List<MultiUserExtended>();
-            a.Add(dm.MultiUser);
+            var l_Earners = new List<MultiUserExtended>();
+            l_Earners.Add(dm.MultiUser);
 
             // Only the current user is used as earner, with type 2, matching the user earner rows
             // created in InsertLeaguePoints.
-            var objs = new Object_Type_Id[a.Count];
-            for (int i = 0; i < a.Count; i++)
+            var objs = new Object_Type_Id[l_Earners.Count];
+            for (int i = 0; i < l_Earners.Count; i++)
             {
                 objs[i] = new Object_Type_Id
                 {
