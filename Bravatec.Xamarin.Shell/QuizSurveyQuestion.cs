@@ -1015,9 +1015,9 @@ namespace Bravatec.Xamarin.Shell
                         // Each Button-named child is cast to StackLayout in the foreach. If a
                         // child cannot be cast, the exception is caught below and the heights stay
                         // unchanged.
-                        foreach (StackLayout sl_ in sl_Questions.Children.Where(w => w.GetType().ToString().EndsWith("Button", StringComparison.CurrentCulture)))
+                        foreach (StackLayout sl_Answer in sl_Questions.Children.Where(w => w.GetType().ToString().EndsWith("Button", StringComparison.CurrentCulture)))
                         {
-                            sl_.HeightRequest = 60;
+                            sl_Answer.HeightRequest = 60;
                         }
                     }
                 }
@@ -1034,9 +1034,9 @@ namespace Bravatec.Xamarin.Shell
                     if (sl_Questions != null)
                     {
                         sl_Questions.Spacing = 2;
-                        foreach(StackLayout sl_ in sl_Questions.Children.Where(w => w.GetType().ToString().EndsWith("Button", StringComparison.CurrentCulture)))
+                        foreach(StackLayout sl_Answer in sl_Questions.Children.Where(w => w.GetType().ToString().EndsWith("Button", StringComparison.CurrentCulture)))
                         {
-                            sl_.HeightRequest = 40;
+                            sl_Answer.HeightRequest = 40;
                         }
                     }
                 }
