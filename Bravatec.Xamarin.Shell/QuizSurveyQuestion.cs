@@ -846,9 +846,9 @@ namespace Bravatec.Xamarin.Shell
                             new Param("Parent_Id", dm.MultiUser.MultiUserId),
                             new Param("Generic_Configuration_Table_Id", 2),
                             new Param("Id",0)
-                        }, aRes =>
+                        }, ar_UserEarner =>
                         {
-                            var l_UserEarner = dm.DataAccess.GetList<IdObj>(aRes);
+                            var l_UserEarner = dm.DataAccess.GetList<IdObj>(ar_UserEarner);
                             
                             //Put on site
                             try
