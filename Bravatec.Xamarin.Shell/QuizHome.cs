@@ -46,9 +46,9 @@ namespace Bravatec.Xamarin.Shell
                 dm.DataAccess.CallProcedure(dm.SessionId, "Get_Generic_Configuration", new List<Param>()
                 {
                     new Param("Id", l_Links.Last().Object_Id)
-                }, ar2 =>
+                }, ar_Team =>
                 {
-                    yourTeam = dm.DataAccess.GetList<Generic_Configuration>(ar2).FirstOrDefault();
+                    yourTeam = dm.DataAccess.GetList<Generic_Configuration>(ar_Team).FirstOrDefault();
                     GetRounds();
                 });
             });
