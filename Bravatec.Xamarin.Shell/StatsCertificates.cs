@@ -208,7 +208,7 @@ namespace Bravatec.Xamarin.Shell
                 g_Main.Children.Add(sl_DescendantFilter, 0, 2);
                 #endregion
                 #region Gesture Recognisers for Team Stuff ;) 
-                TapGestureRecognizer myCertsTap = new TapGestureRecognizer()
+                TapGestureRecognizer teamTap = new TapGestureRecognizer()
                 {
                     Command = new Command(() =>
                     {
@@ -217,7 +217,7 @@ namespace Bravatec.Xamarin.Shell
                         OnFilterButtonClick("team");
                     }),
                 };
-                TapGestureRecognizer secondMyCertsTap = new TapGestureRecognizer()
+                TapGestureRecognizer teamCoursesTap = new TapGestureRecognizer()
                 {
                     Command = new Command(() =>
                     {
@@ -226,7 +226,7 @@ namespace Bravatec.Xamarin.Shell
                         OnFilterButtonClick("team_courses");
                     }),
                 };
-                TapGestureRecognizer thirdMyCertsTap = new TapGestureRecognizer()
+                TapGestureRecognizer teamDescendantsTap = new TapGestureRecognizer()
                 {
                     Command = new Command(() =>
                     {
@@ -235,9 +235,9 @@ namespace Bravatec.Xamarin.Shell
                         OnFilterButtonClick("team_desc");
                     }),
                 };
-                fl_Courses.GestureRecognizers.Add(secondMyCertsTap);
-                fl_Descendants.GestureRecognizers.Add(thirdMyCertsTap);
-                f_Team.GestureRecognizers.Add(myCertsTap);
+                fl_Courses.GestureRecognizers.Add(teamCoursesTap);
+                fl_Descendants.GestureRecognizers.Add(teamDescendantsTap);
+                f_Team.GestureRecognizers.Add(teamTap);
                 #endregion
                 #region Threaded Managers Descendants list to display
                 try
