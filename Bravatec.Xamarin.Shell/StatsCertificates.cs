@@ -949,30 +949,30 @@ namespace Bravatec.Xamarin.Shell
                     GetSingleUserPassDatesResult pd = l.Where(f => f.ProductId == p.ProductId).FirstOrDefault();
                     if (pd != null)
                     {
-                        CertsListViewItem l1 = new CertsListViewItem
+                        CertsListViewItem item = new CertsListViewItem
                         {
                             TextColour = this.DataManager.Options.DarkText,
                             BackgroundColour = Color.White,
                         };
-                        l1.CourseNameText = (!string.IsNullOrWhiteSpace(p.Title)) ? p.Title : "Certificate";
+                        item.CourseNameText = (!string.IsNullOrWhiteSpace(p.Title)) ? p.Title : "Certificate";
                         // The date is shown as "MMM dd" over "yyyy", for example "Mar 04" then
                         // "2021". Sample certificates show today's date instead of a pass date.
-                        l1.DateText = (!TempCert) ? pd.PassDate.ToString("MMM dd") + "\n" + pd.PassDate.ToString("yyyy") : System.DateTime.Now.ToString("MMM dd") + Environment.NewLine + System.DateTime.Now.ToString("yyyy");
-                        l1.SingleId = pd.SingleId;
-                        l1.MultiUserId = 0;
-                        l1.ProductId = pd.ProductId;
-                        l1.CustomCourseId = 0;
-                        l1.PassDate = pd.PassDate;
-                        l1.FakedPass = 0;
+                        item.DateText = (!TempCert) ? pd.PassDate.ToString("MMM dd") + "\n" + pd.PassDate.ToString("yyyy") : System.DateTime.Now.ToString("MMM dd") + Environment.NewLine + System.DateTime.Now.ToString("yyyy");
+                        item.SingleId = pd.SingleId;
+                        item.MultiUserId = 0;
+                        item.ProductId = pd.ProductId;
+                        item.CustomCourseId = 0;
+                        item.PassDate = pd.PassDate;
+                        item.FakedPass = 0;
                         // Custom courses use ImageUrl and standard products use IconUrl.
-                        l1.iconUrl = HelperMethods.GetUrl((p.CustomCourseId > 0) ? p.ImageUrl : p.IconUrl);
-                        l1.objectPage = this;
+                        item.iconUrl = HelperMethods.GetUrl((p.CustomCourseId > 0) ? p.ImageUrl : p.IconUrl);
+                        item.objectPage = this;
 
-                        l1.DividerColour = DataManager.Options.PageBackground;
-                        l1.CourseNameFontSize = this.DataManager.Options.SecondaryTextSize;
-                        l1.DateTextSize =  this.DataManager.Options.PrimaryTextSize;
-                        l1.DateTextColour = this.DataManager.Options.CaptionTextColor;
-                        l_ItemsToDraw.Add(l1);
+                        item.DividerColour = DataManager.Options.PageBackground;
+                        item.CourseNameFontSize = this.DataManager.Options.SecondaryTextSize;
+                        item.DateTextSize =  this.DataManager.Options.PrimaryTextSize;
+                        item.DateTextColour = this.DataManager.Options.CaptionTextColor;
+                        l_ItemsToDraw.Add(item);
                     }
                 }
                 Device.BeginInvokeOnMainThread(delegate
@@ -1043,7 +1043,7 @@ namespace Bravatec.Xamarin.Shell
                         imageMargin = 10;
                     }
                 }
-                CertsListViewItem l1 = new CertsListViewItem
+                CertsListViewItem item = new CertsListViewItem
                 {
                     TextColour = this.DataManager.Options.DarkText,
                     BackgroundColour = Color.White,
@@ -1065,7 +1065,7 @@ namespace Bravatec.Xamarin.Shell
                     DateTextSize = this.DataManager.Options.PrimaryTextSize,
                     DateTextColour = this.DataManager.Options.CaptionTextColor,
                 };
-                l_ItemsToDraw.Add(l1);
+                l_ItemsToDraw.Add(item);
             }
             Device.BeginInvokeOnMainThread(delegate
             {
