@@ -736,7 +736,7 @@ namespace Bravatec.Xamarin.Shell
                                   {
                                       try
                                       {
-                                          DataManager.l_Sites = (List<Forms.Site_View>)DataManager.DataAccess.GetList<Forms.Site_View>(result, true);
+                                          DataManager.l_Sites = DataManager.DataAccess.GetList<Forms.Site_View>(result, true);
 
                                           CallPositionList();
                                       }
@@ -751,7 +751,7 @@ namespace Bravatec.Xamarin.Shell
                 try
                 {
                     //Set position list
-                    DataManager.l_Positions = (List<Forms.Position>)DataManager.DataAccess.GetList<Forms.Position>(result, true);
+                    DataManager.l_Positions = DataManager.DataAccess.GetList<Forms.Position>(result, true);
 
                     if (!CalledFirstQuery)
                         CombinedStatsProductsQuery();
