@@ -842,22 +842,22 @@ namespace Bravatec.Xamarin.Shell
                     .ToList();
 
                 var l_GrpdChild = new List<KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>>();
-                var l_GrpdDescendants1 = new List<KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>>();
-                var l_GrpdDescendants2 = new List<KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>>();
+                var l_GrpdDescendantsAll = new List<KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>>();
+                var l_GrpdDescendantsFound = new List<KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>>();
 
                 for (int i = 0; i < l_GrpdDescendants.Count; i++)
                 {
                     if (!string.IsNullOrWhiteSpace(SearchTerm))
                     {
-                        l_GrpdDescendants2.Add(new KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>(l_GrpdDescendants[i].Key, l_GrpdDescendants[i].ToList()));
+                        l_GrpdDescendantsFound.Add(new KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>(l_GrpdDescendants[i].Key, l_GrpdDescendants[i].ToList()));
 
-                        l_GrpdChild = l_GrpdDescendants2.ToList();
+                        l_GrpdChild = l_GrpdDescendantsFound.ToList();
                     }
                     else
                     {
-                        l_GrpdDescendants1.Add(new KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>(l_GrpdDescendants[i].Key, l_GrpdDescendants[i].ToList()));
+                        l_GrpdDescendantsAll.Add(new KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>(l_GrpdDescendants[i].Key, l_GrpdDescendants[i].ToList()));
 
-                        l_GrpdChild = l_GrpdDescendants1.ToList();
+                        l_GrpdChild = l_GrpdDescendantsAll.ToList();
                     }
                 }
 
@@ -918,22 +918,22 @@ namespace Bravatec.Xamarin.Shell
                     .ToList();
 
                 var l_GrpdChild = new List<KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>>();
-                var l_GrpdDescendants1 = new List<KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>>();
-                var l_GrpdDescendants2 = new List<KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>>();
+                var l_GrpdDescendantsAll = new List<KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>>();
+                var l_GrpdDescendantsFound = new List<KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>>();
 
                 for (int i = 0; i < l_GrpdDescendants.Count; i++)
                 {
                     if (!string.IsNullOrWhiteSpace(SearchTerm))
                     {
-                        l_GrpdDescendants2.Add(new KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>(l_GrpdDescendants[i].Key, l_GrpdDescendants[i].ToList()));
+                        l_GrpdDescendantsFound.Add(new KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>(l_GrpdDescendants[i].Key, l_GrpdDescendants[i].ToList()));
 
-                        l_GrpdChild = l_GrpdDescendants2.ToList();
+                        l_GrpdChild = l_GrpdDescendantsFound.ToList();
                     }
                     else
                     {
-                        l_GrpdDescendants1.Add(new KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>(l_GrpdDescendants[i].Key, l_GrpdDescendants[i].ToList()));
+                        l_GrpdDescendantsAll.Add(new KeyValuePair<int, List<Forms.HPCCCombinedDescendantsQuery>>(l_GrpdDescendants[i].Key, l_GrpdDescendants[i].ToList()));
 
-                        l_GrpdChild = l_GrpdDescendants1.ToList();
+                        l_GrpdChild = l_GrpdDescendantsAll.ToList();
                     }
                 }
 
