@@ -179,7 +179,7 @@ namespace Bravatec.Xamarin.Shell
                 }
                 // Falls back to "jpg" when the path gives no extension, so the built FileName
                 // always ends in an extension.
-                string fileExt = StringExtentions.FileExtention(((MediaFile)mediaFile).Path, "jpg");
+                string fileExt = StringExtentions.FileExtention(mediaFile.Path, "jpg");
 
 
                 var fileData = new FileUpload
@@ -187,7 +187,7 @@ namespace Bravatec.Xamarin.Shell
                     FileExtention = fileExt,
                     BytesToUpload = memoryStream.ToArray().ToList(),
                     CurrentChunk = 0,
-                    FileName = StringExtentions.GetFilenameFromPath(((MediaFile)mediaFile).Path) + "." + fileExt,
+                    FileName = StringExtentions.GetFilenameFromPath(mediaFile.Path) + "." + fileExt,
                 };
 
                 _currentFileUpload = fileData;
