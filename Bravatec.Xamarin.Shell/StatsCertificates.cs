@@ -296,7 +296,7 @@ namespace Bravatec.Xamarin.Shell
                 AutomationId = "sts_certs_Listview",
             };
             lv_List.ItemTemplate = new DataTemplate(typeof(ListViewCerts));
-            lv_List.ItemTapped += new EventHandler<ItemTappedEventArgs>(ItemClicked);
+            lv_List.ItemTapped += ItemClicked;
             g_Main.Children.Add(lv_List, 0, 3);
             #endregion
             #region Search Results label
