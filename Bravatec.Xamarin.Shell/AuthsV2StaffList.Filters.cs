@@ -285,7 +285,7 @@ namespace Bravatec.Xamarin.Shell
                 //Get Authorisations for Multi User
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAuthorisationsByMultiId", new List<Param>
                 {
-                    new Param("MultiId", ((MultiUser) DataManager.MultiUser).MultiId)
+                    new Param("MultiId", DataManager.MultiUser.MultiId)
                 }, GetAuthorisationsCompleted);
             }
             catch (Exception e)
@@ -334,7 +334,7 @@ namespace Bravatec.Xamarin.Shell
                 // AddExcludedGroups runs with l_OutstandingDescendants already set.
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Authorisation_Tool_Counts", new List<Param>
                         {
-                            new Param("User_Id", ((MultiUser)DataManager.MultiUser).MultiUserId),
+                            new Param("User_Id", DataManager.MultiUser.MultiUserId),
                             new Param("User_Table_Id", 2)
                         }, res =>
                         {

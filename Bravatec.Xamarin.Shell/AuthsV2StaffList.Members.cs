@@ -33,7 +33,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     new Param("MultiuserId_List", "IdList", new [] {i_StaffMuid}, "Input"),
                     new Param("Version", 1),
-                    new Param("Viewed_By_MultiuserId", ((MultiUser)DataManager.MultiUser).MultiUserId),
+                    new Param("Viewed_By_MultiuserId", DataManager.MultiUser.MultiUserId),
                     new Param("AuthorisationGroupId_List", "IdList", DataManager.l_MultiAuthGroups.Select(t=> (int)t.AuthorisationGroupId).ToArray(), "Input")
                 }, result =>
                 {
@@ -120,7 +120,7 @@ namespace Bravatec.Xamarin.Shell
                 ai_Loading.IsRunning = false;
                 // Users whose first name is "virtual" (any case) and the viewing user themself
                 // never appear in the list. A null Firstname would throw here.
-                l_StaffNames = l_StaffNames.Where(w => w.Firstname.ToLower() != "virtual" && w.MultiUserId != ((MultiUser)this.DataManager.MultiUser).MultiUserId).ToList();
+                l_StaffNames = l_StaffNames.Where(w => w.Firstname.ToLower() != "virtual" && w.MultiUserId != this.DataManager.MultiUser.MultiUserId).ToList();
                 // Each outstanding count is attached to the matching descendant by MultiUserId.
                 // Descendants with no match keep a null count and are dropped by the filter below.
                 foreach (AuthorisationAssignToolCount aavCount in l_OutstandingDescendants)
@@ -331,7 +331,7 @@ namespace Bravatec.Xamarin.Shell
                     // Unless config "1188" reads exactly "False", items marked not applicable stay
                     // in the overdue list. When it is "False", an item with the option on stays
                     // only if NA is null or 0.
-                    if (((MultiUser)this.DataManager.MultiUser).Generic_Configuration("1188", true) == "False")
+                    if (this.DataManager.MultiUser.Generic_Configuration("1188", true) == "False")
                     {
                         l_AuthorisationsList = l_AuthorisationsList.Where(t => t.ShowNAOption != 1 || (t.ShowNAOption == 1 && t.NA == null || (t.NA != null && t.NA == 0))).ToList();
                     }
