@@ -76,7 +76,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     status = "Awaiting Manager";
                 }
-                else if (comments > 0 || s_ParentPage.l_StaffAuthEvidence.Count(c => (decimal) c.Create_Id == aav.MultiUserId && c.Object_Id == aav.AuthorisationAssignId) > 0)
+                else if (comments > 0 || s_ParentPage.l_StaffAuthEvidence.Count(c => c.Create_Id == aav.MultiUserId && c.Object_Id == aav.AuthorisationAssignId) > 0)
                 {
                     status = "Started";
                 }
@@ -128,7 +128,7 @@ namespace Bravatec.Xamarin.Shell
 
             // This group's record, but only if it is marked expired. A null here means the group
             // is not expired or is not found.
-            AuthorisationGroups agExpired = DataManager?.l_MultiAuthGroups?.FirstOrDefault(f => f.AuthorisationGroupId == (decimal) aav.AuthorisationGroupID && f.Expired == 1);
+            AuthorisationGroups agExpired = DataManager?.l_MultiAuthGroups?.FirstOrDefault(f => f.AuthorisationGroupId == aav.AuthorisationGroupID && f.Expired == 1);
             if (s_ParentGroupId != "Root" && aav.AuthorisationId != 0)
             {
                 Checkbox ch_Check = new Checkbox {ClassId = aav.AuthorisationAssignId.ToString(), VerticalOptions = LayoutOptions.Center, WidthRequest = 35, AutomationId = "ath_Stf_Authorise"};
@@ -163,7 +163,7 @@ namespace Bravatec.Xamarin.Shell
             int incompleteChildren = 0;
             bool hasIncomplete = false;
             // check for children (hunting for un-authorised)
-            AuthorisationGroups ag = DataManager.l_MultiAuthGroups.FirstOrDefault(f => f.AuthorisationGroupId == (decimal) aav.AuthorisationGroupID);
+            AuthorisationGroups ag = DataManager.l_MultiAuthGroups.FirstOrDefault(f => f.AuthorisationGroupId == aav.AuthorisationGroupID);
             if (s_ParentGroupId == "Root" || aav.AuthorisationId == 0)
             {
                 if (ag?.AuthorisationGroupId != null)
@@ -184,7 +184,7 @@ namespace Bravatec.Xamarin.Shell
                     // The loop runs while the current level has child groups or items. When the
                     // level has neither, the walk stops. A group that is its own ancestor would
                     // loop forever.
-                    while (DataManager.l_MultiAuthGroups.Count(c => l_Nested.Contains(c.ParentGroupId)) != 0 || l_AuthorisationsList.Count(c => l_Nested.Contains((decimal) c.AuthorisationGroupID)) != 0)
+                    while (DataManager.l_MultiAuthGroups.Count(c => l_Nested.Contains(c.ParentGroupId)) != 0 || l_AuthorisationsList.Count(c => l_Nested.Contains(c.AuthorisationGroupID)) != 0)
                     {
                         foreach (decimal ag_Nest in l_Nested)
                         {
@@ -264,7 +264,7 @@ namespace Bravatec.Xamarin.Shell
                             // Opening a group redraws this same page one level down: it records
                             // the breadcrumb, clears the status filters and reloads.
                             s_ParentGroupId = aav.AuthorisationGroupID.ToString();
-                            AuthorisationGroups ag2 = DataManager.l_MultiAuthGroups.FirstOrDefault(t => t.AuthorisationGroupId == (decimal) aav.AuthorisationGroupID);
+                            AuthorisationGroups ag2 = DataManager.l_MultiAuthGroups.FirstOrDefault(t => t.AuthorisationGroupId == aav.AuthorisationGroupID);
                             if (ag2 != null)
                             {
                                 l_Breadcrumbs.Add(ag2);
