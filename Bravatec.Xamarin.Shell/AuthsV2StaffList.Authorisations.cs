@@ -120,9 +120,9 @@ namespace Bravatec.Xamarin.Shell
                         {
                             if (DataManager.l_MultiAuthGroups.Count(a => a.AuthorisationGroupId == av.AuthorisationGroupID) == 1)
                             {
-                                var g1 = DataManager.l_MultiAuthGroups.FirstOrDefault(a => a.AuthorisationGroupId == av.AuthorisationGroupID);
+                                var ag_Group = DataManager.l_MultiAuthGroups.FirstOrDefault(a => a.AuthorisationGroupId == av.AuthorisationGroupID);
 
-                                if (g1 != null)
+                                if (ag_Group != null)
                                 {
                                     if (l_Filteredlist.Count(a => a.AuthorisationGroupID == av.AuthorisationGroupID) == 0)
                                     {
@@ -131,7 +131,7 @@ namespace Bravatec.Xamarin.Shell
                                             AuthorisationAssignId = 0,
                                             AuthorisationGroupID = Convert.ToInt32(av.AuthorisationGroupID),
                                             AuthorisationGroup = av.AuthorisationGroup,
-                                            GroupDisplayOrder = g1.DisplayOrder,
+                                            GroupDisplayOrder = ag_Group.DisplayOrder,
                                             MultiUserId = av.MultiUserId
                                         });
                                     }
