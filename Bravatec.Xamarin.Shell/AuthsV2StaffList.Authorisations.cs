@@ -162,8 +162,7 @@ namespace Bravatec.Xamarin.Shell
 
 
 
-            var gcc = DrawBreadCrumbs(l_AuthorisationsList, sl_Authorisations);
-            sl_Authorisations.Children.Add(gcc);
+            sl_Authorisations.Children.Add(DrawBreadCrumbs(l_AuthorisationsList, sl_Authorisations));
 
             // Rows with no authorisation and no group get the next display order. For orders 3 and
             // 7 with two null rows, the first gets 8 and the second gets 9. Max throws if every
