@@ -210,14 +210,13 @@ namespace Bravatec.Xamarin.Shell
                     bHasGroup = true;
                     i_TickAllAuthGroupId = av.AuthorisationGroupID;
                     var gHeader = new Grid { BackgroundColor = Color.White };
-                    var gCol = gHeader.RowDefinitions;
-                    gCol.Add(new RowDefinition { Height = new GridLength(60) });
-                    var gCol1 = gHeader.ColumnDefinitions;
-                    gCol1.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                    gHeader.RowDefinitions.Add(new RowDefinition { Height = new GridLength(60) });
+                    var gCols = gHeader.ColumnDefinitions;
+                    gCols.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                     // A width of 0 collapses the second column (attachments) when the view is not
                     // multi-resource, so the comment icon in the third keeps its place.
-                    gCol1.Add(new ColumnDefinition { Width = new GridLength(s_ParentPage.b_MultiViewResource ? 50 : 0) }); // multiresource
-                    gCol1.Add(new ColumnDefinition { Width = new GridLength(50) });
+                    gCols.Add(new ColumnDefinition { Width = new GridLength(s_ParentPage.b_MultiViewResource ? 50 : 0) }); // multiresource
+                    gCols.Add(new ColumnDefinition { Width = new GridLength(50) });
 
                     gHeader.Children.Add(new FontLabel { Text = "Description", TextColor = Color.FromHex("A09EB2"), FontFamily = DataManager.Options.TextFamilyBold, FontSize = DataManager.Options.PrimaryTextSize, Margin = new Thickness(60, 0, 60, 0), VerticalTextAlignment = TextAlignment.Center });
                     if (s_ParentPage.b_MultiViewResource) gHeader.Children.Add(new SvgCachedImage { VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, Source = SvgImageSource.FromResource("Bravatec.Xamarin.Shell.Images.icon_attach.svg"), Margin = new Thickness(5, 5), DownsampleToViewSize = true, HeightRequest = 25, WidthRequest = 25 }, 1, 0);
