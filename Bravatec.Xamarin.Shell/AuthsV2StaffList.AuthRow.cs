@@ -264,10 +264,10 @@ namespace Bravatec.Xamarin.Shell
                             // Opening a group redraws this same page one level down: it records
                             // the breadcrumb, clears the status filters and reloads.
                             s_ParentGroupId = aav.AuthorisationGroupID.ToString();
-                            AuthorisationGroups ag2 = DataManager.l_MultiAuthGroups.FirstOrDefault(t => t.AuthorisationGroupId == aav.AuthorisationGroupID);
-                            if (ag2 != null)
+                            AuthorisationGroups ag_Tapped = DataManager.l_MultiAuthGroups.FirstOrDefault(t => t.AuthorisationGroupId == aav.AuthorisationGroupID);
+                            if (ag_Tapped != null)
                             {
-                                l_Breadcrumbs.Add(ag2);
+                                l_Breadcrumbs.Add(ag_Tapped);
                                 l_AuthFilters.Clear();
                                 GetHitLinks(false);
                             }
