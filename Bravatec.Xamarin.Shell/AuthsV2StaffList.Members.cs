@@ -54,10 +54,10 @@ namespace Bravatec.Xamarin.Shell
                         {
                             new Param("MultiUserId", i_StaffMuid)
                         },
-                        res2 =>
+                        res =>
                         {
                             s_ParentPage.l_StaffAuthEvidence = new List<GenericLink>();
-                            s_ParentPage.l_StaffAuthEvidence = DataManager.DataAccess.GetList<GenericLink>(res2);
+                            s_ParentPage.l_StaffAuthEvidence = DataManager.DataAccess.GetList<GenericLink>(res);
 
                             // Comments load only after the evidence call returns, and the draw
                             // happens after both, so the statuses see the evidence and comments
