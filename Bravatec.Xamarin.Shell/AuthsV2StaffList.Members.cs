@@ -471,9 +471,9 @@ namespace Bravatec.Xamarin.Shell
                                                                         {
                                                                          new Param("AuthorisationGroupId", l_Breadcrumbs.Last().AuthorisationGroupId)
                                                                         },
-                                l_bhg =>
+                                ar =>
                                 {
-                                    List<AuthorisationGroups> l_Groups = this.DataManager.DataAccess.GetDataSet<AuthorisationGroups>(l_bhg);
+                                    List<AuthorisationGroups> l_Groups = this.DataManager.DataAccess.GetDataSet<AuthorisationGroups>(ar);
                                     DrawStaffAuths();
                                 });
                         }
