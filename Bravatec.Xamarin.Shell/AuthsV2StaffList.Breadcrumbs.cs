@@ -189,7 +189,7 @@ namespace Bravatec.Xamarin.Shell
 					}
 				};
 
-				int i = l_AuthorisationsList.Count(c => c.MultiUserId == i_StaffMuid && c.AuthorisationGroupID == ag.AuthorisationGroupId);
+				int i_ItemCount = l_AuthorisationsList.Count(c => c.MultiUserId == i_StaffMuid && c.AuthorisationGroupID == ag.AuthorisationGroupId);
 				// The root crumb uses the stored root folder count instead of counting child
 				// groups.
 				int i_FolderCount = ag.AuthorisationGroupId > 0 ? DataManager.l_MultiAuthGroups.Where(c => c.ParentGroupId == ag.AuthorisationGroupId).Select(t => t.AuthorisationGroupId).Distinct().Count() : i_FoldersInRoot;
@@ -211,7 +211,7 @@ namespace Bravatec.Xamarin.Shell
 				g.Children.Add(
 					new Label
 					{
-						Text = i_FolderCount + (i_FolderCount == 1 ? " Folder" : " Folders") + (ag.AuthorisationGroupId > 0 ? ", " + i + " Items" : ""),
+						Text = i_FolderCount + (i_FolderCount == 1 ? " Folder" : " Folders") + (ag.AuthorisationGroupId > 0 ? ", " + i_ItemCount + " Items" : ""),
 						TextColor = DataManager.Options.DarkGrey,
 						HorizontalOptions = LayoutOptions.Center,
 						VerticalOptions = LayoutOptions.Start,
