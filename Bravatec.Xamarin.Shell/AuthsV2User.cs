@@ -401,7 +401,7 @@ namespace Bravatec.Xamarin.Shell
                                   // Result. This callback already runs off the UI thread, and the
                                   // rest of the chain needs the comment list filled before the
                                   // page is drawn.
-                                  var p = Task.Run(async () =>
+                                  var l_Comments = Task.Run(async () =>
                                   {
                                       return await apiRequest.CallApiAsync<List<AuthorisationAssignComment>>($"/v1/authorisations/AuthCommentList", RequestMethod.GET, null, null, false);
                                   }).Result.Item2;
@@ -411,7 +411,7 @@ namespace Bravatec.Xamarin.Shell
                                   // page holds. If the call throws, the catch below leaves the
                                   // previous list on the parent page as it was and loading carries
                                   // on.
-                                  s_ParentPage.l_UserAuthComments = p.Where(w => !w.Archived).ToList();
+                                  s_ParentPage.l_UserAuthComments = l_Comments.Where(w => !w.Archived).ToList();
 
                               }
                               catch (Exception ex)
