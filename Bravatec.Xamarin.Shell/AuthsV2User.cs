@@ -384,9 +384,9 @@ namespace Bravatec.Xamarin.Shell
                          DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_HIT_Criteria_Links",
                           new List<Param>() {
                     new Param("MultiUserId", DataManager.MultiUser.MultiUserId)
-                          }, res2 => {
+                          }, resLinks => {
 
-                              s_ParentPage.l_UserAuthEvidence = DataManager.DataAccess.GetList<GenericLink>(res2, true);
+                              s_ParentPage.l_UserAuthEvidence = DataManager.DataAccess.GetList<GenericLink>(resLinks, true);
 
                               // This flag is set once the evidence and criteria-link lists are on
                               // the parent page, and before comments load.
@@ -440,8 +440,8 @@ namespace Bravatec.Xamarin.Shell
                                       new List<Param>() {
                                         new Param("AuthorisationId", "idlist", authGroupsEC.Select(s => (object)s.GetAuthorisationGroupIdAsInt()).ToArray(), "Input"),
                                         new Param("AuthorisationGroupId", "idlist", authGroups.Select(s => (object)s.GetAuthorisationGroupIdAsInt()).ToArray(), "Input")
-                                      }, res3 => {
-                                          var testAuths = DataManager.DataAccess.GetList<Authorisations>(res3, true);
+                                      }, resAuths => {
+                                          var testAuths = DataManager.DataAccess.GetList<Authorisations>(resAuths, true);
 
 
                                           // For each authorisation returned, every user assignment
@@ -456,7 +456,7 @@ namespace Bravatec.Xamarin.Shell
                                           }
 
                                           // This is a second marshal to the main thread, because
-                                          // res3 arrives on the data-access callback thread and
+                                          // resAuths arrives on the data-access callback thread and
                                           // not inside the outer BeginInvokeOnMainThread.
                                           Device.BeginInvokeOnMainThread(() =>
                                           {
@@ -604,8 +604,8 @@ namespace Bravatec.Xamarin.Shell
                             DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_HIT_Criteria_Links",
                              new List<Param>() {
                          new Param("MultiUserId", DataManager.MultiUser.MultiUserId)
-                             }, res2 => {
-                                 s_ParentPage.l_UserAuthEvidence = DataManager.DataAccess.GetList<GenericLink>(res2, true);
+                             }, resLinks => {
+                                 s_ParentPage.l_UserAuthEvidence = DataManager.DataAccess.GetList<GenericLink>(resLinks, true);
 
                                  GetAuthsAssign();
                              });
