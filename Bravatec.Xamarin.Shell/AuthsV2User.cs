@@ -441,7 +441,7 @@ namespace Bravatec.Xamarin.Shell
                                         new Param("AuthorisationId", "idlist", authGroupsEC.Select(s => (object)s.GetAuthorisationGroupIdAsInt()).ToArray(), "Input"),
                                         new Param("AuthorisationGroupId", "idlist", authGroups.Select(s => (object)s.GetAuthorisationGroupIdAsInt()).ToArray(), "Input")
                                       }, resAuths => {
-                                          var testAuths = DataManager.DataAccess.GetList<Authorisations>(resAuths, true);
+                                          var l_GroupAuths = DataManager.DataAccess.GetList<Authorisations>(resAuths, true);
 
 
                                           // For each authorisation returned, every user assignment
@@ -449,7 +449,7 @@ namespace Bravatec.Xamarin.Shell
                                           // authorisations share an id, their assignments are
                                           // added twice. Entries from an earlier load are not
                                           // cleared first.
-                                          foreach (var aa in testAuths)
+                                          foreach (var aa in l_GroupAuths)
                                           {
                                               l_TempAssigns.AddRange(l_UserAssigns.Where(w => w.AuthorisationId == aa.AuthorisationId).ToList());
 
