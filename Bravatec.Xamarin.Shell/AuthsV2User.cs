@@ -134,7 +134,7 @@ namespace Bravatec.Xamarin.Shell
             sl_Filters.Children.Add(filterIcon, 0, 0);
 
 
-            FontLabel searchSuggest = new FontLabel()
+            FontLabel lbl_FilterMsg = new FontLabel()
             {
                 Text = "Filters",
                 TextColor = DataManager.Options.DarkerGrey,
@@ -144,7 +144,7 @@ namespace Bravatec.Xamarin.Shell
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Center
             };
-            sl_Filters.Children.Add(searchSuggest, 1, 0);
+            sl_Filters.Children.Add(lbl_FilterMsg, 1, 0);
             // The icon is lowered beneath the label in the grid's z-order.
             sl_Filters.LowerChild(filterIcon);
 
