@@ -28,7 +28,7 @@ namespace Bravatec.Xamarin.Shell
             sl_Authorisations.Opacity = 0;
 
             // remove the Tick all button of the level drawn before
-            if (g.Children.Where(a => a is Button && Grid.GetRow(a) == 1).Count() > 0) g.Children.Remove(g.Children.FirstOrDefault(a => a is Button && Grid.GetRow(a) == 1));
+            if (g_Content.Children.Where(a => a is Button && Grid.GetRow(a) == 1).Count() > 0) g_Content.Children.Remove(g_Content.Children.FirstOrDefault(a => a is Button && Grid.GetRow(a) == 1));
 
             if (this.s_ParentGroupId == "Root")
             {
@@ -241,7 +241,7 @@ namespace Bravatec.Xamarin.Shell
                     // ClassId carries the group id, so the handler acts on the group set when the
                     // button was drawn, even if the field changes later.
                     var bAdd = new Button { VerticalOptions = LayoutOptions.End, HorizontalOptions = LayoutOptions.FillAndExpand, TextColor = DataManager.Options.ButtonText, Text = "Tick all", FontFamily = DataManager.Options.TextFamily, BackgroundColor = DataManager.Options.ButtonBackground, Margin = new Thickness(5), ClassId = i_TickAllAuthGroupId.ToString(), FontSize = 14 };
-                    g.Children.Add(bAdd, 0, 1);
+                    g_Content.Children.Add(bAdd, 0, 1);
                     bAdd.Clicked += (sender, e) =>
                     {
                         var b = (Button)sender;
@@ -289,8 +289,8 @@ namespace Bravatec.Xamarin.Shell
                 }
                 else
                 {
-                    // With nothing to tick, any "delete" child is removed from g.
-                    if (g.Children.Where(a => a.ClassId == "delete").Count() > 0) g.Children.Remove(g.Children.FirstOrDefault(a => a.ClassId == "delete"));
+                    // With nothing to tick, any "delete" child is removed from g_Content.
+                    if (g_Content.Children.Where(a => a.ClassId == "delete").Count() > 0) g_Content.Children.Remove(g_Content.Children.FirstOrDefault(a => a.ClassId == "delete"));
                 }
             }
             // Filters show only when the level lists checklist items.

@@ -111,10 +111,10 @@ namespace Bravatec.Xamarin.Shell
                 l_AuthFilters.Clear();
                 this.sl_Authorisations.Children.Clear();
                 s_ParentGroupId = "Root";
-                while (g.Children.Where(t => t is Button).Count() > 0)
+                while (g_Content.Children.Where(t => t is Button).Count() > 0)
                 {
-                    var button = g.Children.FirstOrDefault(t => t is Button);
-                    g.Children.Remove(button);
+                    var button = g_Content.Children.FirstOrDefault(t => t is Button);
+                    g_Content.Children.Remove(button);
                 }
                 ai_Loading.IsVisible = false;
                 ai_Loading.IsRunning = false;
@@ -397,12 +397,12 @@ namespace Bravatec.Xamarin.Shell
                 this.sl_Authorisations.IsVisible = true;
                 this.sl_Authorisations.Opacity = 0;
 
-                // At most one back button is kept in g. Any existing one is removed before a
+                // At most one back button is kept in g_Content. Any existing one is removed before a
                 // new button labelled with the latest crumb is added.
-                if (g.Children.Where(t => t is Button && Grid.GetRow(t) == 0).Count() > 0)
+                if (g_Content.Children.Where(t => t is Button && Grid.GetRow(t) == 0).Count() > 0)
                 {
-                    var button = g.Children.FirstOrDefault(t => t is Button && Grid.GetRow(t) == 0);
-                    g.Children.Remove(button);
+                    var button = g_Content.Children.FirstOrDefault(t => t is Button && Grid.GetRow(t) == 0);
+                    g_Content.Children.Remove(button);
                 }
                 if (this.l_Breadcrumbs.Count > 0)
                 {
@@ -455,10 +455,10 @@ namespace Bravatec.Xamarin.Shell
                             return;
                         }
 
-                        if (g.Children.Where(t => t is Button).Count() > 0)
+                        if (g_Content.Children.Where(t => t is Button).Count() > 0)
                         {
-                            var button = g.Children.FirstOrDefault(t => t is Button);
-                            g.Children.Remove(button);
+                            var button = g_Content.Children.FirstOrDefault(t => t is Button);
+                            g_Content.Children.Remove(button);
                         }
                         if (l_Breadcrumbs.Count > 0)
                         {
@@ -478,7 +478,7 @@ namespace Bravatec.Xamarin.Shell
                                 });
                         }
                     };
-                    g.Children.Add(i_Button);
+                    g_Content.Children.Add(i_Button);
                 }
                 this.ai_Loading.IsVisible = false;
                 this.ai_Loading.IsRunning = false;

@@ -19,7 +19,7 @@ namespace Bravatec.Xamarin.Shell
         private bool AuthoriseGroupText;
         private string s_Text;
         private int i_StaffMuid;
-        private Grid g;
+        private Grid g_Content;
         private int i_TickAllAuthGroupId;
         private ScrollView sv_AuthsScroller;
         private int i_FoldersInRoot;
@@ -154,9 +154,9 @@ namespace Bravatec.Xamarin.Shell
 
             NavigationPage.SetHasBackButton(this, DataManager.Options.ShowNavbarButtons);
             NavigationPage.SetHasNavigationBar(this, DataManager.Options.ShowNavBarMenu);
-            g = new Grid { RowSpacing = 0 };
-            g.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
-            g.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
+            g_Content = new Grid { RowSpacing = 0 };
+            g_Content.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
+            g_Content.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
 
             Grid g_Filter = new Grid
             {
@@ -180,7 +180,7 @@ namespace Bravatec.Xamarin.Shell
                 Padding = new Thickness(0, 1)
             };
 
-            g.Children.Add(sv_Authorisations, 0, 1);
+            g_Content.Children.Add(sv_Authorisations, 0, 1);
 
             ai_Loading = new ActivityIndicator
             {
@@ -197,7 +197,7 @@ namespace Bravatec.Xamarin.Shell
 
             // The loading indicator, this grid and the empty message all share row 2. Each one
             // added later is drawn above the earlier ones.
-            mainGrid.Children.Add(g, 0, 2);
+            mainGrid.Children.Add(g_Content, 0, 2);
 
             lbl_NoStaffAuthorisationsMsg = new FontLabel
             {
