@@ -406,7 +406,7 @@ namespace Bravatec.Xamarin.Shell
                 }
                 if (this.l_Breadcrumbs.Count > 0)
                 {
-                    Button i_Button = new Button
+                    Button btn_Back = new Button
                     {
                         Text = "<  " + this.l_Breadcrumbs.Last().Description,
                         HorizontalOptions = LayoutOptions.Start,
@@ -414,7 +414,7 @@ namespace Bravatec.Xamarin.Shell
                         BackgroundColor = Color.Transparent,
                         Margin = new Thickness(20, 10, 0, 0),
                     };
-                    i_Button.Clicked += (sender, args) =>
+                    btn_Back.Clicked += (sender, args) =>
                     {
                         // Back steps unwind one level at a time, checking in order: the last
                         // non-blank status filter, then the overdue view, then, at the member's
@@ -478,7 +478,7 @@ namespace Bravatec.Xamarin.Shell
                                 });
                         }
                     };
-                    g_Content.Children.Add(i_Button);
+                    g_Content.Children.Add(btn_Back);
                 }
                 this.ai_Loading.IsVisible = false;
                 this.ai_Loading.IsRunning = false;
