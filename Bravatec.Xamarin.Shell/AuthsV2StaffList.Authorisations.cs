@@ -21,8 +21,8 @@ namespace Bravatec.Xamarin.Shell
         private async Task<bool> GetAuthorisations(List<AuthorisationAssignV2> l_AuthorisationsList)
         {
             b_StaffList = false;
-            var bHasAuth = false;
-            var bHasGroup = false;
+            var bHasFolders = false;
+            var bHasItems = false;
             sl_Authorisations.Children.Clear();
             // The list starts hidden and fades in once all rows are added.
             sl_Authorisations.Opacity = 0;
@@ -184,11 +184,11 @@ namespace Bravatec.Xamarin.Shell
                 // row counts as a folder, and no tick-all group is chosen.
                 if (av.AuthorisationId == 0 || s_ParentGroupId == "Root")
                 {
-                    if (!bHasAuth)
+                    if (!bHasFolders)
                     {
                         var l_FolderLabel = new FontLabel { Text = "Folders", FontSize = DataManager.Options.LargeTextSize, Margin = new Thickness(20, 15), FontFamily = DataManager.Options.TextFamilyBold, TextColor = Color.FromHex("3F3D56") };
                         sl_Authorisations.Children.Add(l_FolderLabel);
-                        bHasAuth = true;
+                        bHasFolders = true;
                         i_TickAllAuthGroupId = 0;
                     }
                 }
@@ -196,7 +196,7 @@ namespace Bravatec.Xamarin.Shell
 
                 // The first checklist item adds the "Checklist" heading and the column header. Its
                 // group becomes the one the tick-all button acts on.
-                if (av.AuthorisationId > 0 && !bHasGroup && s_ParentGroupId != "Root") //add labels for checklists
+                if (av.AuthorisationId > 0 && !bHasItems && s_ParentGroupId != "Root") //add labels for checklists
                 {
                     var g = new Grid();
                     g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
@@ -207,7 +207,7 @@ namespace Bravatec.Xamarin.Shell
                     g.Children.Add(l_FolderLabel);
                     sl_Authorisations.Children.Add(g);
 
-                    bHasGroup = true;
+                    bHasItems = true;
                     i_TickAllAuthGroupId = av.AuthorisationGroupID;
                     var gHeader = new Grid { BackgroundColor = Color.White };
                     gHeader.RowDefinitions.Add(new RowDefinition { Height = new GridLength(60) });
@@ -294,7 +294,7 @@ namespace Bravatec.Xamarin.Shell
                 }
             }
             // Filters show only when the level lists checklist items.
-            g_Filters.IsVisible = bHasGroup;
+            g_Filters.IsVisible = bHasItems;
             sl_Authorisations.FadeTo(1, 250);
             ai_Loading.IsVisible = false;
             ai_Loading.IsRunning = false;
