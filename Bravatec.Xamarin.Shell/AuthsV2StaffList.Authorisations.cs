@@ -129,7 +129,7 @@ namespace Bravatec.Xamarin.Shell
                                         l_Filteredlist.Add(new AuthorisationAssignV2
                                         {
                                             AuthorisationAssignId = 0,
-                                            AuthorisationGroupID = Convert.ToInt32(av.AuthorisationGroupID),
+                                            AuthorisationGroupID = av.AuthorisationGroupID,
                                             AuthorisationGroup = av.AuthorisationGroup,
                                             GroupDisplayOrder = ag_Group.DisplayOrder,
                                             MultiUserId = av.MultiUserId
