@@ -811,7 +811,7 @@ namespace Bravatec.Xamarin.Shell
         /// This hides the comment-saving indicator and redraws the feed. It must run on the main
         /// thread.
         /// </summary>
-        private void nup()
+        private void OnCommentSaved()
         {
             ai_CommentSaving.IsVisible = false;
             DrawActivity();

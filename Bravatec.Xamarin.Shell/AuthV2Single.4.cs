@@ -241,7 +241,7 @@ namespace Bravatec.Xamarin.Shell
                     this.dataManager.DataAccess.GetList<CreateCommentResult>(res, true, null);
 
                     // The entry is removed from both the activity list and the comment list by its
-                    // id. This callback may run off the main thread, so OnCommentDeleted is
+                    // id. This callback may run off the main thread, so OnCommentSaved is
                     // marshalled.
                     AuthActivity activity = l_AuthActivities.FirstOrDefault(f => f.EntryId == Entry.EntryId);
                     if (activity != null)
@@ -255,7 +255,7 @@ namespace Bravatec.Xamarin.Shell
                         l_AllComments.Remove(aac);
                     }
 
-                    Device.BeginInvokeOnMainThread(nup);
+                    Device.BeginInvokeOnMainThread(OnCommentSaved);
                 });
             }
         }
@@ -358,7 +358,7 @@ namespace Bravatec.Xamarin.Shell
                                 aac.Comment = e_Edit.Text;
                             }
                             Entry.EntryContent = e_Edit.Text;
-                            Device.BeginInvokeOnMainThread(nup);
+                            Device.BeginInvokeOnMainThread(OnCommentSaved);
                         });
                     }
                 };
