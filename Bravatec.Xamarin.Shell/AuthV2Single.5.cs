@@ -24,26 +24,26 @@ namespace Bravatec.Xamarin.Shell
             img_Delete.IsVisible = true;
 
             // On Cancel, the label and the stored comment keep their old text.
-            if (await PLevel2.DisplayAlert("Save Changes?", "Are you sure?", "Yes", "Cancel"))
+            if (await DisplayAlert("Save Changes?", "Are you sure?", "Yes", "Cancel"))
             {
                 // The label is updated before the procedure is called, so it shows the new text
                 // before the server replies.
                 lbl_Child.Text = e_Edit.Text;
 
-                PLevel2.dataManager.DataAccess.CallProcedure(PLevel2.dataManager.SessionId, "Create_AuthorisationAssign_Comment", new List<Param>()
+                dataManager.DataAccess.CallProcedure(dataManager.SessionId, "Create_AuthorisationAssign_Comment", new List<Param>()
                 {
-                    new Param("AuthorisationAssignId", PLevel2.currentAuthAssign.AuthorisationAssignId),
+                    new Param("AuthorisationAssignId", currentAuthAssign.AuthorisationAssignId),
                     new Param("Comment", e_Edit.Text),
                     new Param("Archived", "bit", false, "Input"),//@Archived bit,
-                    new Param("Amend_Id", PLevel2.dataManager.MultiUser.MultiUserId),//@Amend_Id int,
+                    new Param("Amend_Id", dataManager.MultiUser.MultiUserId),//@Amend_Id int,
                     new Param("Id", "BigInt", Entry.EntryId, "InputOutput")
                 }, (res) =>
                 {
-                    PLevel2.dataManager.DataAccess.GetList<CreateCommentResult>(res);
+                    dataManager.DataAccess.GetList<CreateCommentResult>(res);
 
                     // The local comment list changes only inside the callback, after the procedure
                     // replies. If no local item has this Id, only the server copy changes.
-                    var requestX = PLevel2.l_AllComments.FirstOrDefault(f => f.Id == Entry.EntryId);
+                    var requestX = l_AllComments.FirstOrDefault(f => f.Id == Entry.EntryId);
                     if (requestX != null)
                         requestX.Comment = e_Edit.Text;
                 });

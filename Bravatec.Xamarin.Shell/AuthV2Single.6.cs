@@ -58,11 +58,6 @@ namespace Bravatec.Xamarin.Shell
             }
         }
 
-        /// <summary>
-        /// The page that E_Edit_Unfocused saves through.
-        /// </summary>
-        private AuthV2Single PLevel2 => this;
-
         private void btn_PostCommentViewed(object sender, EventArgs e)
         {
             e_PostComment.SendCompleted();
