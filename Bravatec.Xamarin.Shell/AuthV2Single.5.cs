@@ -43,9 +43,9 @@ namespace Bravatec.Xamarin.Shell
 
                     // The local comment list changes only inside the callback, after the procedure
                     // replies. If no local item has this Id, only the server copy changes.
-                    var requestX = l_AllComments.FirstOrDefault(f => f.Id == Entry.EntryId);
-                    if (requestX != null)
-                        requestX.Comment = e_Edit.Text;
+                    var aac = l_AllComments.FirstOrDefault(f => f.Id == Entry.EntryId);
+                    if (aac != null)
+                        aac.Comment = e_Edit.Text;
                 });
             }
         }
