@@ -172,13 +172,13 @@ namespace Bravatec.Xamarin.Shell
                         // This blocks until the API call finishes. Failures arrive wrapped in an
                         // AggregateException, and the indicator is still hidden below.
                         var results = Task.Run(async () => await CreateAuthAssign_Comment()).Result;
-                        bool results1 = results.Item1;
-                        IdObj results2 = results.Item2;
+                        bool b_Success = results.Item1;
+                        IdObj createdComment = results.Item2;
 
 
                         // The local lists only change when the call reports success and returns an
                         // id. That id links the activity entry to its comment.
-                        if (results1 && results2 != null)
+                        if (b_Success && createdComment != null)
                         {
                             this.l_AuthActivities.Add(new AuthActivity()
                             {
@@ -191,12 +191,12 @@ namespace Bravatec.Xamarin.Shell
                                 HeaderColour = dataManager.Options.DarkText,
                                 Create_Id = ((MultiUser)dataManager.MultiUser).MultiUserId,
                                 NewPost = false,
-                                EntryId = results2.Id
+                                EntryId = createdComment.Id
                             });
 
                             this.l_AllComments.Add(new AuthorisationAssignComment()
                             {
-                                Id = results2.Id,
+                                Id = createdComment.Id,
                                 Archived = false,
                                 AuthorisationAssignId = currentAuthAssign.AuthorisationAssignId,
                                 Comment = s_Comment,
