@@ -306,7 +306,7 @@ namespace Bravatec.Xamarin.Shell
                 Bravatec.Xamarin.Forms.EditorAutoHeight e_Edit = new Bravatec.Xamarin.Forms.EditorAutoHeight() { FontSize = 16, BackgroundColor = Device.RuntimePlatform == Device.Android ? Color.FromHex("f9f9f9") : Color.White, PlaceholderColor = Color.Gray, TextColor = dataManager.Options.DarkText, Text = lbl_Child.Text, AutomationId = "ath_EditCommentEntry" };
                 Button btn_Cancel = new Button() { Text = "Cancel", BackgroundColor = dataManager.Options.LightGrey, WidthRequest = 100, HeightRequest = 40, TextColor = Color.White, VerticalOptions = LayoutOptions.CenterAndExpand, HorizontalOptions = LayoutOptions.End, CornerRadius = 4, Margin = new Thickness(0, 0, 105, 0), AutomationId = "ath_CancelEditCommentBtn" };
                 Button btn_SaveChanges = new Button() { IsEnabled = false, Text = "Save Changes", BackgroundColor = dataManager.Options.Primary, WidthRequest = 100, HeightRequest = 40, TextColor = Color.White, VerticalOptions = LayoutOptions.CenterAndExpand, HorizontalOptions = LayoutOptions.End, CornerRadius = 4, Margin = new Thickness(0, 0, 0, 0), AutomationId = "ath_SaveEditCommentBtn" };
-                e_Edit.TextChanged += (object sender, TextChangedEventArgs e3) =>
+                e_Edit.TextChanged += (object sender, TextChangedEventArgs e) =>
                 {
                     // Save becomes enabled on the first text change and stays enabled even if the
                     // text is changed back.
@@ -337,7 +337,7 @@ namespace Bravatec.Xamarin.Shell
                         img_Delete.IsVisible = true;
                     }
                 };
-                btn_SaveChanges.Clicked += async (object sender, EventArgs e2) =>
+                btn_SaveChanges.Clicked += async (object sender, EventArgs e) =>
                 {
 
                     bool confirm = await DisplayAlert("Save Changes?", "Are you sure?", "Yes", "Cancel");
