@@ -173,11 +173,11 @@ namespace Bravatec.Xamarin.Shell
                                     // case labels below must stay in upper case ("Delete Comment"
                                     // becomes "DELETE COMMENT").
                                     await DisplayActionSheet("Edit comment", "Cancel", null, "Delete Comment".ToUpper(), "Edit Comment".ToUpper()).ContinueWith(
-                                        (FileBytes) =>
+                                        (choice) =>
                                         {
                                             try
                                             {
-                                                switch (FileBytes.Result)
+                                                switch (choice.Result)
                                                 {
                                                     case null:
                                                     case "CANCEL":
