@@ -240,15 +240,15 @@ namespace Bravatec.Xamarin.Shell
 
         private async Task AttachFileIOS()
         {
-            var resultio = await CrossFilePicker.Current.PickFile();
+            var pickedFile = await CrossFilePicker.Current.PickFile();
             // A null result means the picker was cancelled, so nothing is uploaded.
-            if (resultio == null) 
+            if (pickedFile == null) 
                 return;               
             var fu = new FileUpload()
             {
-                BytesToUpload = resultio.DataArray.ToList(),
-                FileName = resultio.FileName.GetFilenameFromPath(),
-                FileExtention = resultio.FileName.FileExtention(),
+                BytesToUpload = pickedFile.DataArray.ToList(),
+                FileName = pickedFile.FileName.GetFilenameFromPath(),
+                FileExtention = pickedFile.FileName.FileExtention(),
             };        
             // The upload is not awaited here, so errors from it do not reach this method.
             FileUpload_FileAddedEvent(fu);
@@ -270,12 +270,12 @@ namespace Bravatec.Xamarin.Shell
                     str.Add(s.Replace("/storage/emulated/0/Download/", ""));
                 }
             }
-            FileResult resultio = await FilePicker.PickAsync(new PickOptions());
-            if (resultio != null)
+            FileResult pickedFile = await FilePicker.PickAsync(new PickOptions());
+            if (pickedFile != null)
             { 
                 try
                 {
-                    var stream = await resultio.OpenReadAsync();
+                    var stream = await pickedFile.OpenReadAsync();
 
                     List<byte> ba = new List<byte>();
                     using (MemoryStream ms = new MemoryStream())
@@ -286,9 +286,9 @@ namespace Bravatec.Xamarin.Shell
                     }
 
                     // A picked file name without a dot has no extension and keeps its whole name.
-                    int i_Dot = resultio.FileName.LastIndexOf(".", StringComparison.Ordinal);
-                    var name = i_Dot < 0 ? "" : resultio.FileName.Substring(i_Dot + 1);
-                    var str_withoutExt = i_Dot < 0 ? resultio.FileName : resultio.FileName.Substring(0, i_Dot);
+                    int i_Dot = pickedFile.FileName.LastIndexOf(".", StringComparison.Ordinal);
+                    var name = i_Dot < 0 ? "" : pickedFile.FileName.Substring(i_Dot + 1);
+                    var str_withoutExt = i_Dot < 0 ? pickedFile.FileName : pickedFile.FileName.Substring(0, i_Dot);
 
                     var fu = new FileUpload()
                     {
