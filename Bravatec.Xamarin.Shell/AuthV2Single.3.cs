@@ -287,12 +287,12 @@ namespace Bravatec.Xamarin.Shell
 
                     // A picked file name without a dot has no extension and keeps its whole name.
                     int i_Dot = pickedFile.FileName.LastIndexOf(".", StringComparison.Ordinal);
-                    var name = i_Dot < 0 ? "" : pickedFile.FileName.Substring(i_Dot + 1);
+                    var str_Ext = i_Dot < 0 ? "" : pickedFile.FileName.Substring(i_Dot + 1);
                     var str_withoutExt = i_Dot < 0 ? pickedFile.FileName : pickedFile.FileName.Substring(0, i_Dot);
 
                     var fu = new FileUpload()
                     {
-                        FileExtention = name,
+                        FileExtention = str_Ext,
                         BytesToUpload = ba,
                         CurrentChunk = 0,
                         FileName = str_withoutExt
