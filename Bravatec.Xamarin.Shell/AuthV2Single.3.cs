@@ -257,7 +257,7 @@ namespace Bravatec.Xamarin.Shell
         {       
             List<string> fileNames = ism.GetExternalStorage();
 
-            List<string> str = new List<string>();
+            List<string> l_DownloadFiles = new List<string>();
 
             foreach (string s in fileNames)
             {
@@ -267,7 +267,7 @@ namespace Bravatec.Xamarin.Shell
                 String type=s.Substring(s.LastIndexOf(".") + 1);
                 if (Array.IndexOf(extensions, type) >= 0)
                 {
-                    str.Add(s.Replace("/storage/emulated/0/Download/", ""));
+                    l_DownloadFiles.Add(s.Replace("/storage/emulated/0/Download/", ""));
                 }
             }
             FileResult pickedFile = await FilePicker.PickAsync(new PickOptions());
