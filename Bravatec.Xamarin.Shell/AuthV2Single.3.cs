@@ -444,9 +444,9 @@ namespace Bravatec.Xamarin.Shell
                     {
                         try
                         {
-                            var GenericLink = dataManager.DataAccess.GetList<IdObj>(ar);
+                            var l_LinkIds = dataManager.DataAccess.GetList<IdObj>(ar);
 
-                            if (GenericLink != null && GenericLink.Count > 0)
+                            if (l_LinkIds != null && l_LinkIds.Count > 0)
                             {
                                 UploadNextChunk();
                                 return;
