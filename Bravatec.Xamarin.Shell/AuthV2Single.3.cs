@@ -523,7 +523,7 @@ namespace Bravatec.Xamarin.Shell
                 // evidence link or activity is added locally.
                 if (!string.IsNullOrWhiteSpace(sr.Value))
                 {
-                    GenericLink GenericLink = new GenericLink()
+                    GenericLink gl_Evidence = new GenericLink()
                     {
                         Object_Id = currentAuthAssign.AuthorisationAssignId,
                         Object_Generic_Configuration_Table_Id = 76, //Authorisation Assign
@@ -543,9 +543,9 @@ namespace Bravatec.Xamarin.Shell
                     // Which parent list receives the evidence depends on the view. If both flags
                     // are set, it goes into both lists.
                     if (b_EmployeeView)
-                        ParentPage.l_UserAuthEvidence.Add(GenericLink);
+                        ParentPage.l_UserAuthEvidence.Add(gl_Evidence);
                     if (b_ManagerView)
-                        ParentPage.l_StaffAuthEvidence.Add(GenericLink);
+                        ParentPage.l_StaffAuthEvidence.Add(gl_Evidence);
 
                     l_AuthActivities.Add(new AuthActivity()
                     {
@@ -718,7 +718,7 @@ namespace Bravatec.Xamarin.Shell
                 IdObj docid_result = await MediaController.UploadFileDocApi(dataManager, fileUpload, "EvidenceUpload", "documents");
                 if (docid_result != null)
                 {
-                    GenericLink GenericLink = new GenericLink()
+                    GenericLink gl_Posted = new GenericLink()
                     {
                         Object_Id = currentAuthAssign.AuthorisationAssignId,
                         Object_Generic_Configuration_Table_Id = 76, //Authorisation Assign
@@ -731,12 +731,12 @@ namespace Bravatec.Xamarin.Shell
 
                     // The link is posted first. The returned id is not checked, and local lists
                     // are updated even if the post did not create a link.
-                    await dataManager.api.CallApiAsync<IdObj>($"/v1/misc/GenericLink", RequestMethod.POST, GenericLink);
+                    await dataManager.api.CallApiAsync<IdObj>($"/v1/misc/GenericLink", RequestMethod.POST, gl_Posted);
 
                     // This second copy adds the creation date and description that the activity
                     // feed and the parent evidence lists display. The first copy is the one sent
                     // to the server.
-                    GenericLink GenericLink2 = new GenericLink()
+                    GenericLink gl_Evidence = new GenericLink()
                     {
                         Object_Id = currentAuthAssign.AuthorisationAssignId,
                         Object_Generic_Configuration_Table_Id = 76, //Authorisation Assign
@@ -754,9 +754,9 @@ namespace Bravatec.Xamarin.Shell
 
                         
                     if(b_EmployeeView)
-                        ParentPage.l_UserAuthEvidence.Add(GenericLink2);
+                        ParentPage.l_UserAuthEvidence.Add(gl_Evidence);
                     if (b_ManagerView)
-                        ParentPage.l_StaffAuthEvidence.Add(GenericLink2);
+                        ParentPage.l_StaffAuthEvidence.Add(gl_Evidence);
 
                     l_AuthActivities.Add(new AuthActivity()
                     {
