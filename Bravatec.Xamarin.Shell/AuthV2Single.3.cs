@@ -650,11 +650,11 @@ namespace Bravatec.Xamarin.Shell
 
             try
             {
-                var at = dataManager.DataAccess.GetList<CreateCommentResult>(result);
+                var l_Created = dataManager.DataAccess.GetList<CreateCommentResult>(result);
 
                 // The activity and comment are added for any non-null result, even an empty list.
                 // s_Comment must still hold the text that was posted.
-                if (at != null)
+                if (l_Created != null)
                 {
                     //Create Activity & Add
                     l_AuthActivities.Add(new AuthActivity()
