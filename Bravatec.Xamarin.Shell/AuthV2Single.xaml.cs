@@ -211,14 +211,14 @@ namespace Bravatec.Xamarin.Shell
             // evidence item for this assignment, whatever its Assigned_Id.
             if (b_EmployeeView && ParentPage.l_UserAuthEvidence.Where(uae => uae.Assign_Id == aav.MultiUserAuthorisationAssignId && uae.Assigned_Id == aav.MultiUserId).Count() > 0)
             {
-                foreach (GenericLink obj in ParentPage.l_UserAuthEvidence.Where(uae => uae.Assign_Id == aav.MultiUserAuthorisationAssignId))
+                foreach (GenericLink gl_Evidence in ParentPage.l_UserAuthEvidence.Where(uae => uae.Assign_Id == aav.MultiUserAuthorisationAssignId))
                 {
                     string sCreated_Name = "";
                     string sCreated_Initials = "";
 
                     // Evidence created by someone other than the signed-in employee is labelled
                     // "Your manager" and gets empty initials.
-                    if (obj.Create_Id == dataManager.MultiUser.MultiUserId)
+                    if (gl_Evidence.Create_Id == dataManager.MultiUser.MultiUserId)
                     {
                         sCreated_Name = dataManager.MultiUser.Firstname + " " + dataManager.MultiUser.Surname;
                         sCreated_Initials = dataManager.MultiUser.Firstname[0].ToString() + dataManager.MultiUser.Surname[0].ToString();
@@ -229,33 +229,33 @@ namespace Bravatec.Xamarin.Shell
 
                     l_AuthActivities.Add(new AuthActivity
                     {
-                        EntryDate = obj.Create_Date,
+                        EntryDate = gl_Evidence.Create_Date,
                         Type = EntryType.Evidence,
-                        EntryContent = obj.Link_Description,
+                        EntryContent = gl_Evidence.Link_Description,
                         BGColour = Color.FromHex("FAFAFB"),
                         HeaderColour = dataManager.Options.DarkText,
                         EntryHeading = sCreated_Name + " uploaded evidence",
                         EntryInitials = sCreated_Initials,
-                        EntryId = obj.Link_Id
+                        EntryId = gl_Evidence.Link_Id
                     });
                 }
             } else
             {
                 if (b_ManagerView && ParentPage.l_StaffAuthEvidence.Where(uae => uae.Assign_Id == aav.MultiUserAuthorisationAssignId && uae.Assigned_Id == aav.MultiUserId).Count() > 0)
                 {
-                    foreach (GenericLink obj in ParentPage.l_StaffAuthEvidence.Where(uae => uae.Assign_Id == aav.MultiUserAuthorisationAssignId))
+                    foreach (GenericLink gl_Evidence in ParentPage.l_StaffAuthEvidence.Where(uae => uae.Assign_Id == aav.MultiUserAuthorisationAssignId))
                     {
                         string sCreated_Name = "";
                         string sCreated_Initials = "";
 
                         // In manager view the creator is matched in order: the signed-in manager
                         // first, then the staff member, and anyone else falls back to "A manager".
-                        if (obj.Create_Id == dataManager.MultiUser.MultiUserId)
+                        if (gl_Evidence.Create_Id == dataManager.MultiUser.MultiUserId)
                         {
                             sCreated_Name = dataManager.MultiUser.Firstname + " " + dataManager.MultiUser.Surname;
                             sCreated_Initials = dataManager.MultiUser.Firstname[0].ToString() + dataManager.MultiUser.Surname[0].ToString();
                         }
-                        else if (obj.Create_Id == currentAuthAssign.MultiUserId)
+                        else if (gl_Evidence.Create_Id == currentAuthAssign.MultiUserId)
                         {
                             sCreated_Name = MultiUser.Firstname + " " + MultiUser.Surname;
                             sCreated_Initials = MultiUser.Firstname[0].ToString() + MultiUser.Surname[0].ToString();
@@ -266,14 +266,14 @@ namespace Bravatec.Xamarin.Shell
 
                         l_AuthActivities.Add(new AuthActivity
                         {
-                            EntryDate = obj.Create_Date,
+                            EntryDate = gl_Evidence.Create_Date,
                             Type = EntryType.Evidence,
-                            EntryContent = obj.Link_Description,
+                            EntryContent = gl_Evidence.Link_Description,
                             BGColour = Color.FromHex("FAFAFB"),
                             HeaderColour = dataManager.Options.DarkText,
                             EntryHeading = sCreated_Name + " uploaded evidence",
                             EntryInitials = sCreated_Initials,
-                            EntryId = obj.Link_Id
+                            EntryId = gl_Evidence.Link_Id
                         });
                     }
                 }
