@@ -86,7 +86,7 @@ namespace Bravatec.Xamarin.Shell
                         // The view flags are only set when the summary belongs to a user other
                         // than the signed-in one. For the signed-in user's own summary they keep
                         // their current values.
-                        if (auth.MultiUserId != ((MultiUser)this.dataManager.MultiUser).MultiUserId)
+                        if (auth.MultiUserId != this.dataManager.MultiUser.MultiUserId)
                         {
 
                             b_EmployeeView = true;
@@ -185,11 +185,11 @@ namespace Bravatec.Xamarin.Shell
                                 Type = EntryType.Comment,
                                 EntryContent = s_Comment,
                                 EntryDate = DateTime.Now,
-                                EntryHeading = ((MultiUser)dataManager.MultiUser).Firstname + " " + ((MultiUser)dataManager.MultiUser).Surname,
-                                EntryInitials = ((MultiUser)dataManager.MultiUser).Firstname[0].ToString() + ((MultiUser)dataManager.MultiUser).Surname[0].ToString(),
+                                EntryHeading = dataManager.MultiUser.Firstname + " " + dataManager.MultiUser.Surname,
+                                EntryInitials = dataManager.MultiUser.Firstname[0].ToString() + dataManager.MultiUser.Surname[0].ToString(),
                                 BGColour = Color.White,
                                 HeaderColour = dataManager.Options.DarkText,
-                                Create_Id = ((MultiUser)dataManager.MultiUser).MultiUserId,
+                                Create_Id = dataManager.MultiUser.MultiUserId,
                                 NewPost = false,
                                 EntryId = createdComment.Id
                             });
@@ -201,9 +201,9 @@ namespace Bravatec.Xamarin.Shell
                                 AuthorisationAssignId = currentAuthAssign.AuthorisationAssignId,
                                 Comment = s_Comment,
                                 Create_Date = DateTime.Now,
-                                Create_Id = ((MultiUser)dataManager.MultiUser).MultiUserId,
-                                Firstname = ((MultiUser)dataManager.MultiUser).Firstname,
-                                Surname = ((MultiUser)dataManager.MultiUser).Surname
+                                Create_Id = dataManager.MultiUser.MultiUserId,
+                                Firstname = dataManager.MultiUser.Firstname,
+                                Surname = dataManager.MultiUser.Surname
                             });
 
                             e_PostComment.Text = "";
@@ -225,7 +225,7 @@ namespace Bravatec.Xamarin.Shell
         {
             // Non-ASCII characters in the comment are encoded, then the comment is escaped for the
             // query string. Archived=0 creates a live comment.
-            return await dataManager.api.CallApiAsync<IdObj>($"/v1/authorisations/CreateAuthAssignComment?AssignId={currentAuthAssign.AuthorisationAssignId}&Comment={Uri.EscapeDataString(s_Comment.EncodeNonAsciiCharacters())}&AmendId={((MultiUser)this.dataManager.MultiUser).MultiUserId}&Archived=0", Bravatec.Xamarin.Forms.RequestMethod.POST);
+            return await dataManager.api.CallApiAsync<IdObj>($"/v1/authorisations/CreateAuthAssignComment?AssignId={currentAuthAssign.AuthorisationAssignId}&Comment={Uri.EscapeDataString(s_Comment.EncodeNonAsciiCharacters())}&AmendId={this.dataManager.MultiUser.MultiUserId}&Archived=0", Bravatec.Xamarin.Forms.RequestMethod.POST);
         }
 
         private async void DeleteComment(AuthActivity Entry)
@@ -236,7 +236,7 @@ namespace Bravatec.Xamarin.Shell
                 ai_CommentSaving.IsVisible = true;
                 // Deleting reuses the create procedure. It passes Archived=true and the existing
                 // comment Id as InputOutput, so the comment is archived rather than created.
-                this.dataManager.DataAccess.CallProcedure(this.dataManager.SessionId, "Create_AuthorisationAssign_Comment", new List<Param>() { new Param("AuthorisationAssignId", currentAuthAssign.AuthorisationAssignId), new Param("Comment", Entry.EntryContent), new Param("Archived", "bit", true, "Input"), new Param("Amend_Id", ((MultiUser)dataManager.MultiUser).MultiUserId), new Param("Id", "BigInt", Entry.EntryId, "InputOutput") }, res =>
+                this.dataManager.DataAccess.CallProcedure(this.dataManager.SessionId, "Create_AuthorisationAssign_Comment", new List<Param>() { new Param("AuthorisationAssignId", currentAuthAssign.AuthorisationAssignId), new Param("Comment", Entry.EntryContent), new Param("Archived", "bit", true, "Input"), new Param("Amend_Id", dataManager.MultiUser.MultiUserId), new Param("Id", "BigInt", Entry.EntryId, "InputOutput") }, res =>
                 {
                     this.dataManager.DataAccess.GetList<CreateCommentResult>(res, true, null);
 
@@ -345,8 +345,8 @@ namespace Bravatec.Xamarin.Shell
                     {
                         ai_CommentSaving.IsVisible = true;
                         // Editing calls the same procedure with Archived=false and the existing
-                        // Id, so the comment is updated in place. The ids are cast to int here.
-                        this.dataManager.DataAccess.CallProcedure(this.dataManager.SessionId, "Create_AuthorisationAssign_Comment", new List<Param>() { new Param("AuthorisationAssignId", currentAuthAssign.AuthorisationAssignId), new Param("Comment", e_Edit.Text), new Param("Archived", "bit", false, "Input"), new Param("Amend_Id", (int)((MultiUser)dataManager.MultiUser).MultiUserId), new Param("Id", "BigInt", (int)Entry.EntryId, "InputOutput") }, res =>
+                        // Id, so the comment is updated in place. The comment id is cast to int here.
+                        this.dataManager.DataAccess.CallProcedure(this.dataManager.SessionId, "Create_AuthorisationAssign_Comment", new List<Param>() { new Param("AuthorisationAssignId", currentAuthAssign.AuthorisationAssignId), new Param("Comment", e_Edit.Text), new Param("Archived", "bit", false, "Input"), new Param("Amend_Id", dataManager.MultiUser.MultiUserId), new Param("Id", "BigInt", (int)Entry.EntryId, "InputOutput") }, res =>
                         {
                             this.dataManager.DataAccess.GetList<CreateCommentResult>(res, true, null);
 

@@ -136,7 +136,7 @@ namespace Bravatec.Xamarin.Shell
                     }, 1, 2, 1, 2);
 
                     //Comment editing is only possible for own comments that are not new and unauthorised
-                    if (Entry.Create_Id == ((MultiUser) dataManager.MultiUser).MultiUserId)
+                    if (Entry.Create_Id == dataManager.MultiUser.MultiUserId)
                     {
                         // A new comment gets a heading suffix and no edit or delete icons. Those
                         // icons appear only while the assignment has no AuthorisedDate.
@@ -440,7 +440,7 @@ namespace Bravatec.Xamarin.Shell
                 dataManager.DataAccess.CallProcedure(dataManager.SessionId, "MarkResourceViewed",
                     new List<Param>
                     {
-                        new Param("MultiUserId", ((MultiUser) dataManager.MultiUser).MultiUserId),
+                        new Param("MultiUserId", dataManager.MultiUser.MultiUserId),
                         new Param("ResourceId", ResourceId)
                     },
                     dataManager.MarkResourceViewedCompleted
