@@ -404,7 +404,7 @@ namespace Bravatec.Xamarin.Shell
                     {
                         // A resource counts as viewed only when its id is in this item's resource
                         // config. Views of other resources do not move the status to Started.
-                        int i_ResourcesViewed = dataManager.l_ResourceIdsViewed.Where(t => t.ResourceId.In(l_ResourcesConfig.Select(s => (int)s.ResourceId).ToArray())).Count();
+                        int i_ResourcesViewed = dataManager.l_ResourceIdsViewed.Where(t => t.ResourceId.In(l_ResourcesConfig.Select(s => s.ResourceId).ToArray())).Count();
                         int i_ResourcesCount = l_ResourcesConfig.Count;
 
                         if (i_ResourcesViewed == 0 && (l_AuthActivities.Count == 0))

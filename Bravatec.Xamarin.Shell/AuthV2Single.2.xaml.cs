@@ -57,7 +57,7 @@ namespace Bravatec.Xamarin.Shell
                     // Counts only viewed entries whose id is one of this authorisation's loaded
                     // resources, so views of other resources don't count. A single activity entry
                     // also makes it "Started" even with nothing viewed.
-                    if (dataManager.l_ResourceIdsViewed.Where(t => t.ResourceId.In(l_ResourcesConfig.Select(s => (int)s.ResourceId).ToArray())).Count() == 0 && l_AuthActivities.Count == 0)
+                    if (dataManager.l_ResourceIdsViewed.Where(t => t.ResourceId.In(l_ResourcesConfig.Select(s => s.ResourceId).ToArray())).Count() == 0 && l_AuthActivities.Count == 0)
                     {
                         sw_SelfAuth.IsChecked = false;
                         lbl_Status.Text = "Not Started";
@@ -273,7 +273,7 @@ namespace Bravatec.Xamarin.Shell
         {
             // True only when the number of matching viewed entries equals the number of resources
             // passed in.
-            b_AllResourcesViewed = dataManager.l_ResourceIdsViewed.Where(t => t.ResourceId.In(l_List.Select(s => (int)s.ResourceId).ToArray())).Count() == l_List.Count;
+            b_AllResourcesViewed = dataManager.l_ResourceIdsViewed.Where(t => t.ResourceId.In(l_List.Select(s => s.ResourceId).ToArray())).Count() == l_List.Count;
             // Rows are drawn in ResourceId order, whatever order the fetches completed in.
             foreach (Bravatec.Xamarin.Forms.Resources r in l_List.OrderBy(o => o.ResourceId))
             {
@@ -396,7 +396,7 @@ namespace Bravatec.Xamarin.Shell
                         EntryInitials = c.Firstname.Substring(0, Math.Min(1, c.Firstname.Length)) + c.Surname.Substring(0, Math.Min(1, c.Surname.Length)),
                         BGColour = Color.White,
                         HeaderColour = dataManager.Options.DarkText,
-                        EntryId = (int)c.Id,
+                        EntryId = c.Id,
                         Create_Id = c.Create_Id
                     };
                     l_AuthActivities.Add(ent);

@@ -580,7 +580,7 @@ namespace Bravatec.Xamarin.Shell
             //Handle needing to view all resources
             b_AllResourcesViewed =
                 dataManager.l_ResourceIdsViewed
-                    .Where(t => t.ResourceId.In(l_ResourcesConfig.Select(s => (int) s.ResourceId).ToArray()))
+                    .Where(t => t.ResourceId.In(l_ResourcesConfig.Select(s => s.ResourceId).ToArray()))
                     .Count() == l_ResourcesConfig.Count;
 
             // Resource rows are found by ClassId equal to the ResourceId string. A white
