@@ -585,7 +585,7 @@ namespace Bravatec.Xamarin.Shell
 
             // Resource rows are found by ClassId equal to the ResourceId string. A white
             // background marks a row that already has its tick, so the tick is added only once.
-            Grid resourceGrid = sl_Resources.Children.FirstOrDefault(t => (t is Grid && ((t).ClassId == r_ClickedResource.ResourceId.ToString()))) as Grid;
+            Grid resourceGrid = sl_Resources.Children.FirstOrDefault(t => (t is Grid && (t.ClassId == r_ClickedResource.ResourceId.ToString()))) as Grid;
             if (b_EmployeeView && resourceGrid != null && resourceGrid.BackgroundColor != Color.White)
             {
                 resourceGrid.BackgroundColor = Color.White;
