@@ -160,13 +160,13 @@ namespace Bravatec.Xamarin.Shell
                    currentAuthAssign.Allowcomments.Value == 99) &&
                    sw.IsChecked == true)
                 {
-                    int i_AuthsComplete = l_DrawnAuthorisationsList.Where(f => f.AuthorisationGroupID == currentAuthAssign.AuthorisationGroupID &&
+                    int i_AuthsIncomplete = l_DrawnAuthorisationsList.Where(f => f.AuthorisationGroupID == currentAuthAssign.AuthorisationGroupID &&
                                                                                (f.Allowcomments.HasValue &&
                                                                                 f.Allowcomments.Value != 99) &&
                                                                                f.AuthorisedDate == null &&
                                                                                f.NADate == null).Count();
 
-                    if (i_AuthsComplete > 0)
+                    if (i_AuthsIncomplete > 0)
                     {
                         b_AllItemsComplete = false;
                     }
