@@ -61,7 +61,7 @@ namespace QuaviVik.Droid
             activity.MediaPickerVideo = null;
             ImageSelected = true;
             activity.MediaPickerNonVideo = mp;
-            ((Activity)Xamarin.Forms.Forms.Context).StartActivityForResult(
+            activity.StartActivityForResult(
                 Intent.CreateChooser(imageIntent, "Select photo"), 1);
 
             // GotImage is set as soon as the chooser opens, before the user has picked anything.
@@ -83,7 +83,7 @@ namespace QuaviVik.Droid
             activity.MediaPickerVideo = null;
             ImageSelected = false;
             activity.MediaPickerVideo = mp_video;
-            ((Activity)Xamarin.Forms.Forms.Context).StartActivityForResult(
+            activity.StartActivityForResult(
                 Intent.CreateChooser(videoIntent, "Select video"), 1);
 
 
